@@ -1,0 +1,14 @@
+using System.Windows;
+using System.Windows.Controls;
+using IXVONO.Black.Helpers;
+
+namespace IXVONO.Black {
+    public partial class FontSelectControl : UserControl {
+        /// <summary>
+        /// The layout grid starts empty, and content is added by the caller.
+        /// </summary>
+        public FontSelectControl() {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using System.Windows;
+using System.Windows.Controls;
+using IXVONO.Black.Dialogs;
+
+namespace IXVONO.Black {
+    public partial class ServiceLevelPanel : UserControl {
+    /// <summary>
+    /// Sizes and the products-available text are filled in by the caller.
+    /// </summary>
+    public ServiceLevelPanel() {
+        InitializeComponent();
+    }
+}
+}
