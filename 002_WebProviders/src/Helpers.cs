@@ -17,7 +17,7 @@ namespace WebProviders
         /// Resolved once from the running executable's folder, so downloads land beside the program
         /// rather than in the current working directory.
         /// </summary>
-        static DirectoryInfo _Downloads = new DirectoryInfo(Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName) + "\\Downloads\\");
+        static DirectoryInfo _Downloads = new DirectoryInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Downloads") + Path.DirectorySeparatorChar);
         public static DirectoryInfo Downloads { get { return _Downloads; } }
 
         /// <summary>

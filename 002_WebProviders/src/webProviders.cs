@@ -37,7 +37,8 @@ namespace WebProviders
             }
         }
 
-        private string loadDirectory = Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName);
+        // The program's own folder; under Mono the process's main module is the runtime itself.
+        private string loadDirectory = AppDomain.CurrentDomain.BaseDirectory;
 
         private webProviders()
         {

@@ -3,6 +3,7 @@ using System.IO;
 using System.Reflection;
 using System.Web;
 using System.Collections.Generic;
+using System.Configuration;
 using log4net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -50,7 +51,9 @@ namespace SmugMug
 
         private static readonly string _apiKey = "YOUR_API_KEY";
         private const string _BaseUrl = "http://api.smugmug.com/services/api/json/1.2.2/";
-        private const string _BaseUrlSecure = "https://api.smugmug.com/services/api/json/1.2.2/";
+        // Both addresses can be pointed elsewhere in the program's config file (appSettings).
+        private static string _BaseUrlSecure { get { return ConfigurationManager.AppSettings["SmugMugBaseUrl"] ?? "https://api.smugmug.com/services/api/json/1.2.2/"; } }
+        private static string _AlbumThumbnailUrl { get { return ConfigurationManager.AppSettings["SmugMugAlbumThumbnailUrl"] ?? "http://{0}.smugmug.com/photos/random.mg?AlbumID={1}&Size=Thumb&AlbumKey={2}&rand={3}"; } }
 
         private string _UserName = string.Empty;
         private string _Password = string.Empty;
@@ -209,7 +212,7 @@ namespace SmugMug
                                     // query string but is used here as a host label. The random
                                     // number keeps each thumbnail URL distinct, e.g.
                                     // rand=1804289383.
-                                    album.Thumbnail = string.Format("http://{0}.smugmug.com/photos/random.mg?AlbumID={1}&Size=Thumb&AlbumKey={2}&rand={3}", HttpUtility.UrlDecode(_UserName), album.ID, album.KEY, new Random().Next());
+                                    album.Thumbnail = string.Format(_AlbumThumbnailUrl, HttpUtility.UrlDecode(_UserName), album.ID, album.KEY, new Random().Next());
                                     // A LastUpdated value that does not parse falls back to the
                                     // current time instead of dropping the album.
                                     try

@@ -13,7 +13,7 @@ namespace WebSmugmug
     {
         private SmugMug.SmugMug mug;
         public override bool RequiresPassword { get { return false; } }
-        public override webProvider.ProviderTypes ProviderType { get { return webProvider.ProviderTypes.Smugmug; } }
+        public override webProvider.ProviderTypes ProviderType { get { return webProvider.ProviderTypes.SmugMug; } }
         public override bool hasFriendApi { get { return false; } }
 
         #region Webprovider Methods
