@@ -38,7 +38,14 @@ namespace WebProviders
         protected IWorkItemResult thrGetImages = null;
         protected IWorkItemResult thrDownloadImages = null;
         protected List<userItem> _Friends = new List<userItem>();
+
         protected string m_strLocale = "en_US";
+        /// <summary>
+        /// Held while a work item is queued and its handle stored: the workers read their handle
+        /// (thrGetX.IsCanceled), so each one waits for it before it starts.
+        /// </summary>
+        private readonly object queueLock = new object();
+        private void HandleStored() { lock (queueLock) { } }
 
         public enum ProviderTypes
         {
@@ -46,7 +53,9 @@ namespace WebProviders
             LifePics,
             Picasa,
             Facebook,
-            Walgreens
+            Walgreens,
+            FileSystem,
+            Kodak
         }
 
         public delegate void FriendsProgressChange(userItem user);
@@ -313,7 +322,8 @@ namespace WebProviders
                 thrGetFriends.Cancel();
             }
 
-            thrGetFriends = localThreadPool.QueueWorkItem(new Amib.Threading.Action(GetFriendsThread));
+            lock (queueLock)
+                thrGetFriends = localThreadPool.QueueWorkItem(new Amib.Threading.Action(delegate { HandleStored(); GetFriendsThread(); }));
         }
 
         public void getAlbums(userItem user)
@@ -333,7 +343,8 @@ namespace WebProviders
                 user = Me;
             }
 
-            thrGetAlbums = localThreadPool.QueueWorkItem<userItem>(new System.Action<userItem>(GetAlbumsThread), user);
+            lock (queueLock)
+                thrGetAlbums = localThreadPool.QueueWorkItem<userItem>(new System.Action<userItem>(u => { HandleStored(); GetAlbumsThread(u); }), user);
         }
 
         public void getImages(albumItem album)
@@ -344,7 +355,8 @@ namespace WebProviders
                 thrGetImages.Cancel();
             }
 
-            thrGetImages = localThreadPool.QueueWorkItem<albumItem>(new System.Action<albumItem>(GetImagesThread), album);
+            lock (queueLock)
+                thrGetImages = localThreadPool.QueueWorkItem<albumItem>(new System.Action<albumItem>(a => { HandleStored(); GetImagesThread(a); }), album);
         }
 
         public void Cancel()
@@ -441,7 +453,8 @@ namespace WebProviders
                 thrDownloadImages.Cancel();
             }
 
-            thrDownloadImages = localThreadPool.QueueWorkItem<List<imageItem>>(new System.Action<List<imageItem>>(DownloadImageThread), images);
+            lock (queueLock)
+                thrDownloadImages = localThreadPool.QueueWorkItem<List<imageItem>>(new System.Action<List<imageItem>>(i => { HandleStored(); DownloadImageThread(i); }), images);
         }
 
         /// <summary>

@@ -1,6 +1,5 @@
 using IXVONO.Black;
 using IXVONO.Black.Configs;
-using IXVONO.Black.Objects;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -76,6 +76,8 @@ namespace WebAlbumServer
             Store = new AlbumStore(root);
             Port = port;
             Add(new SmugMugService());
+            Add(new PicasaService());
+            Add(new FacebookService());
         }
 
         public void Add(AlbumService service)

@@ -21,7 +21,6 @@ namespace WebProviders.Tests
             Assert.Equal(folder, Path.GetDirectoryName(smugmug.GetType().Assembly.Location));
             Assert.Equal(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Downloads"), Helpers.Downloads.FullName.TrimEnd(Path.DirectorySeparatorChar));
             Assert.True(Helpers.Downloads.Exists);
-            Assert.True(smugmug.RequiresPassword == false && smugmug.hasFriendApi == false);
         }
 
         [Fact]

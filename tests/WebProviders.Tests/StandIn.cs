@@ -46,6 +46,11 @@ namespace WebProviders.Tests
             {
                 { "SmugMugBaseUrl", Server.BaseUrl + "smugmug/api/json/1.2.2/" },
                 { "SmugMugAlbumThumbnailUrl", Server.BaseUrl + "smugmug/{0}/photos/random.mg?AlbumID={1}&Size=Thumb&AlbumKey={2}&rand={3}" },
+                { "PicasaLoginUrl", Server.BaseUrl + "picasa/accounts/ClientLogin" },
+                { "PicasaFeedUrl", Server.BaseUrl + "picasa/data/feed/api/" },
+                { "FacebookGraphUrl", Server.BaseUrl + "facebook/graph/" },
+                { "FacebookApiUrl", Server.BaseUrl + "facebook/api/" },
+                { "FacebookWwwUrl", Server.BaseUrl + "facebook/www/" },
             });
         }
 

@@ -434,7 +434,7 @@ namespace VALSATIX
                 // name with no dot makes IndexOf return -1, Substring throws, and the catch below
                 // handles it.
                 string newname = imagename.Substring(0, imagename.IndexOf('.')) + "_thumb." + imagename.Substring(imagename.IndexOf('.') + 1);
-                string path = "WPD\\" + newname;
+                string path = Path.Combine("WPD", newname);
 
                 int addnr = 1;
                 // Existing previews are never overwritten. The suffix counts up, giving
@@ -442,7 +442,7 @@ namespace VALSATIX
                 while (File.Exists(path))
                 {
                     newname = imagename.Substring(0, imagename.IndexOf('.')) + "_thumb(" + addnr + ")." + imagename.Substring(imagename.IndexOf('.') + 1);
-                    path = "WPD\\" + newname;
+                    path = Path.Combine("WPD", newname);
                     addnr++;
                 }
 
@@ -578,7 +578,7 @@ namespace VALSATIX
                             newname = _oi.imagename.Substring(0, _oi.imagename.IndexOf('.')) + "_thumb." + _oi.imagename.Substring(_oi.imagename.IndexOf('.') + 1);
                         }
 
-                        string path = "WPD\\" + newname;
+                        string path = Path.Combine("WPD", newname);
                         _oi.thumbpath = path;
 
                         FileStream fs = new FileStream(path, FileMode.Create);
@@ -661,7 +661,7 @@ namespace VALSATIX
 
                                     string localname = LocalFileName(_oi.imagename);
                                     string newname = localname.Substring(0, localname.IndexOf('.')) + "_thumb." + localname.Substring(localname.IndexOf('.') + 1);
-                                    string path = "WPD\\" + newname;
+                                    string path = Path.Combine("WPD", newname);
                                     _oi.thumbpath = path;
 
                                     FileStream fs = new FileStream(path, FileMode.Create);
@@ -756,8 +756,8 @@ namespace VALSATIX
 
             // devicename becomes a directory name, so it must not contain characters that are
             // invalid in a path.
-            if (!Directory.Exists("WPD\\" + devicename))
-                Directory.CreateDirectory("WPD\\" + devicename);
+            if (!Directory.Exists(Path.Combine("WPD", devicename)))
+                Directory.CreateDirectory(Path.Combine("WPD", devicename));
 
             ObjectInfo img = null;
 
@@ -819,7 +819,7 @@ namespace VALSATIX
                         newname = content.imagename.Substring(0, content.imagename.IndexOf('.')) + "_thumb." + content.imagename.Substring(content.imagename.IndexOf('.') + 1);
                     }
 
-                    string path = "WPD\\" + devicename + "\\" + newname;
+                    string path = Path.Combine("WPD", devicename, newname);
                     content.thumbpath = path;
                     if (WriteThumb(pResources, content, path))
                         img = content;
@@ -864,7 +864,7 @@ namespace VALSATIX
                         // A file name without a dot makes Substring throw, and the catch below
                         // then leaves img null.
                         string newname = localname.Substring(0, localname.IndexOf('.')) + "_thumb." + localname.Substring(localname.IndexOf('.') + 1);
-                        string path = "WPD\\" + devicename + "\\" + newname;
+                        string path = Path.Combine("WPD", devicename, newname);
                         content.thumbpath = path;
 
                         if (WriteThumb(pResources, content, path))
@@ -1231,7 +1231,7 @@ namespace VALSATIX
 
                 }
                 contentOrigName = LocalFileName(contentOrigName);
-                path = "WPD\\Import\\" + contentOrigName;
+                path = Path.Combine("WPD", "Import", contentOrigName);
             }
             else
             {
@@ -1240,7 +1240,7 @@ namespace VALSATIX
                 // When shortName contains no dot, LastIndexOf returns -1 and Substring throws
                 // before any file is written.
                 String extension = shortName.Substring(shortName.LastIndexOf('.'));
-                path = "WPD\\Import\\" + shortName;
+                path = Path.Combine("WPD", "Import", shortName);
 
                 int addition = 1;
 
@@ -1251,7 +1251,7 @@ namespace VALSATIX
                     shortName = longName.Substring(0, longName.LastIndexOf('.'));
                     shortName += "(" + addition + ")" + extension;
                     addition++;
-                    path = "WPD\\Import\\" + shortName;
+                    path = Path.Combine("WPD", "Import", shortName);
                 }
                 contentOrigName = shortName;
             }
@@ -1259,8 +1259,8 @@ namespace VALSATIX
 
             // The folder is created only here, after the name checks above. File.Exists is simply
             // false when the folder does not exist yet.
-            if (!Directory.Exists("WPD\\Import"))
-                Directory.CreateDirectory("WPD\\Import");
+            if (!Directory.Exists(Path.Combine("WPD", "Import")))
+                Directory.CreateDirectory(Path.Combine("WPD", "Import"));
 
             pResources.GetStream(contentId, ref PortableDeviceConstants.PortableDevicePKeys.WPD_RESOURCE_DEFAULT, 0, ref optimalChunkSize, out stream);
 

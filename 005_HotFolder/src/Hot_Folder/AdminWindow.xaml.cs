@@ -11,8 +11,8 @@ using TorteNia.Classes.Langs;
 using TorteNia.Classes.Printers;
 using TorteNia.Classes.Printers.Definitions;
 using TorteNia.Classes.Printers.Helpers;
-using TorteNia.Classes.Threads;
-using TorteNia.UI.Printers;
+using BorderParent = HotFolderPrint.Classes.InputManagement.Admin.BorderParent;
+using InputManager = HotFolderPrint.Classes.InputManagement.InputManager;
 using Microsoft.Win32;
 using NLog;
 using System;
@@ -123,14 +123,15 @@ namespace Hot_Folder
 
             if (cbUseColorCorrect.IsChecked == true)
             {
-                ColorTestBitmap = BitmapFilter.AutoColorAdjust(ColorTestBitmap, ColorAdjustSource.Camera);
+                // Without a working colour-science library the picture stays unadjusted.
+                ColorTestBitmap = BitmapFilter.AutoColorAdjust(ColorTestBitmap, ColorAdjustSource.Camera) ?? ColorTestBitmap;
             }
 
             Bitmap b = new Bitmap(ColorTestBitmap);
 
             if (cbUseColorCorrect.IsChecked == true)
             {
-                b = BitmapFilter.AutoColorAdjust(b, ColorAdjustSource.Camera);
+                b = BitmapFilter.AutoColorAdjust(b, ColorAdjustSource.Camera) ?? b;
             }
 
             Utilities.ApplyColorEnhancements(b,
@@ -585,7 +586,8 @@ namespace Hot_Folder
                 ColorTestBitmap.Dispose();
                 ColorTestBitmap = null;
                 ColorTestBitmap = new Bitmap(@"Res\Images\colortest.jpg");
-                ColorTestBitmap = BitmapFilter.AutoColorAdjust(ColorTestBitmap, ColorAdjustSource.Camera);
+                // Without a working colour-science library the picture stays unadjusted.
+                ColorTestBitmap = BitmapFilter.AutoColorAdjust(ColorTestBitmap, ColorAdjustSource.Camera) ?? ColorTestBitmap;
                 UpdateColorPreview();
             }
         }
@@ -652,7 +654,7 @@ namespace Hot_Folder
             _border_inputSize = input.HotFolder.Name;
             // The path is relative to the working directory, with one folder per hot folder name.
             FileInfo fi = new FileInfo(@"./Borders/" + input.HotFolder.Name + "/borders.xml");
-            _BorderList.Load(fi);
+            _BorderList.Load(fi, input.PrintSize);
 
             // The handlers are detached and the images released before the bars are cleared, so
             // discarded bars no longer call back into this window.
@@ -728,9 +730,9 @@ namespace Hot_Folder
         private void checkIsEnabled_Checked(object sender, RoutedEventArgs e)
         {
             BorderBar bb = null;
-            // The bar is found by walking up from CheckBox to Grid to BorderBar. This depends on
-            // that nesting inside BorderBar.
-            BorderBar me = ((sender as CheckBox).Parent as Grid).Parent as BorderBar;
+            // The bar is found by walking up from CheckBox to Grid to Border to BorderBar. This
+            // depends on that nesting inside BorderBar.
+            BorderBar me = (((sender as CheckBox).Parent as Grid).Parent as System.Windows.Controls.Border).Parent as BorderBar;
             // Only one border per print size may stay enabled. Unchecking the other boxes fires
             // their Unchecked handler, and each of those saves and reloads once more.
             for (int i = 0; i < borderPanel.Children.Count; i++)
@@ -742,7 +744,7 @@ namespace Hot_Folder
                     bb.checkIsEnabled.IsChecked = false;
                 }
             }
-            bb = ((sender as CheckBox).Parent as Grid).Parent as BorderBar;
+            bb = (((sender as CheckBox).Parent as Grid).Parent as System.Windows.Controls.Border).Parent as BorderBar;
             bb.bp.enabled = true;
             SaveBorders();
             BorderManager.Instance.Reload();
@@ -752,7 +754,7 @@ namespace Hot_Folder
 
         private void checkIsEnabled_Unchecked(object sender, RoutedEventArgs e)
         {
-            BorderBar bb = ((sender as CheckBox).Parent as Grid).Parent as BorderBar;
+            BorderBar bb = (((sender as CheckBox).Parent as Grid).Parent as System.Windows.Controls.Border).Parent as BorderBar;
             bb.bp.enabled = false;
             SaveBorders();
             BorderManager.Instance.Reload();
@@ -760,7 +762,7 @@ namespace Hot_Folder
 
         private void btnDelete_Click(object sender, RoutedEventArgs e)
         {
-            BorderBar bb = ((sender as Button).Parent as Grid).Parent as BorderBar;
+            BorderBar bb = (((sender as Button).Parent as Grid).Parent as System.Windows.Controls.Border).Parent as BorderBar;
             MessageBoxResult mbr = MessageBox.Show(
                 String.Format(UIConverter.Instance.GetString("BORDER_MGMT", "DeleteMSG", SupportedLangs.Instance.SelectedLang.CultureInfo), bb.bp.name),
                 UIConverter.Instance.GetString("BORDER_MGMT", "DeleteTitle", SupportedLangs.Instance.SelectedLang.CultureInfo),
@@ -787,7 +789,7 @@ namespace Hot_Folder
 
         private void btnEdit_Click(object sender, RoutedEventArgs e)
         {
-            BorderBar bb = ((sender as Button).Parent as Grid).Parent as BorderBar;
+            BorderBar bb = (((sender as Button).Parent as Grid).Parent as System.Windows.Controls.Border).Parent as BorderBar;
             dBorderImport b = new dBorderImport(_border_selectedInput, _border_inputSize, bb.bp);
             b.Width = Width;
             b.Height = Height;
@@ -1099,7 +1101,8 @@ namespace Hot_Folder
                             hotfolder.Contains("8x10_75d") ||
                             hotfolder.Contains("8x4x3d") ||
                             hotfolder.Contains("8x6x2d") ||
-                            hotfolder.Contains("8x12d"))
+                            hotfolder.Contains("8x12d") ||
+                            hotfolder.Contains("4x4x2x3d"))
                         {
                             simulatefuji = true;
                         }

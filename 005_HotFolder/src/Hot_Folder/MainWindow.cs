@@ -263,8 +263,8 @@ namespace Hot_Folder
 
                     if (PrinterSpool.Instance.Printers.Length > 0)
                     {
-                        // This thread never calls PopulatePrinterData, so printers found late get
-                        // a processor and a status line but no panels or status thread.
+                        // Printers found late get their panels and status thread through the
+                        // updater below, on the UI thread.
                         processor = new OrderProcessor();
                         processor.Initialize();
 
@@ -283,6 +283,7 @@ namespace Hot_Folder
                                     SupportedLangs.Instance.SelectedLang.CultureInfo);
                                 bStart.IsEnabled = false;
                                 bStop.IsEnabled = true;
+                                PopulatePrinterData();
                             }
                             else
                             {

@@ -8,6 +8,7 @@ using System.IO.IsolatedStorage;
 using System.Windows.Resources;
 using IXVONO.Black.Template_Engine;
 using Microsoft.Win32;
+using Hot_Folder.Classes.Media_Control;
 
 namespace IXVONO.Black
 {

@@ -3,6 +3,7 @@ using System.Windows.Controls;
 using IXVONO.Black.Template_Engine;
 using IXVONO.Black.Configs;
 using IXVONO.Black.Controls;
+using Hot_Folder.Classes.Media_Control;
 
 namespace IXVONO.Black
 {

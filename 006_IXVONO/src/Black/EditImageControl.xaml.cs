@@ -14,6 +14,7 @@ using Drawing = System.Drawing;
 using DrawingColor = System.Drawing.Color;
 using DrawingImage = System.Drawing.Image;
 using IXVONO.Black.Template_Engine;
+using Hot_Folder.Classes.Media_Control;
 
 #endregion
 

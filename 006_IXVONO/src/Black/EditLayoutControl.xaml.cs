@@ -12,6 +12,7 @@ using IXVONO.Black.Configs;
 using IXVONO.Black.Template_Engine;
 using System.IO;
 using MediaControl;
+using Hot_Folder.Classes.Media_Control;
 
 namespace IXVONO.Black
 {

@@ -9,10 +9,10 @@ namespace IXVONO.Black
     public partial class LoadFromWeb : Window
     {
         /// <summary>
-        /// Stays FILESYSTEM unless a panel is clicked, so cancelling still leaves this default in
+        /// Stays FileSystem unless a panel is clicked, so cancelling still leaves this default in
         /// place for the caller.
         /// </summary>
-        public webProvider.ProviderTypes SelectedIndex = webProvider.ProviderTypes.FILESYSTEM;
+        public webProvider.ProviderTypes SelectedIndex = webProvider.ProviderTypes.FileSystem;
 
         public LoadFromWeb()
         {
@@ -48,30 +48,30 @@ namespace IXVONO.Black
                 ClearSelectedList();
                 // A label that matches none of these five types leaves SelectedIndex unchanged,
                 // yet the dialog still closes with true.
-                if (dp.txtDeviceName.Text == webProvider.ProviderTypes.FILESYSTEM.ToString())
+                if (dp.txtDeviceName.Text == webProvider.ProviderTypes.FileSystem.ToString())
                 {
-                    this.SelectedIndex = webProvider.ProviderTypes.FILESYSTEM;
+                    this.SelectedIndex = webProvider.ProviderTypes.FileSystem;
                 }
 
-                if (dp.txtDeviceName.Text == webProvider.ProviderTypes.FACEBOOK.ToString())
+                if (dp.txtDeviceName.Text == webProvider.ProviderTypes.Facebook.ToString())
                 {
-                    this.SelectedIndex = webProvider.ProviderTypes.FACEBOOK;
+                    this.SelectedIndex = webProvider.ProviderTypes.Facebook;
                 }
 
 
-                if (dp.txtDeviceName.Text == webProvider.ProviderTypes.SMUGMUG.ToString())
+                if (dp.txtDeviceName.Text == webProvider.ProviderTypes.SmugMug.ToString())
                 {
-                    this.SelectedIndex = webProvider.ProviderTypes.SMUGMUG;
+                    this.SelectedIndex = webProvider.ProviderTypes.SmugMug;
                 }
 
-                if (dp.txtDeviceName.Text == webProvider.ProviderTypes.KODAK.ToString())
+                if (dp.txtDeviceName.Text == webProvider.ProviderTypes.Kodak.ToString())
                 {
-                    this.SelectedIndex = webProvider.ProviderTypes.KODAK;
+                    this.SelectedIndex = webProvider.ProviderTypes.Kodak;
                 }
 
-                if (dp.txtDeviceName.Text == webProvider.ProviderTypes.PICASA.ToString())
+                if (dp.txtDeviceName.Text == webProvider.ProviderTypes.Picasa.ToString())
                 {
-                    this.SelectedIndex = webProvider.ProviderTypes.PICASA;
+                    this.SelectedIndex = webProvider.ProviderTypes.Picasa;
                 }
                 // Setting DialogResult closes the window, so this only works when it was opened
                 // with ShowDialog.

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using IXVONO.Black.Dialogs;
 
 namespace IXVONO.Black {
     public partial class ServiceLevelPanel : UserControl {

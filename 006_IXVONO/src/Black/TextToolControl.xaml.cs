@@ -8,6 +8,7 @@ using IXVONO.Black.Controls;
 using System.Windows.Media.Effects;
 using IXVONO.Black.Template_Engine;
 using System.Windows.Automation;
+using Hot_Folder.Classes.Media_Control;
 
 namespace IXVONO.Black
 {

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 
-using Event_Pilot.Common;
 
 namespace IXVONO.Black
 {

@@ -9,6 +9,7 @@ using Newtonsoft.Json.Linq;
 using log4net;
 using System.Reflection;
 using System.Xml.Linq;
+using System.Configuration;
 using WebProviders;
 
 namespace OpenGraph
@@ -28,6 +29,11 @@ namespace OpenGraph
 	    /// Sent only with the album list request.
 	    /// </summary>
 	    private string m_strLocale = "en_US";
+
+        // The service addresses can be pointed elsewhere in the program's config file (appSettings).
+        private static string GraphUrl { get { return ConfigurationManager.AppSettings["FacebookGraphUrl"] ?? "https://graph.facebook.com/"; } }
+        private static string ApiUrl { get { return ConfigurationManager.AppSettings["FacebookApiUrl"] ?? "https://api.facebook.com/"; } }
+        private static string WwwUrl { get { return ConfigurationManager.AppSettings["FacebookWwwUrl"] ?? "https://www.facebook.com/"; } }
 
 		/// <summary>
 		/// Stores the credentials only; nothing is sent until Login.
@@ -49,7 +55,7 @@ namespace OpenGraph
 					try
 					{
 						_User = new oUser();
-						String result = Helpers.HttpGet(String.Format("https://graph.facebook.com/me/?access_token={0}&fields=id,name,first_name,last_name", _AccessToken), 1);
+						String result = Helpers.HttpGet(String.Format(GraphUrl + "me/?access_token={0}&fields=id,name,first_name,last_name", _AccessToken), 1);
 						using (StringReader sr = new StringReader(result))
 						{
 							using (JsonReader jr = new JsonTextReader(sr))
@@ -90,7 +96,7 @@ namespace OpenGraph
                 String url_params = string.Format("email={0}&password={1}&format=JSON&scope=user_photos,friends_photos,publish_stream&access_token={2}", _UserName, _Password, GetKey());
 
                 AuthFaultCode = 0; string r = string.Empty;
-                r = PostHTTP("https://api.facebook.com/method/auth.login", url_params);
+                r = PostHTTP(ApiUrl + "method/auth.login", url_params);
 
                 if (string.IsNullOrEmpty(r))
                 {
@@ -171,7 +177,7 @@ namespace OpenGraph
                 if (taggedPhotos != null)
                     result.Add(taggedPhotos);
 
-                r = Helpers.HttpGet(string.Format("https://graph.facebook.com/{0}/albums?access_token={1}&fields=id,name,count,updated_time,cover_photo&locale={2}", id, _AccessToken, m_strLocale), 1);
+                r = Helpers.HttpGet(string.Format(GraphUrl + "{0}/albums?access_token={1}&fields=id,name,count,updated_time,cover_photo&locale={2}", id, _AccessToken, m_strLocale), 1);
 
                 do
                 {
@@ -255,7 +261,7 @@ namespace OpenGraph
             {
                 // Only this first response is counted; no paging link is followed, so the count
                 // covers one page.
-                string r = Helpers.HttpGet(string.Format("https://graph.facebook.com/{0}/photos?access_token={1}&limit=9999&fields=id,created_time,images", id, _AccessToken), 1);
+                string r = Helpers.HttpGet(string.Format(GraphUrl + "{0}/photos?access_token={1}&limit=9999&fields=id,created_time,images", id, _AccessToken), 1);
                 using (StringReader sr = new StringReader(r))
                 {
                     using (JsonReader jr = new JsonTextReader(sr))
@@ -306,7 +312,7 @@ namespace OpenGraph
             try
             {
                 string r = string.Empty;
-                r = Helpers.HttpGet(string.Format("https://graph.facebook.com/{0}/photos?access_token={1}&limit=9999&fields=id,created_time,images", AlbumID, _AccessToken), 1);
+                r = Helpers.HttpGet(string.Format(GraphUrl + "{0}/photos?access_token={1}&limit=9999&fields=id,created_time,images", AlbumID, _AccessToken), 1);
 
                 do
                 {
@@ -376,7 +382,7 @@ namespace OpenGraph
             try
             {
                 // Only the first page of friends is read; paging links are not followed.
-                string result = Helpers.HttpGet(string.Format("https://graph.facebook.com/me/friends?access_token={0}", _AccessToken), 1);
+                string result = Helpers.HttpGet(string.Format(GraphUrl + "me/friends?access_token={0}", _AccessToken), 1);
 
                 if (!string.IsNullOrEmpty(result))
                 {
@@ -432,7 +438,7 @@ namespace OpenGraph
             try
             {
                 string result = string.Empty;
-                result = Helpers.HttpGet(string.Format("https://graph.facebook.com/{0}?fields=id,name,first_name,last_name", id), 1);
+                result = Helpers.HttpGet(string.Format(GraphUrl + "{0}?fields=id,name,first_name,last_name", id), 1);
 
                 if (!string.IsNullOrEmpty(result))
                 {
@@ -473,7 +479,7 @@ namespace OpenGraph
                 // Without a token no request is made and the fallback image is returned.
                 if (!string.IsNullOrEmpty(_AccessToken))
                 {
-                    string result = Helpers.HttpGet(String.Format("https://graph.facebook.com/{0}?access_token={1}", id, _AccessToken), 1);
+                    string result = Helpers.HttpGet(String.Format(GraphUrl + "{0}?access_token={1}", id, _AccessToken), 1);
                     if (!String.IsNullOrEmpty(result))
                     {
                         using (StringReader sr = new StringReader(result))
@@ -503,7 +509,7 @@ namespace OpenGraph
 
         private string getProfilePicture(string id)
         {
-            return String.Format("https://graph.facebook.com/{0}/picture?type=large", id);
+            return String.Format(GraphUrl + "{0}/picture?type=large", id);
         }
 
         private string PostHTTP(string url, string url_params)
@@ -547,7 +553,7 @@ namespace OpenGraph
 		internal void logout()
 		{
 			// The logout call goes out first while the token is still set; its result is ignored.
-			Helpers.HttpGet(string.Format("https://www.facebook.com/logout.php?&access_token={0}", _AccessToken), 1);
+			Helpers.HttpGet(string.Format(WwwUrl + "logout.php?&access_token={0}", _AccessToken), 1);
 			_friends.Clear();
 			_UserName = string.Empty;
 			_Password = string.Empty;

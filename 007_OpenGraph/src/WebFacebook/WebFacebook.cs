@@ -109,7 +109,7 @@ namespace WebFacebook
                             return;
 
                         if (this.UserAlbums.TryGetValue(y.id, out album))
-                            return;
+                            continue;
 
                         WebProviders.userItem user = new WebProviders.userItem();
                         user.ID = y.id;

@@ -477,15 +477,15 @@ namespace VALSATIX.Classes {
         public string GetThumb(PortableDeviceFile content) {
             // All downloads go under WPD\<device name>. A device name containing path segments
             // that would escape WPD is refused and returns null.
-            string deviceFolder = "WPD\\" + currentDeviceName;
+            string deviceFolder = Path.Combine("WPD", currentDeviceName);
             if (!IsWithinFolder("WPD", deviceFolder)) {
                 return null;
             }
             if (!Directory.Exists("WPD")) {
                 Directory.CreateDirectory("WPD");
             }
-            if (!Directory.Exists("WPD\\" + currentDeviceName)) {
-                Directory.CreateDirectory("WPD\\" + currentDeviceName);
+            if (!Directory.Exists(Path.Combine("WPD", currentDeviceName))) {
+                Directory.CreateDirectory(Path.Combine("WPD", currentDeviceName));
             }
             string result = null;
             bool invert = false;
@@ -510,7 +510,7 @@ namespace VALSATIX.Classes {
                     else {
                         path = content.Name.Substring(0, content.Name.IndexOf('.')) + "_thumb." + content.Name.Substring(content.Name.IndexOf('.') + 1);
                     }
-                    string newpath = "WPD\\" + currentDeviceName + "\\" + path;
+                    string newpath = Path.Combine("WPD", currentDeviceName, path);
                     // Rejects names that would resolve outside the device folder, such as ones
                     // containing "..".
                     if (!IsWithinFolder(deviceFolder, newpath)) {
@@ -531,7 +531,7 @@ namespace VALSATIX.Classes {
                 // here and yields null.
                 try {
                     string name = content.Name.Substring(0, content.Name.IndexOf('.')) + "_thumb." + content.Name.Substring(content.Name.IndexOf('.') + 1);
-                    string newpath = "WPD\\" + currentDeviceName + "\\" + name;
+                    string newpath = Path.Combine("WPD", currentDeviceName, name);
                     if (!IsWithinFolder(deviceFolder, newpath)) {
                         return null;
                     }
@@ -641,15 +641,15 @@ namespace VALSATIX.Classes {
         /// Same path rules as GetThumb, but it keeps the original file name and saves under it.
         /// </summary>
         public string GetImage(PortableDeviceFile content) {
-            string deviceFolder = "WPD\\" + currentDeviceName;
+            string deviceFolder = Path.Combine("WPD", currentDeviceName);
             if (!IsWithinFolder("WPD", deviceFolder)) {
                 return null;
             }
             if (!Directory.Exists("WPD")) {
                 Directory.CreateDirectory("WPD");
             }
-            if (!Directory.Exists("WPD\\" + currentDeviceName)) {
-                Directory.CreateDirectory("WPD\\" + currentDeviceName);
+            if (!Directory.Exists(Path.Combine("WPD", currentDeviceName))) {
+                Directory.CreateDirectory(Path.Combine("WPD", currentDeviceName));
             }
             string result = null;
             bool invert = false;
@@ -668,7 +668,7 @@ namespace VALSATIX.Classes {
                         // be empty.
                         currentid = content.Name;
                     }
-                    string newpath = "WPD\\" + currentDeviceName + "\\" + currentid;
+                    string newpath = Path.Combine("WPD", currentDeviceName, currentid);
                     if (!IsWithinFolder(deviceFolder, newpath)) {
                         return null;
                     }
@@ -684,7 +684,7 @@ namespace VALSATIX.Classes {
             else {
                 try {
                     string name = content.Name;
-                    string newpath = "WPD\\" + currentDeviceName + "\\" + name;
+                    string newpath = Path.Combine("WPD", currentDeviceName, name);
                     if (!IsWithinFolder(deviceFolder, newpath)) {
                         return null;
                     }

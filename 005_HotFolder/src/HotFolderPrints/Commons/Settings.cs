@@ -137,7 +137,8 @@ namespace HotFolderPrints.Commons
 
         /// <summary>
         /// Rewrites the whole file from values. Values must not contain XML markup characters.
-        /// Bools are written as "True"/"False", which GetBool accepts.
+        /// Bools are written as "True"/"False", which GetBool accepts; numbers in the en-US format
+        /// the getters read.
         /// </summary>
         public void Save()
         {
@@ -146,7 +147,7 @@ namespace HotFolderPrints.Commons
             sb.AppendLine("<settings>");
             foreach (string key in values.Keys)
             {
-                sb.AppendLine("  <" + key + ">" + values[key].ToString() + "</" + key + ">");
+                sb.AppendLine("  <" + key + ">" + Convert.ToString(values[key], DefaultNumFormat) + "</" + key + ">");
             }
             sb.AppendLine("</settings>");
             TextWriter tw = new StreamWriter(this.File.FullName, false);

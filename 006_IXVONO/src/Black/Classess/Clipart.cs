@@ -5,6 +5,7 @@ using IXVONO.Black.Template_Engine;
 using IXVONO.Black.Configs;
 using IXVONO.Black.Classess;
 using IXVONO.Black.Controls;
+using Hot_Folder.Classes.Media_Control;
 
 namespace IXVONO.Black.Classess
 {

@@ -14,6 +14,7 @@ using Black;
 using WebProviders;
 using System.Windows.Resources;
 using MediaControl;
+using HotFolderPrint.Commons;
 
 
 namespace IXVONO.Black.Classess
@@ -175,12 +176,12 @@ namespace IXVONO.Black.Classess
                 ul.lblTitle.Text = "Please Login to Picasa";
                 ul.lblTitle1.Text = "Logging in to Picasa...";
             }
-            else if (from == webProvider.ProviderTypes.Lifepics)
+            else if (from == webProvider.ProviderTypes.LifePics)
             {
                 for (int i = 0; i < webProviders.Instance.Count; i++)
                 {
 
-                    if (webProviders.Instance[i].ProviderType == webProvider.ProviderTypes.Lifepics)
+                    if (webProviders.Instance[i].ProviderType == webProvider.ProviderTypes.LifePics)
                     {
                         Provider = webProviders.Instance[i];
                     }
@@ -190,12 +191,12 @@ namespace IXVONO.Black.Classess
                 ul.lblTitle.Text = "Please Login to Lifepics";
                 ul.lblTitle1.Text = "Logging in to Lifepics...";
             }
-            else if (from == webProvider.ProviderTypes.Smugmug)
+            else if (from == webProvider.ProviderTypes.SmugMug)
             {
                 for (int i = 0; i < webProviders.Instance.Count; i++)
                 {
 
-                    if (webProviders.Instance[i].ProviderType == webProvider.ProviderTypes.Smugmug)
+                    if (webProviders.Instance[i].ProviderType == webProvider.ProviderTypes.SmugMug)
                     {
                         Provider = webProviders.Instance[i];
                     }

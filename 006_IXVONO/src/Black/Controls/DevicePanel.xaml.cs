@@ -1,5 +1,5 @@
 using IXVONO.Black.Configs;
-using IXVONO.Black.MediaControl;
+using MediaControl;
 using System;
 using System.Collections.Generic;
 using System.Threading;

@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using Hot_Folder.Classes.Media_Control;
 
 namespace IXVONO.Black.Controls {
     /// <summary>
@@ -95,11 +96,11 @@ namespace IXVONO.Black.Controls {
             RenderTargetBitmap png = new RenderTargetBitmap(w, h, 96, 96, PixelFormats.Default);
             png.Render(workspace);
             // convert to usable format
-            System.Drawing.Bitmap bmp = (System.Drawing.Bitmap)Template_Engine.Utilities.ConvertToBitmap(png);
+            System.Drawing.Bitmap bmp = (System.Drawing.Bitmap)Utilities.ConvertToBitmap(png);
             // scale
             bmp = Template_Engine.TemplateEngine.Resize(bmp, 150, 0, bmp.PixelFormat, false);
             // convert back and set encoding        
-            BitmapSource resized = (BitmapSource)Template_Engine.Utilities.ConvertToSource(bmp);
+            BitmapSource resized = (BitmapSource)Utilities.ConvertToSource(bmp);
 
             // The System.Drawing bitmap is disposed only after ConvertToSource has produced the
             // resized source the encoder uses.

@@ -7,7 +7,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using IXVONO.Black.Configs;
-using IXVONO.Black.MediaControl;
+using MediaControl;
 
 namespace IXVONO.Black.Controls
 {

@@ -8,6 +8,7 @@ using System.Drawing;
 using System.Windows.Media.Imaging;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
+using Hot_Folder.Classes.Media_Control;
 
 
 

@@ -22,7 +22,9 @@ namespace HotFolderPrint.Classes.ImageFilters
         FilmScanner,
         Document,
         Microbarcode,
-        Graphic
+        Graphic,
+        // Maps to the SDK's I2E_Camera (1) through the same minus one as the others.
+        Camera = 2
     }
     /// <summary>
     /// Wraps the Image Science SDK functions using managed code

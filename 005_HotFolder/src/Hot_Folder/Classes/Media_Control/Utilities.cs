@@ -86,7 +86,7 @@ namespace Hot_Folder.Classes.Media_Control {
             return writable;
         }
 
-        public static object ConvertToSource(System.Drawing.Bitmap value) {
+        public static BitmapSource ConvertToSource(System.Drawing.Image value) {
             System.IO.MemoryStream s = new System.IO.MemoryStream();
             value.Save(s, ImageFormat.Png);
             BitmapImage bi = new BitmapImage();
@@ -237,6 +237,12 @@ namespace Hot_Folder.Classes.Media_Control {
             }
             gr.Dispose();
             gr = null;
+        }
+        /// <summary>
+        /// The kiosk's form: one contrast and one brightness for all three channels.
+        /// </summary>
+        public static bool ApplyColorEnhancements(Bitmap img, int red, int green, int blue, int contrast, int brightness) {
+            return ApplyColorEnhancements(img, red, green, blue, contrast, contrast, contrast, brightness, brightness, brightness);
         }
         public static bool ApplyColorEnhancements(Bitmap img, int red, int green, int blue, int cred, int cgreen, int cblue, int bred, int bgreen, int bblue ) {
             bool retval = false;

@@ -361,7 +361,7 @@ namespace Hot_Folder.Classes.MySQL
                 command.Parameters.AddWithValue("@userindex", userindx);
                 command.Parameters.AddWithValue("@date", DateTime.Now.ToLocalTime());
                 command.Parameters.AddWithValue("@serialnumber", pi.SerialNumber);
-                command.Parameters.AddWithValue("@printsize", pi.PaperType);
+                command.Parameters.AddWithValue("@printsize", pj.PrintSize.ToString());
                 // A positive duplexpage marks one page of a duplex job; otherwise the configured
                 // PrintCopies is recorded. Page 2 of 4 stores printcount 2 and totalprints 4.
                 command.Parameters.AddWithValue("@printcount", (pj.duplexpage > 0) ? pj.duplexpage : Settings.Instance.GetInt("PrintCopies"));

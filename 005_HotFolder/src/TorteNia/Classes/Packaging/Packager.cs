@@ -38,6 +38,11 @@ namespace TorteNia.Classes.Packaging
             {
                 // auto-color adjust
                 newBit = BitmapFilter.AutoColorAdjust(_mediaItem.Bmp, ColorAdjustSource.Camera);
+                // Without a working colour-science library the picture goes on unadjusted.
+                if (newBit == null)
+                {
+                    newBit = _mediaItem.Bmp;
+                }
             }
             else
             {

@@ -3,7 +3,6 @@ using System.Drawing;
 using IXVONO.I18N;
 using TorteNia.Classes.Printers.Definitions;
 using NLog;
-using WriteableBitmapPlusExt;
 using MessageBox = System.Windows.MessageBox;
 
 namespace TorteNia.Classes.Printers

@@ -3,6 +3,7 @@ using System.IO;
 using System.Xml.Linq;
 using System.Drawing;
 using HotFolderPrint.Commons;
+using TorteNia.Classes.Printers.Definitions;
 
 namespace HotFolderPrint.Classes.InputManagement.Admin
 {
@@ -12,8 +13,8 @@ namespace HotFolderPrint.Classes.InputManagement.Admin
 	public class AdminBorderManager : ThreadSafeObservableCollection<BorderParent>
 	{
 		/// <summary>
-		/// Kept from the root "size" attribute so that Save writes it back unchanged. It stays
-		/// empty if no border element was read.
+		/// The print size the file belongs to, or the root "size" attribute read from it, so that
+		/// Save writes it back unchanged.
 		/// </summary>
 		string _size = string.Empty;
 		FileInfo _BorderFile;
@@ -22,9 +23,10 @@ namespace HotFolderPrint.Classes.InputManagement.Admin
 		/// Clears the list before parsing. On any parse error the list keeps only the entries added
 		/// before the failure.
 		/// </summary>
-		public void Load(FileInfo BorderFile)
+		public void Load(FileInfo BorderFile, PSize size)
 		{
 			Clear();
+			_size = ((int)size).ToString();
 
 			// Saved so that Save writes to the same file later.
 			_BorderFile = BorderFile;
@@ -40,13 +42,13 @@ namespace HotFolderPrint.Classes.InputManagement.Admin
 
 					foreach (XElement border in borders.Elements("border"))
 					{
-						// Read from the root once per border. An empty file never sets it.
+						// Read from the root once per border.
 						_size = borders.Attribute("size").Value;
 						BorderParent parent = new BorderParent();
 						parent.name = border.Element("name").Value;
 						// RootDir is relative to the working directory, while the image files use
 						// the XML file's own directory.
-						parent.RootDir = new DirectoryInfo("./borders/" + BorderFile.Directory.Name + "/" + parent.name);
+						parent.RootDir = new DirectoryInfo("./Borders/" + BorderFile.Directory.Name + "/" + parent.name);
 						parent.enabled = System.Convert.ToBoolean((string)border.Element("enabled").Value);
 
 						parent.Horizontal = new Border();

@@ -1,0 +1,420 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+using Hot_Folder.Classes.Media_Control;
+using IXVONO.Black;
+using IXVONO.Black.Classess;
+using IXVONO.Black.Configs;
+using IXVONO.Black.Controls;
+using IXVONO.Black.Template_Engine;
+using VALSATIX.Classes;
+
+namespace IXVONO
+{
+    /// <summary>
+    /// The kiosk window: the top bar, the product editor and the screens that load photos. It
+    /// builds the editor's workspace from the current page, and the customer selects, moves and
+    /// resizes the boxes on it.
+    /// </summary>
+    public partial class MainWindow : Window
+    {
+        /// <summary>
+        /// Renders the workspace previews; the editor's tools share it.
+        /// </summary>
+        public TemplateEngine tEngine = new TemplateEngine();
+
+        /// <summary>
+        /// The open photo sources; each lives from its Show* call to CloseInputScreens.
+        /// </summary>
+        public DeviceExplorer deviceExplorer;
+        public DeviceSelectionDialog deviceSelection;
+        internal LoadFromWebSite webLoader;
+
+        // The box being moved or resized, and the state of the gesture when it started.
+        private EditItemContainer dragItem;
+        private bool dragResize;
+        private Point dragStart;
+        private Point dragCentre;
+        private double dragScale;
+        private double dragScaleNow;
+
+        public MainWindow()
+        {
+            InitializeComponent();
+            topBar.wndParent = this;
+            EditProduct.mwParent = this;
+            EditProduct.editlayoutControl.wndParent = this;
+            EditProduct.editlayoutControl.SetTemplateEngine(tEngine);
+            EditProduct.textToolControl.mwParent = this;
+            EditProduct.textToolControl.tEngine = tEngine;
+            EditProduct.textToolControl.colorPicker.mwParent = this;
+            EditProduct.textToolControl.colorPicker.tEngine = tEngine;
+        }
+
+        #region Workspace
+        /// <summary>
+        /// Shows the editor with the current page: the page background, then one box per panel in
+        /// panel order (box i edits panel i), each sized from the panel at Globals.PreviewDPI,
+        /// centred on its XPos/YPos and turned by its Rotate. No box is selected.
+        /// </summary>
+        public void SetupWorkspace()
+        {
+            ProductPage page = Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage];
+            Canvas ws = EditProduct.workspace;
+
+            EditProduct.Visibility = Visibility.Visible;
+            ws.Children.Clear();
+            ws.Width = page.Width * Globals.PreviewDPI;
+            ws.Height = page.Height * Globals.PreviewDPI;
+            System.Drawing.Bitmap bg = tEngine.BuildBackground(Globals.CurrentTemplate, Globals.CurrentTemplatePage, Globals.PreviewDPI);
+            Globals.BackgroundTile = new ImageBrush(Utilities.ConvertToSource(bg));
+            bg.Dispose();
+            ws.Background = Globals.BackgroundTile;
+            Globals.workspace = ws;
+            Globals.CurrentItemContainer = null;
+            Globals.PrevItemContainer = null;
+
+            for (int i = 0; i < page.Panels.Count; i++)
+            {
+                ProductPagePanel pnl = page.Panels[i];
+                EditItemContainer item = new EditItemContainer();
+                item.panelid = i;
+                // Panels without photo, calendar or text are empty slots; the print leaves them
+                // out, so they get no preview.
+                if (pnl.mi != null || pnl.Calendar != null || pnl.Text != null)
+                {
+                    System.Drawing.Bitmap bmp = tEngine.BuildTemplatePart(Globals.CurrentTemplate, Globals.CurrentTemplatePage, i, Globals.PreviewDPI);
+                    Image img = new Image();
+                    img.Source = Utilities.ConvertToSource(bmp);
+                    bmp.Dispose();
+                    item.LayoutRoot.Children.Insert(0, img);
+                    item.bNoPhoto.Visibility = Visibility.Hidden;
+                }
+                item.tools.Visibility = Visibility.Hidden;
+                PlaceItem(item, pnl, pnl.Scale, new Point(ws.Width * pnl.XPos, ws.Height * pnl.YPos));
+                item.PreviewMouseLeftButtonDown += ItemContainer_PreviewMouseLeftButtonDown;
+                item.PreviewMouseLeftButtonUp += ItemContainer_PreviewMouseLeftButtonUp;
+                item.PreviewMouseMove += ItemContainer_PreviewMouseMove;
+                ws.Children.Add(item);
+            }
+
+            EditProduct.label.Text = Globals.GetCategoryAndProductName();
+            EditProduct.txtCurrentPage.Text = (Globals.CurrentTemplatePage + 1) + " / " + Globals.CurrentTemplate.Pages.Count;
+            EditProduct.btnPrevPage.IsEnabled = Globals.CurrentTemplatePage > 0;
+            EditProduct.btnNextPage.IsEnabled = Globals.CurrentTemplatePage < Globals.CurrentTemplate.Pages.Count - 1;
+            EditProduct.ShowToolBar();
+        }
+
+        /// <summary>
+        /// Sizes a box for the panel at the given scale and centres it on centre (workspace pixels).
+        /// </summary>
+        private void PlaceItem(EditItemContainer item, ProductPagePanel pnl, double scale, Point centre)
+        {
+            item.Width = pnl.Width * Globals.PreviewDPI * scale;
+            item.Height = pnl.Height * Globals.PreviewDPI * scale;
+            Image img = item.LayoutRoot.Children[0] as Image;
+            if (img != null)
+            {
+                img.Width = item.Width;
+                img.Height = item.Height;
+            }
+            Canvas.SetLeft(item, centre.X - item.Width * 0.5);
+            Canvas.SetTop(item, centre.Y - item.Height * 0.5);
+            item.RenderTransform = new RotateTransform(pnl.Rotate, item.Width * 0.5, item.Height * 0.5);
+        }
+
+        /// <summary>
+        /// Makes item the selected box: only its tools show (without drag handles when its panel
+        /// is locked), and the tool bar and text tool follow it.
+        /// </summary>
+        public void SelectItemContainer(EditItemContainer item)
+        {
+            Globals.PrevItemContainer = Globals.CurrentItemContainer;
+            Globals.CurrentItemContainer = item;
+            foreach (UIElement child in EditProduct.workspace.Children)
+            {
+                EditItemContainer c = child as EditItemContainer;
+                if (c != null)
+                {
+                    c.tools.Visibility = (c == item) ? Visibility.Visible : Visibility.Hidden;
+                }
+            }
+            if (Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Panels[item.panelid].Locked)
+            {
+                item.HideDragTools();
+            }
+            else
+            {
+                item.ShowDragTools();
+            }
+            EditProduct.ShowToolBar();
+            EditProduct.SetupTextTool();
+        }
+
+        /// <summary>
+        /// Selects the box; unless its panel is locked, starts moving it, or resizing it when a
+        /// corner handle was touched.
+        /// </summary>
+        public void ItemContainer_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            EditItemContainer item = sender as EditItemContainer;
+            if (item == null)
+            {
+                return;
+            }
+            SelectItemContainer(item);
+            ProductPagePanel pnl = Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Panels[item.panelid];
+            if (pnl.Locked)
+            {
+                return;
+            }
+            dragItem = item;
+            dragResize = e.OriginalSource == item.btnDragTopLeft || e.OriginalSource == item.btnDragTopRight ||
+                e.OriginalSource == item.btnDragBottomLeft || e.OriginalSource == item.btnDragBottomRight;
+            dragStart = e.GetPosition(EditProduct.workspace);
+            dragCentre = new Point(Canvas.GetLeft(item) + item.Width * 0.5, Canvas.GetTop(item) + item.Height * 0.5);
+            dragScaleNow = dragScale = pnl.Scale;
+            item.CaptureMouse();
+            e.Handled = true;
+        }
+
+        /// <summary>
+        /// Moves the box with the finger, or, when resizing, scales it about its centre by how far
+        /// the finger is from the centre compared with where it started (Scale kept within
+        /// 0.1..1.5, as the zoom buttons do).
+        /// </summary>
+        public void ItemContainer_PreviewMouseMove(object sender, MouseEventArgs e)
+        {
+            if (dragItem == null || sender != dragItem || e.LeftButton != MouseButtonState.Pressed)
+            {
+                return;
+            }
+            Point p = e.GetPosition(EditProduct.workspace);
+            ProductPagePanel pnl = Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Panels[dragItem.panelid];
+            if (dragResize)
+            {
+                double from = (dragStart - dragCentre).Length;
+                if (from > 0)
+                {
+                    dragScaleNow = Math.Max(0.1, Math.Min(1.5, dragScale * (p - dragCentre).Length / from));
+                    PlaceItem(dragItem, pnl, dragScaleNow, dragCentre);
+                }
+            }
+            else
+            {
+                Point centre = dragCentre + (p - dragStart);
+                Canvas.SetLeft(dragItem, centre.X - dragItem.Width * 0.5);
+                Canvas.SetTop(dragItem, centre.Y - dragItem.Height * 0.5);
+            }
+            e.Handled = true;
+        }
+
+        /// <summary>
+        /// Ends the gesture and writes the box's centre (as page fractions) and scale back to its
+        /// panel.
+        /// </summary>
+        public void ItemContainer_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            if (dragItem == null || sender != dragItem)
+            {
+                return;
+            }
+            EditItemContainer item = dragItem;
+            dragItem = null;
+            item.ReleaseMouseCapture();
+            ProductPagePanel pnl = Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Panels[item.panelid];
+            pnl.XPos = (Canvas.GetLeft(item) + item.Width * 0.5) / EditProduct.workspace.Width;
+            pnl.YPos = (Canvas.GetTop(item) + item.Height * 0.5) / EditProduct.workspace.Height;
+            pnl.Scale = dragScaleNow;
+            e.Handled = true;
+        }
+        #endregion
+
+        /// <summary>
+        /// Turns the top bar's buttons on or off, e.g. while the book preview is open.
+        /// </summary>
+        public void EnableActionBar(bool enable)
+        {
+            topBar.IsEnabled = enable;
+        }
+
+        #region Photo sources
+        /// <summary>
+        /// Asks where the photos come from and opens that source. canCancel offers a way back to
+        /// the current screen; at the start of a session there is none.
+        /// </summary>
+        public void ShowLoadFromWhere(bool canCancel)
+        {
+            LoadFromWhere lfw = new LoadFromWhere();
+            lfw.Owner = this;
+            lfw.btnCancel.Visibility = canCancel ? Visibility.Visible : Visibility.Collapsed;
+            lfw.SetupLoadOptions();
+            if (lfw.ShowDialog() != true)
+            {
+                return;
+            }
+            switch (lfw.SelectedIndex)
+            {
+                case 1:
+                    ShowDeviceSelectionDialog(canCancel);
+                    break;
+                case 2:
+                    // The photos imported before stay in Globals.mediaList: back to them.
+                    CloseInputScreens();
+                    break;
+                case 4:
+                    ShowWebLoader();
+                    break;
+                // 3, the hard drive, has no browser behind it.
+            }
+        }
+
+        /// <summary>
+        /// Lists the connected cameras, phones and cards; touching one opens it in the device
+        /// explorer. canCancel shows the dialog's Cancel button.
+        /// </summary>
+        public void ShowDeviceSelectionDialog(bool canCancel)
+        {
+            CloseInputScreens();
+            deviceExplorer = new DeviceExplorer();
+            deviceExplorer.Init();
+            deviceSelection = new DeviceSelectionDialog();
+            deviceSelection.btnCancel.Visibility = canCancel ? Visibility.Visible : Visibility.Collapsed;
+            deviceSelection.CancelDeviceSelectionEvent += CloseInputScreens;
+            List<DeviceData> devices = deviceExplorer.GetDevices();
+            for (int i = 0; i < devices.Count; i++)
+            {
+                DevicePanel dp = new DevicePanel();
+                dp.txtDeviceName.Text = devices[i].Name;
+                dp.Index = i;
+                dp.DeviceSelectedEvent += DeviceSelected;
+                deviceSelection.spDevices.Children.Add(dp);
+            }
+            deviceSelection.lblPleaseInsertMedia.Visibility = devices.Count == 0 ? Visibility.Visible : Visibility.Collapsed;
+            ShowInLayoutGrid(deviceSelection);
+        }
+
+        private void DeviceSelected(object sender, int index)
+        {
+            LayoutGrid.Children.Remove(deviceSelection);
+            deviceSelection = null;
+            ShowInLayoutGrid(deviceExplorer);
+            deviceExplorer.Explore(index);
+        }
+
+        /// <summary>
+        /// Lets the customer pick a web album service, then shows its login.
+        /// </summary>
+        private void ShowWebLoader()
+        {
+            LoadFromWeb lfw = new LoadFromWeb();
+            lfw.Owner = this;
+            lfw.SetupLoadOptions();
+            if (lfw.ShowDialog() != true)
+            {
+                return;
+            }
+            CloseInputScreens();
+            webLoader = new LoadFromWebSite();
+            webLoader.workspace = ContentGrid;
+            webLoader.CancelWebloaderEvent += CloseInputScreens;
+            webLoader.SeletProvider(lfw.SelectedIndex);
+            webLoader.Login();
+        }
+
+        /// <summary>
+        /// Places a screen over the editor, below the top bar.
+        /// </summary>
+        private void ShowInLayoutGrid(UIElement screen)
+        {
+            if (!LayoutGrid.Children.Contains(screen))
+            {
+                LayoutGrid.Children.Add(screen);
+            }
+            Grid.SetRow(screen, 1);
+            Grid.SetRowSpan(screen, 2);
+        }
+
+        /// <summary>
+        /// Closes the device dialog, the device explorer (and its device) and the web loader, and
+        /// stops their threads.
+        /// </summary>
+        public void CloseInputScreens()
+        {
+            if (deviceSelection != null)
+            {
+                LayoutGrid.Children.Remove(deviceSelection);
+                deviceSelection = null;
+            }
+            if (deviceExplorer != null)
+            {
+                if (LayoutGrid.Children.Contains(deviceExplorer))
+                {
+                    deviceExplorer.CloseCurrentDevice();
+                    LayoutGrid.Children.Remove(deviceExplorer);
+                }
+                deviceExplorer.vhp.Close();
+                deviceExplorer = null;
+            }
+            if (webLoader != null)
+            {
+                webLoader.Close();
+                webLoader.Shutdown();
+                webLoader = null;
+            }
+        }
+        #endregion
+
+        #region Session
+        /// <summary>
+        /// Start over from the top bar: leaves whatever is open and ends the session.
+        /// </summary>
+        public void CloseSession()
+        {
+            langControl.Visibility = Visibility.Hidden;
+            CloseInputScreens();
+            EndSession();
+        }
+
+        /// <summary>
+        /// Forgets the customer's photos, product, layout and cart, and starts the next session
+        /// with the choice of photo source.
+        /// </summary>
+        public void EndSession()
+        {
+            CloseInputScreens();
+            EditProduct.workspace.Children.Clear();
+            EditProduct.Visibility = Visibility.Collapsed;
+            Globals.CartItems.Clear();
+            Globals.mediaList.Clear();
+            Globals.mediaContent.Clear();
+            Globals.CurrentTemplate = null;
+            Globals.CurrentTemplatePage = 0;
+            Globals.CurrentProduct = null;
+            Globals.CurrentProdCat = null;
+            Globals.CurrentItemContainer = null;
+            Globals.PrevItemContainer = null;
+            Globals.AddObject = false;
+            ShowLoadFromWhere(false);
+        }
+
+        public void Minimize()
+        {
+            WindowState = WindowState.Minimized;
+        }
+
+        /// <summary>
+        /// Stops the photo sources and the thumbnail walls' animation threads before the window
+        /// closes.
+        /// </summary>
+        public void StopAllThreads()
+        {
+            CloseInputScreens();
+            EditProduct.importedPhotos.mediaPanel.Stop();
+        }
+        #endregion
+    }
+}
