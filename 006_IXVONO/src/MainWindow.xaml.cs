@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -52,6 +53,16 @@ namespace IXVONO
             EditProduct.textToolControl.tEngine = tEngine;
             EditProduct.textToolControl.colorPicker.mwParent = this;
             EditProduct.textToolControl.colorPicker.tEngine = tEngine;
+            // The editor's photo picker inserts or swaps the photo the customer touches.
+            EditProduct.importedPhotos.mediaPanel.ipSelected += EditProduct.editlayoutControl.mediaPanel_ipSelected;
+            EditProduct.importedPhotos.iamClosing += delegate(bool canceled) { SetupWorkspace(); };
+            EditProduct.importedPhotos.mediaPanel.Start();
+            EditProduct.btnBackgrounds.Click += btnBackgrounds_Click;
+            EditProduct.btnThemes.Click += btnThemes_Click;
+            EditProduct.btnBorders.Click += btnBorders_Click;
+            EditProduct.btnClipart.Click += btnClipart_Click;
+            productPanel.ipSelected += productPanel_ipSelected;
+            ContentRendered += delegate { EndSession(); };
         }
 
         #region Workspace
@@ -241,6 +252,179 @@ namespace IXVONO
             topBar.IsEnabled = enable;
         }
 
+        #region Products
+        /// <summary>
+        /// Shows the available product categories; the customer touches one, then a product.
+        /// </summary>
+        public void ShowProductPicker()
+        {
+            EditProduct.Visibility = Visibility.Collapsed;
+            productPicker.Visibility = Visibility.Visible;
+            // The panel sizes its rows from its height, which it has only after a layout pass.
+            productPicker.UpdateLayout();
+            btnProductCategories_Click(null, null);
+            productPanel.Start();
+        }
+
+        private void btnProductCategories_Click(object sender, RoutedEventArgs e)
+        {
+            btnProductCategories.Visibility = Visibility.Hidden;
+            productPanel.SetMediaList(Globals.VHPP_ProductCats.FindAll(c => ((ProductCategories)c.objectinfo).Available));
+        }
+
+        /// <summary>
+        /// A category shows its products. A product becomes the current one: its template is
+        /// loaded and the customer goes on to the photos for it.
+        /// </summary>
+        private void productPanel_ipSelected(VHPProductInfo obj)
+        {
+            ProductCategories cat = obj.objectinfo as ProductCategories;
+            if (cat != null)
+            {
+                Globals.CurrentProdCat = cat;
+                btnProductCategories.Visibility = Visibility.Visible;
+                productPanel.SetMediaList(Globals.GetProductListForCategory(cat.ID));
+                return;
+            }
+            Globals.CurrentProduct = obj.objectinfo as Product;
+            Globals.LoadTemplate();
+            productPanel.Stop();
+            productPicker.Visibility = Visibility.Collapsed;
+            ShowPhotosOrProducts();
+        }
+
+        /// <summary>
+        /// With no product chosen yet, the customer chooses one. With one open, the customer picks
+        /// the photos that fill its empty places (when Commands.SelectProductFirst), or goes to the
+        /// editor.
+        /// </summary>
+        private void ShowPhotosOrProducts()
+        {
+            if (Globals.CurrentTemplate == null)
+            {
+                ShowProductPicker();
+            }
+            else if (Commands.SelectProductFirst)
+            {
+                cImportedPhotos photos = new cImportedPhotos();
+                photos.iamClosing += delegate(bool canceled) { photos.mediaPanel.Stop(); CloseScreen(photos); };
+                ShowScreen(photos);
+                photos.UpdateLayout();
+                photos.mediaPanel.SetMediaList(Globals.mediaContent);
+                photos.mediaPanel.Start();
+            }
+            else
+            {
+                SetupWorkspace();
+            }
+        }
+        #endregion
+
+        #region Tool screens
+        /// <summary>
+        /// Shows a screen over the editor; the top bar waits until it closes.
+        /// </summary>
+        private void ShowScreen(IBlackContent screen)
+        {
+            EnableActionBar(false);
+            screen.Setup(ContentGrid);
+        }
+
+        /// <summary>
+        /// Takes the screen away, if it has not gone itself, and shows the page with what it
+        /// changed.
+        /// </summary>
+        private void CloseScreen(UIElement screen)
+        {
+            ContentGrid.Children.Remove(screen);
+            EnableActionBar(true);
+            SetupWorkspace();
+        }
+
+        /// <summary>
+        /// Crop, rotate and colour for the selected photo.
+        /// </summary>
+        public void ShowEditImage()
+        {
+            if (Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Panels[Globals.CurrentItemContainer.panelid].mi == null)
+            {
+                return;
+            }
+            EditImageControl editImage = new EditImageControl();
+            editImage.tEngine = tEngine;
+            editImage.wndParent = this;
+            editImage.workspace = EditProduct.workspace;
+            // Its Done button takes it away and turns the top bar back on.
+            ShowScreen(editImage);
+        }
+
+        /// <summary>
+        /// A background for the current page; the screen sets it.
+        /// </summary>
+        private void btnBackgrounds_Click(object sender, RoutedEventArgs e)
+        {
+            cBackgrounds screen = new cBackgrounds();
+            screen.backgroundSelected += delegate { screen.Close(); CloseScreen(screen); };
+            screen.iamClosing += delegate { screen.Close(); CloseScreen(screen); };
+            ShowScreen(screen);
+        }
+
+        /// <summary>
+        /// A theme: a background for every page; the screen sets them.
+        /// </summary>
+        private void btnThemes_Click(object sender, RoutedEventArgs e)
+        {
+            cThemeGroups screen = new cThemeGroups();
+            screen.themegroupSelected += delegate { screen.Close(); CloseScreen(screen); };
+            screen.iamClosing += delegate { screen.Close(); CloseScreen(screen); };
+            ShowScreen(screen);
+        }
+
+        /// <summary>
+        /// A frame for the selected box, offered in the box's size.
+        /// </summary>
+        private void btnBorders_Click(object sender, RoutedEventArgs e)
+        {
+            cBorders screen = new cBorders();
+            screen.borderSelected += delegate(BorderData border)
+            {
+                if (Globals.CurrentItemContainer != null)
+                {
+                    ProductPageBackground frame = new ProductPageBackground();
+                    frame.Preview = border.Medium;
+                    frame.Fullsize = border.Fullsize;
+                    Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Panels[Globals.CurrentItemContainer.panelid].Border = frame;
+                }
+                screen.Close();
+                CloseScreen(screen);
+            };
+            screen.iamClosing += delegate { screen.Close(); CloseScreen(screen); };
+            ShowScreen(screen);
+        }
+
+        /// <summary>
+        /// Clip art, added as a new box in the middle of the page.
+        /// </summary>
+        private void btnClipart_Click(object sender, RoutedEventArgs e)
+        {
+            cClipArt screen = new cClipArt();
+            screen.clipartSelected += delegate
+            {
+                if (Globals.CurrentClipart != null)
+                {
+                    Clipart clipart = new Clipart();
+                    clipart.workspace = EditProduct.workspace;
+                    clipart.tEngine = tEngine;
+                    clipart.Apply(Globals.CurrentClipart);
+                }
+                screen.Close();
+                CloseScreen(screen);
+            };
+            screen.iamClosing += delegate { screen.Close(); CloseScreen(screen); };
+            ShowScreen(screen);
+        }
+        #endregion
+
         #region Photo sources
         /// <summary>
         /// Asks where the photos come from and opens that source. canCancel offers a way back to
@@ -262,8 +446,9 @@ namespace IXVONO
                     ShowDeviceSelectionDialog(canCancel);
                     break;
                 case 2:
-                    // The photos imported before stay in Globals.mediaList: back to them.
+                    // The photos imported before, still in Globals.mediaList.
                     CloseInputScreens();
+                    ShowPhotosOrProducts();
                     break;
                 case 4:
                     ShowWebLoader();
@@ -281,6 +466,7 @@ namespace IXVONO
             CloseInputScreens();
             deviceExplorer = new DeviceExplorer();
             deviceExplorer.Init();
+            deviceExplorer.ImportMediaEvent += ImportMedia;
             deviceSelection = new DeviceSelectionDialog();
             deviceSelection.btnCancel.Visibility = canCancel ? Visibility.Visible : Visibility.Collapsed;
             deviceSelection.CancelDeviceSelectionEvent += CloseInputScreens;
@@ -321,8 +507,39 @@ namespace IXVONO
             webLoader = new LoadFromWebSite();
             webLoader.workspace = ContentGrid;
             webLoader.CancelWebloaderEvent += CloseInputScreens;
+            webLoader.ImportMediaEvent += ImportMedia;
             webLoader.SeletProvider(lfw.SelectedIndex);
             webLoader.Login();
+        }
+
+        /// <summary>
+        /// The device explorer's or the web loader's report, sent from their worker threads. On
+        /// "Cancel" the source has failed: its caption is shown and the customer chooses again.
+        /// Otherwise the photos now in WPD\Import join the session's photos, and the customer goes
+        /// on with them.
+        /// </summary>
+        private void ImportMedia(object sender, MediaEventArgs e)
+        {
+            Dispatcher.BeginInvoke(new Action(delegate
+            {
+                CloseInputScreens();
+                if (e.action == "Cancel")
+                {
+                    MsgBoxWnd msg = new MsgBoxWnd();
+                    msg.buttonPanel.Visibility = Visibility.Visible;
+                    msg.btnCancel.Visibility = Visibility.Collapsed;
+                    msg.txtMsg.Text = e.caption;
+                    msg.Width = ActualWidth;
+                    msg.Height = ActualHeight;
+                    msg.Top = 0;
+                    msg.Left = 0;
+                    msg.ShowDialog();
+                    ShowLoadFromWhere(true);
+                    return;
+                }
+                ImportedMedia.Add("WPD\\Import", Globals.mediaList, Globals.mediaContent);
+                ShowPhotosOrProducts();
+            }));
         }
 
         /// <summary>
@@ -381,13 +598,19 @@ namespace IXVONO
 
         /// <summary>
         /// Forgets the customer's photos, product, layout and cart, and starts the next session
-        /// with the choice of photo source.
+        /// (the first one when the window shows) with the choice of photo source.
         /// </summary>
         public void EndSession()
         {
             CloseInputScreens();
             EditProduct.workspace.Children.Clear();
             EditProduct.Visibility = Visibility.Collapsed;
+            productPanel.Stop();
+            productPicker.Visibility = Visibility.Collapsed;
+            if (Directory.Exists("WPD\\Import"))
+            {
+                Directory.Delete("WPD\\Import", true);
+            }
             Globals.CartItems.Clear();
             Globals.mediaList.Clear();
             Globals.mediaContent.Clear();
@@ -414,6 +637,7 @@ namespace IXVONO
         {
             CloseInputScreens();
             EditProduct.importedPhotos.mediaPanel.Stop();
+            productPanel.Stop();
         }
         #endregion
     }

@@ -225,6 +225,9 @@ namespace HotFolder.Tests
         [Fact]
         public void SettingsSurviveASaveAndReloadUnderAnyCulture()
         {
+            double gRed = Settings.Instance.GetDouble(Settings.GRed);
+            int copies = Settings.Instance.GetInt(Settings.PrintCopies);
+            bool archive = Settings.Instance.GetBool(Settings.AchiveImages);
             Settings.Instance.SetDouble(Settings.GRed, 1.5);
             Settings.Instance.SetInt(Settings.PrintCopies, 3);
             Settings.Instance.SetBool(Settings.AchiveImages, false);
@@ -244,6 +247,12 @@ namespace HotFolder.Tests
             Assert.False(Settings.Instance.GetBool(Settings.AchiveImages));
             Assert.Equal("Glossy", Settings.Instance.GetString(Settings.FinishType));
             Assert.Equal(-1, Settings.Instance.GetInt("NoSuchKey"));
+
+            // The other tests print with the shipped settings.
+            Settings.Instance.SetDouble(Settings.GRed, gRed);
+            Settings.Instance.SetInt(Settings.PrintCopies, copies);
+            Settings.Instance.SetBool(Settings.AchiveImages, archive);
+            Settings.Instance.Save();
         }
 
         [Fact]

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Hot_Folder.Classes.MySQL;
 using HotFolderPrints.Commons;
-using MySql.Data.MySqlClient;
+using MySqlConnector;
 using TorteNia.Classes.Printers;
 using TorteNia.Classes.Printers.Definitions;
 using Xunit;

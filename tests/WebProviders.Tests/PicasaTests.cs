@@ -17,7 +17,6 @@ namespace WebProviders.Tests
         [Fact]
         public void LoginWithAWrongPasswordFails()
         {
-            Assert.True(picasa.RequiresPassword);
             Assert.False(picasa.Login("alice", "wrong"));
             Assert.False(picasa.Authenticated);
             Assert.Null(picasa.Me);

@@ -858,6 +858,17 @@ namespace IXVONO.Black
         }
 
         /// <summary>
+        /// Opens crop, rotate and colour for the selected photo.
+        /// </summary>
+        private void btnAdjustColor_Click(object sender, RoutedEventArgs e)
+        {
+            if (IsObjectSelected())
+            {
+                wndParent.ShowEditImage();
+            }
+        }
+
+        /// <summary>
         /// Opens the picker in replace mode. AddObject is false and the add button is hidden, so
         /// the pick swaps the selected panel's photo.
         /// </summary>

@@ -23,7 +23,7 @@ namespace HotFolderPrint.Commons
             if (_dispatcher.CheckAccess())
                 change();
             else
-                _dispatcher.Invoke(change);
+                _dispatcher.Invoke(DispatcherPriority.Send, change);
         }
 
         protected override void ClearItems()

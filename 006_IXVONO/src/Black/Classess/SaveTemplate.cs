@@ -164,11 +164,11 @@ namespace IXVONO.Black.Classess
 
                 if (Globals.CurrentTemplate.Pages[p].Background != null)
                 {
-                    sbx.AppendLine("          <Background>");
+                    sbx.AppendLine("          <BackgroundImage>");
                     // Both FullSize and Preview take the full-size background path.
                     sbx.AppendLine("             <FullSize><![CDATA[" + Globals.CurrentTemplate.Pages[p].Background.Fullsize + "]]></FullSize>");
                     sbx.AppendLine("             <Preview><![CDATA[" + Globals.CurrentTemplate.Pages[p].Background.Fullsize + "]]></Preview>");
-                    sbx.AppendLine("          </Background>");
+                    sbx.AppendLine("          </BackgroundImage>");
                 }
                 sbx.AppendLine("          <Width>" + Globals.CurrentTemplate.Pages[p].Width + "</Width>");
                 sbx.AppendLine("          <Height>" + Globals.CurrentTemplate.Pages[p].Height + "</Height>");

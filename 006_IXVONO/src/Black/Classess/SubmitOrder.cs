@@ -192,10 +192,10 @@ namespace IXVONO.Black.Classess
                             bmp = null;
                         }
                     }
+                    // Each cart item gets its own OID: the hot folder keeps a duplex job by kiosk
+                    // and OID, and two items' pages saved in the same second differ only by it.
+                    Globals.OrderCount++;
                 }
-                // The counter goes up once per submit, not once per cart item, so every item in
-                // one order shares the same OID.
-                Globals.OrderCount++;
             }
         }
 

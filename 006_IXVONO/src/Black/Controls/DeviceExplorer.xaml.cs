@@ -491,17 +491,14 @@ namespace IXVONO.Black.Controls
             btnShowAllFiles.Visibility = Visibility.Visible;
         }
         /// <summary>
-        /// Deletes and recreates WPD\Import, relative to the current directory, on every run, so
-        /// earlier files there are lost.
+        /// Copies the selected files into WPD\Import, relative to the current directory. Earlier
+        /// imports of the session stay there, as their photos may be in a layout or the cart; the
+        /// folder is emptied when the session ends.
         /// </summary>
         public void ImportFiles()
         {
             int counter = 0;
             int max = 0;
-            if (Directory.Exists("WPD\\Import"))
-            {
-                Directory.Delete("WPD\\Import", true);
-            }
             Directory.CreateDirectory("WPD\\Import");
 
             max = selectedFiles.Count;
@@ -536,12 +533,8 @@ namespace IXVONO.Black.Controls
             catch (Exception)
             {
                 
-                // On failure the whole import folder is removed so no partial set is left. The
-                // completion event below still fires.
-                if (Directory.Exists("WPD\\Import"))
-                {
-                    Directory.Delete("WPD\\Import", true);
-                }
+                // On failure the files copied so far are kept. The completion event below still
+                // fires.
             }
             // 0/0 hides the progress shade.
             md_FileDownloaded(null, 0, 0);

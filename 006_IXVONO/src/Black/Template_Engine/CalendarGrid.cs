@@ -36,11 +36,6 @@ namespace IXVONO.Black.Template_Engine
 
             BuildCalendar(year, month);
 
-            // obtain the size in inches first. Then use the PPI to convert it to pixels for drawing
-            double w = Configs.Globals.CurrentTemplate.Pages[pageid].Panels[panelid].Width;
-            double h = Configs.Globals.CurrentTemplate.Pages[pageid].Panels[panelid].Width;
-            double ppi = dpi;
-
             float f = 1;
 
             Graphics g = Graphics.FromImage(dest);

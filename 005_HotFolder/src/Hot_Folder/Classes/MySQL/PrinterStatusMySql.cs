@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using TorteNia.Classes.Printers;
 using HotFolderPrints.Commons;
-using MySql.Data.MySqlClient;
+using MySqlConnector;
 using NLog;
 
 namespace Hot_Folder.Classes.MySQL
@@ -57,8 +57,9 @@ namespace Hot_Folder.Classes.MySQL
 
             Disconnect();
             // pooling=false opens a new physical connection on every Connect. Convert Zero
-            // Datetime returns DateTime.MinValue for zero dates instead of throwing.
-            string cn = string.Format("server={0};port={1};user={2}; password={3}; database=eddb; pooling=false;Allow Zero Datetime=False;Convert Zero Datetime=True"
+            // Datetime returns DateTime.MinValue for zero dates instead of throwing. IgnorePrepare
+            // keeps Prepare a no-op, as the commands below call it before adding their parameters.
+            string cn = string.Format("server={0};port={1};user={2}; password={3}; database=eddb; pooling=false;Allow Zero Datetime=False;Convert Zero Datetime=True;IgnorePrepare=true"
                , serverip, portnumber, user, password);
 
             try

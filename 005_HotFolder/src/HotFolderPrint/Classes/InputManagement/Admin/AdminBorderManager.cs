@@ -23,10 +23,10 @@ namespace HotFolderPrint.Classes.InputManagement.Admin
 		/// Clears the list before parsing. On any parse error the list keeps only the entries added
 		/// before the failure.
 		/// </summary>
-		public void Load(FileInfo BorderFile, PSize size)
+		public void Load(FileInfo BorderFile, PSize printSize)
 		{
 			Clear();
-			_size = ((int)size).ToString();
+			_size = ((int)printSize).ToString();
 
 			// Saved so that Save writes to the same file later.
 			_BorderFile = BorderFile;
