@@ -1,0 +1,139 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Xml;
+using HotFolderPrint.Classes.InputManagement;
+using TorteNia.Classes.MediaItems;
+using TorteNia.Classes.OrderProcessing;
+using TorteNia.Classes.Packaging;
+using TorteNia.Classes.Printers;
+using TorteNia.Classes.Printers.Definitions;
+using Xunit;
+
+namespace HotFolder.Tests
+{
+    /// <summary>
+    /// The kiosk's orders where they meet the hot folder, through files: in the program folder
+    /// HotFolderTests lays out, with the shipped Input.xml and the shipped printers attached.
+    /// </summary>
+    public class KioskOrderTests : IDisposable
+    {
+        public KioskOrderTests()
+        {
+            RuntimeHelpers.RunClassConstructor(typeof(HotFolderTests).TypeHandle);
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Res", "photoprinters.txt"), "Res/photoprinters.txt", true);
+            Assert.True(PrinterSpool.Instance.PopulatePrinters());
+            InputManager.Instance.Clear();
+            Assert.True(InputManager.Instance.Initialize());
+        }
+
+        public void Dispose()
+        {
+            InputManager.Instance.Clear();
+        }
+
+        /// <summary>
+        /// Every print size of the kiosk's shipped products is a folder the hot folder watches and
+        /// has made, for which a shipped printer has the paper; the kiosk's .bmp pages are taken.
+        /// </summary>
+        [Fact]
+        public void EveryShippedKioskProductHasAWatchedFolderAndAPrinter()
+        {
+            string root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(root, "006_IXVONO")))
+            {
+                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
+            }
+            XmlDocument products = new XmlDocument();
+            products.Load(Path.Combine(root, "006_IXVONO", "Configs", "XMLs", "Products.xml"));
+            XmlNodeList sizes = products.SelectNodes("/Products/Product/PrintSize");
+            Assert.NotEqual(0, sizes.Count);
+            foreach (XmlNode size in sizes)
+            {
+                InputItem input = Input(size.InnerText);
+                Assert.True(input != null && input.HotFolder.Exists, size.InnerText + " is not watched");
+                int handle = -1;
+                Assert.True(PrinterSpool.Instance.HasFreePrinter((int)input.PrintSize, ref handle), size.InnerText);
+            }
+            Assert.Contains(".BMP", InputManager.Instance.FileTypes.SearchString.ToUpper());
+        }
+
+        /// <summary>
+        /// A print and a two-page book as SubmitOrder writes them, one OID per cart item: the print
+        /// goes on its own, the book's pages make one duplex job in page order, and each page,
+        /// packaged to its mat as ProcessJob does, prints whole at the paper's size on its side.
+        /// </summary>
+        [Fact]
+        public void AKioskOrdersPagesReachThePrintersWhole()
+        {
+            string print = KioskPage("4x6", "print100_KID7_P1_PO1_OID1", 1800, 1200, Color.Green);
+            string back = KioskPage("8x10D", "print101_KID7_P2_PO2_OID2", 2400, 3000, Color.Blue);
+            string front = KioskPage("8x10D", "print102_KID7_P1_PO2_OID2", 2400, 3000, Color.Red);
+            OrderProcessor op = new OrderProcessor();
+            MethodInfo check = typeof(OrderProcessor).GetMethod("CheckForDuplex", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.False((bool)check.Invoke(op, new object[] { new FileInfo(print), Input("4x6") }));
+            Assert.True((bool)check.Invoke(op, new object[] { new FileInfo(back), Input("8x10D") }));
+            Assert.False(op.DuplexJobs[0].ready);
+            Assert.True((bool)check.Invoke(op, new object[] { new FileInfo(front), Input("8x10D") }));
+            DuplexPrintJob job = Assert.Single(op.DuplexJobs);
+            Assert.True(job.ready);
+            Assert.Equal(7, job.kioskid);
+            Assert.Equal(2, job.orderid);
+            Assert.Equal(new[] { front + ".dp", back + ".dp" }, job.files.Select(f => f.file));
+
+            int handle = -1;
+            Assert.True(PrinterSpool.Instance.HasFreePrinter((int)PSize.s8x10D, ref handle));
+            foreach (DuplexFileData page in job.files)
+            {
+                MediaItem media = new MediaItem(new FileInfo(page.file));
+                // Its metadata reader needs WPF: what it reads on Windows is set here.
+                media.Bmp = media.Bmp ?? new Bitmap(page.file);
+                typeof(MediaItem).GetProperty("OriginalWidth").SetValue(media, 2400);
+                typeof(MediaItem).GetProperty("OriginalHeight").SetValue(media, 3000);
+                new Packager(media, page.input).Package();
+                PrintJob pj = new PrintJob(media.Bmp);
+                media.Dispose();
+                pj.PrintSize = page.input.PrintSize;
+                pj.duplexFront = page.page == 1;
+                pj.duplexBack = page.page == 2;
+                PrinterSpool.Instance.Print(pj, handle);
+            }
+            using (Bitmap sheet = new Bitmap("Printed/DS80D-0001_000001_231_front.png"))
+            {
+                Assert.Equal(new Size(2448, 3036), sheet.Size);
+                Assert.Equal(Color.Red.ToArgb(), sheet.GetPixel(1224, 1518).ToArgb());
+            }
+            using (Bitmap sheet = new Bitmap("Printed/DS80D-0001_000001_331_back.png"))
+            {
+                Assert.Equal(Color.Blue.ToArgb(), sheet.GetPixel(1224, 1518).ToArgb());
+            }
+        }
+
+        private static InputItem Input(string size)
+        {
+            return InputManager.Instance.Values.FirstOrDefault(i => i.HotFolder.Name == size);
+        }
+
+        /// <summary>
+        /// Saves a page as SubmitOrder.SaveBitmap does: Bitmap.Save without a format (PNG data)
+        /// under a .bm_ name, then renamed to .bmp, in the print size's folder.
+        /// </summary>
+        private static string KioskPage(string size, string name, int width, int height, Color color)
+        {
+            string file = Path.GetFullPath("Prints/" + size + "/" + name);
+            using (Bitmap bmp = new Bitmap(width, height))
+            {
+                using (Graphics g = Graphics.FromImage(bmp))
+                {
+                    g.Clear(color);
+                }
+                bmp.Save(file + ".bm_");
+            }
+            File.Move(file + ".bm_", file + ".bmp");
+            return file + ".bmp";
+        }
+    }
+}
