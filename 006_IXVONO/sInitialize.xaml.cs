@@ -40,7 +40,6 @@ namespace IXVONO
                 webProviders providers = webProviders.Instance;
             }
 
-            Globals.OnSplashScreen = false;
             MainWindow mw = new MainWindow();
             Application.Current.MainWindow = mw;
             mw.Show();

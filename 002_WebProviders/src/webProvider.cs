@@ -38,8 +38,8 @@ namespace WebProviders
         protected IWorkItemResult thrGetImages = null;
         protected IWorkItemResult thrDownloadImages = null;
         protected List<userItem> _Friends = new List<userItem>();
-
         protected string m_strLocale = "en_US";
+
         /// <summary>
         /// Held while a work item is queued and its handle stored: the workers read their handle
         /// (thrGetX.IsCanceled), so each one waits for it before it starts.

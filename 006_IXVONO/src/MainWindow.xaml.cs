@@ -25,14 +25,14 @@ namespace IXVONO
         /// <summary>
         /// Renders the workspace previews; the editor's tools share it.
         /// </summary>
-        public TemplateEngine tEngine = new TemplateEngine();
+        private TemplateEngine tEngine = new TemplateEngine();
 
         /// <summary>
         /// The open photo sources; each lives from its Show* call to CloseInputScreens.
         /// </summary>
-        public DeviceExplorer deviceExplorer;
-        public DeviceSelectionDialog deviceSelection;
-        internal LoadFromWebSite webLoader;
+        private DeviceExplorer deviceExplorer;
+        private DeviceSelectionDialog deviceSelection;
+        private LoadFromWebSite webLoader;
 
         // The box being moved or resized, and the state of the gesture when it started.
         private EditItemContainer dragItem;
@@ -81,12 +81,9 @@ namespace IXVONO
             ws.Width = page.Width * Globals.PreviewDPI;
             ws.Height = page.Height * Globals.PreviewDPI;
             System.Drawing.Bitmap bg = tEngine.BuildBackground(Globals.CurrentTemplate, Globals.CurrentTemplatePage, Globals.PreviewDPI);
-            Globals.BackgroundTile = new ImageBrush(Utilities.ConvertToSource(bg));
+            ws.Background = new ImageBrush(Utilities.ConvertToSource(bg));
             bg.Dispose();
-            ws.Background = Globals.BackgroundTile;
-            Globals.workspace = ws;
             Globals.CurrentItemContainer = null;
-            Globals.PrevItemContainer = null;
 
             for (int i = 0; i < page.Panels.Count; i++)
             {
@@ -143,7 +140,6 @@ namespace IXVONO
         /// </summary>
         public void SelectItemContainer(EditItemContainer item)
         {
-            Globals.PrevItemContainer = Globals.CurrentItemContainer;
             Globals.CurrentItemContainer = item;
             foreach (UIElement child in EditProduct.workspace.Children)
             {
@@ -256,7 +252,7 @@ namespace IXVONO
         /// <summary>
         /// Shows the available product categories; the customer touches one, then a product.
         /// </summary>
-        public void ShowProductPicker()
+        private void ShowProductPicker()
         {
             EditProduct.Visibility = Visibility.Collapsed;
             productPicker.Visibility = Visibility.Visible;
@@ -480,14 +476,14 @@ namespace IXVONO
                 deviceSelection.spDevices.Children.Add(dp);
             }
             deviceSelection.lblPleaseInsertMedia.Visibility = devices.Count == 0 ? Visibility.Visible : Visibility.Collapsed;
-            ShowInLayoutGrid(deviceSelection);
+            ContentGrid.Children.Add(deviceSelection);
         }
 
         private void DeviceSelected(object sender, int index)
         {
-            LayoutGrid.Children.Remove(deviceSelection);
+            ContentGrid.Children.Remove(deviceSelection);
             deviceSelection = null;
-            ShowInLayoutGrid(deviceExplorer);
+            ContentGrid.Children.Add(deviceExplorer);
             deviceExplorer.Explore(index);
         }
 
@@ -543,35 +539,22 @@ namespace IXVONO
         }
 
         /// <summary>
-        /// Places a screen over the editor, below the top bar.
-        /// </summary>
-        private void ShowInLayoutGrid(UIElement screen)
-        {
-            if (!LayoutGrid.Children.Contains(screen))
-            {
-                LayoutGrid.Children.Add(screen);
-            }
-            Grid.SetRow(screen, 1);
-            Grid.SetRowSpan(screen, 2);
-        }
-
-        /// <summary>
         /// Closes the device dialog, the device explorer (and its device) and the web loader, and
         /// stops their threads.
         /// </summary>
-        public void CloseInputScreens()
+        private void CloseInputScreens()
         {
             if (deviceSelection != null)
             {
-                LayoutGrid.Children.Remove(deviceSelection);
+                ContentGrid.Children.Remove(deviceSelection);
                 deviceSelection = null;
             }
             if (deviceExplorer != null)
             {
-                if (LayoutGrid.Children.Contains(deviceExplorer))
+                if (ContentGrid.Children.Contains(deviceExplorer))
                 {
                     deviceExplorer.CloseCurrentDevice();
-                    LayoutGrid.Children.Remove(deviceExplorer);
+                    ContentGrid.Children.Remove(deviceExplorer);
                 }
                 deviceExplorer.vhp.Close();
                 deviceExplorer = null;
@@ -592,7 +575,6 @@ namespace IXVONO
         public void CloseSession()
         {
             langControl.Visibility = Visibility.Hidden;
-            CloseInputScreens();
             EndSession();
         }
 
@@ -619,7 +601,6 @@ namespace IXVONO
             Globals.CurrentProduct = null;
             Globals.CurrentProdCat = null;
             Globals.CurrentItemContainer = null;
-            Globals.PrevItemContainer = null;
             Globals.AddObject = false;
             ShowLoadFromWhere(false);
         }

@@ -19,36 +19,26 @@ namespace Google.GData.Extensions
         }
     }
 
-    public class MediaContent : MediaElement
-    {
-        internal MediaContent(XElement element) : base(element) { }
-    }
-
-    public class MediaThumbnail : MediaElement
-    {
-        internal MediaThumbnail(XElement element) : base(element) { }
-    }
-
     public class MediaGroup
     {
         public static readonly XNamespace Namespace = "http://search.yahoo.com/mrss/";
 
         /// <summary>The first media:content, or null when there is none.</summary>
-        public MediaContent Content { get; private set; }
+        public MediaElement Content { get; private set; }
         /// <summary>The media:thumbnail elements in the order the feed lists them.</summary>
-        public List<MediaThumbnail> Thumbnails { get; private set; }
+        public List<MediaElement> Thumbnails { get; private set; }
 
         /// <summary>Reads a media:group element; null gives an empty group.</summary>
         internal MediaGroup(XElement group)
         {
-            Thumbnails = new List<MediaThumbnail>();
+            Thumbnails = new List<MediaElement>();
             if (group == null)
                 return;
             XElement content = group.Element(Namespace + "content");
             if (content != null)
-                Content = new MediaContent(content);
+                Content = new MediaElement(content);
             foreach (XElement thumbnail in group.Elements(Namespace + "thumbnail"))
-                Thumbnails.Add(new MediaThumbnail(thumbnail));
+                Thumbnails.Add(new MediaElement(thumbnail));
         }
     }
 }

@@ -67,11 +67,9 @@ namespace Google.GData.Photos
             return _token;
         }
 
-        /// <summary>Reads the query's feed, sending the login token (logging in first if there is none yet).</summary>
+        /// <summary>Reads the query's feed, sending the login token.</summary>
         public PicasaFeed Query(PicasaQuery query)
         {
-            if (_token == null && _userName != null)
-                QueryAuthenticationToken();
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(query.Uri);
             request.Headers["GData-Version"] = "2";
             if (_token != null)
@@ -115,7 +113,7 @@ namespace Google.GData.Photos
 
         public Uri Uri
         {
-            get { return new Uri(_baseUri + (_baseUri.Contains("?") ? "&" : "?") + "kind=" + _kind); }
+            get { return new Uri(_baseUri + "?kind=" + _kind); }
         }
 
         /// <summary>The feed of a user's albums.</summary>

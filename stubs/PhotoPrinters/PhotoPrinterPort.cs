@@ -50,20 +50,8 @@ namespace PhotoPrinters
     {
         private static readonly object fileLock = new object();
 
-        private readonly string stateFile;
-        private readonly string outputFolder;
-
-        public PhotoPrinterPort()
-            : this(ConfigurationManager.AppSettings["PhotoPrintersFile"] ?? "Res/photoprinters.txt",
-                   ConfigurationManager.AppSettings["PhotoPrintersOutput"] ?? "Printed")
-        {
-        }
-
-        public PhotoPrinterPort(string stateFile, string outputFolder)
-        {
-            this.stateFile = stateFile;
-            this.outputFolder = outputFolder;
-        }
+        private readonly string stateFile = ConfigurationManager.AppSettings["PhotoPrintersFile"] ?? "Res/photoprinters.txt";
+        private readonly string outputFolder = ConfigurationManager.AppSettings["PhotoPrintersOutput"] ?? "Printed";
 
         /// <summary>
         /// The number of printers attached; their ports are 0 to Count - 1.

@@ -25,7 +25,6 @@ namespace PortableDeviceApiLib
         internal const int E_NOT_FOUND = unchecked((int)0x80070490);
         internal const int E_NOT_SUPPORTED = unchecked((int)0x80070032);
         internal const int E_ACCESSDENIED = unchecked((int)0x80070005);
-        internal const int E_WPD_DEVICE_NOT_OPEN = unchecked((int)0x80042002);
         private const string DeviceObject = "DEVICE";
         private const uint OptimalBufferSize = 0x10000;
         private static readonly string[] PictureTypes = { ".jpg", ".jpeg", ".png", ".bmp", ".tif", ".tiff", ".gif" };

@@ -57,10 +57,6 @@ namespace PortableDeviceApiLib
 
         public void Content(out IPortableDeviceContent ppContent)
         {
-            if (device == null)
-            {
-                throw new COMException("The device is not open.", FolderDevice.E_WPD_DEVICE_NOT_OPEN);
-            }
             ppContent = device;
         }
 
@@ -118,8 +114,6 @@ namespace PortableDeviceApiLib
         public int scode;
         [FieldOffset(0)]
         public double date;
-        [FieldOffset(0)]
-        public IntPtr puuid;
         [FieldOffset(0)]
         public IntPtr pwszVal;
         [FieldOffset(0)]

@@ -9,8 +9,9 @@ namespace PortableDeviceTypesLib
 {
     /// <summary>
     /// Property values by key. Values are kept as managed objects (string, uint, Guid, DateTime,
-    /// ErrorWrapper for a property the object lacks) and handed out as PROPVARIANTs; as with the
-    /// real collection, strings and GUIDs in a PROPVARIANT are in COM task memory the caller owns.
+    /// ErrorWrapper for a property the object lacks) and handed out as PROPVARIANTs, GUIDs only
+    /// through GetGuidValue; as with the real collection, strings in a PROPVARIANT are in COM task
+    /// memory the caller owns.
     /// </summary>
     public class PortableDeviceValues : IPortableDeviceValues
     {
@@ -45,12 +46,6 @@ namespace PortableDeviceTypesLib
             {
                 pValue.vt = (ushort)VarEnum.VT_DATE;
                 union.date = ((DateTime)value).ToOADate();
-            }
-            else if (value is Guid)
-            {
-                pValue.vt = (ushort)VarEnum.VT_CLSID;
-                union.puuid = Marshal.AllocCoTaskMem(16);
-                Marshal.StructureToPtr(value, union.puuid, false);
             }
             else
             {

@@ -10,7 +10,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
-using System.Web;
 using System.Xml;
 using System.Xml.Linq;
 
@@ -76,7 +75,7 @@ namespace WebAlbumServer
             XElement feed = new XElement(Atom + "feed", new XAttribute(XNamespace.Xmlns + "gphoto", GPhoto),
                 new XAttribute(XNamespace.Xmlns + "media", Media), new XElement(Atom + "title", user));
             if (parts.Length == 1 && kind == "album")
-                feed.Add(Store.Albums(user).Select((a, i) => AlbumEntry(user, a, i + 1)));
+                feed.Add(Store.Albums(user).Select((a, i) => AlbumEntry(a, i + 1)));
             else if (parts.Length == 3 && parts[1] == "albumid" && kind == "photo")
             {
                 int number;
@@ -87,7 +86,7 @@ namespace WebAlbumServer
                     Reply(context, 404, "text/plain", "No album found.");
                     return;
                 }
-                feed.Add(Store.Pictures(album).Select((p, i) => PhotoEntry(p, i + 1)));
+                feed.Add(Store.Pictures(album).Select(PhotoEntry));
             }
             else
             {
@@ -98,31 +97,26 @@ namespace WebAlbumServer
         }
 
         /// <summary>An album with its first picture as cover; an empty album has no cover thumbnail.</summary>
-        private XElement AlbumEntry(string user, DirectoryInfo album, int number)
+        private XElement AlbumEntry(DirectoryInfo album, int number)
         {
             var pictures = Store.Pictures(album);
             return new XElement(Atom + "entry",
-                new XElement(Atom + "id", Url("data/entry/api/user/" + user + "/albumid/" + number)),
                 new XElement(Atom + "updated", XmlConvert.ToString(album.LastWriteTimeUtc, XmlDateTimeSerializationMode.Utc)),
                 new XElement(Atom + "title", new XAttribute("type", "text"), album.Name),
                 new XElement(GPhoto + "id", number),
-                new XElement(GPhoto + "name", album.Name),
                 new XElement(GPhoto + "numphotos", pictures.Count),
-                new XElement(Media + "group", new XElement(Media + "title", album.Name), pictures.Take(1).Select(p =>
+                new XElement(Media + "group", pictures.Take(1).Select(p =>
                     new XElement(Media + "thumbnail", new XAttribute("url", Url("s160/" + Store.RelativePath(p)))))));
         }
 
-        private XElement PhotoEntry(FileInfo picture, int number)
+        private XElement PhotoEntry(FileInfo picture)
         {
             string path = Store.RelativePath(picture);
             return new XElement(Atom + "entry",
-                new XElement(Atom + "id", Url("data/entry/api/photoid/" + number)),
                 new XElement(Atom + "updated", XmlConvert.ToString(picture.LastWriteTimeUtc, XmlDateTimeSerializationMode.Utc)),
                 new XElement(Atom + "title", new XAttribute("type", "text"), picture.Name),
-                new XElement(GPhoto + "id", number),
                 new XElement(Media + "group",
-                    new XElement(Media + "content", new XAttribute("url", Url("photos/" + path)),
-                        new XAttribute("type", MimeMapping.GetMimeMapping(picture.Name)), new XAttribute("medium", "image")),
+                    new XElement(Media + "content", new XAttribute("url", Url("photos/" + path))),
                     ThumbnailSizes.Select(size => new XElement(Media + "thumbnail", new XAttribute("url", Url("s" + size + "/" + path))))));
         }
     }

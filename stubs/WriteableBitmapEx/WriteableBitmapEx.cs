@@ -1,8 +1,5 @@
 // Stand-in for the WriteableBitmapEx library (not served by NuGet here): the few members the
 // suite calls, working on Pbgra32 WriteableBitmaps.
-using System;
-using System.Windows.Media;
-
 namespace System.Windows.Media.Imaging
 {
     /// <summary>

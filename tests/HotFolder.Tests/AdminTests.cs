@@ -65,6 +65,7 @@ namespace HotFolder.Tests
             Border frame = BorderManager.Instance.FindBorder(new InputItem { PrintSize = PSize.s8x10 }, 90);
             Assert.Equal(Path.GetFullPath("Borders/8x10/Frame/border-v.png"), frame.File.FullName);
             Assert.Equal(new Rectangle(6, 5, 80, 70), frame.Alpha);
+            Assert.Null(BorderManager.Instance.FindBorder(new InputItem { PrintSize = PSize.s5x7 }, 0));
         }
 
         [Fact]

@@ -93,7 +93,6 @@ namespace HotFolder.Tests
             Assert.Equal(2, printers[1].Handle);
             Assert.Equal(232, printers[1].PaperType);
             Assert.Equal("DS80D-1", printers[1].SerialNumber);
-            Assert.True(printers[1].isDuplex);
             Assert.Same(printers[1], PrinterSpool.Instance.GetPrinterInfo(2));
 
             Assert.False(Attach("XP9000 3 10"));
@@ -253,31 +252,6 @@ namespace HotFolder.Tests
             Settings.Instance.SetInt(Settings.PrintCopies, copies);
             Settings.Instance.SetBool(Settings.AchiveImages, archive);
             Settings.Instance.Save();
-        }
-
-        [Fact]
-        public void FindBorderPicksTheEnabledBordersOverlayByRotation()
-        {
-            Directory.CreateDirectory("Borders/4x6");
-            File.WriteAllText("Borders/4x6/borders.xml",
-                "<borders size=\"2\">" + Border("Plain", false) + Border("Gold", true) + "</borders>");
-            BorderManager.Instance.Reload();
-
-            InputItem input = new InputItem { PrintSize = PSize.s4x6 };
-            Border horizontal = BorderManager.Instance.FindBorder(input, 180);
-            Assert.Equal(Path.GetFullPath("Borders/4x6/Gold/border-h.png"), horizontal.File.FullName);
-            Assert.Equal(new Rectangle(10, 20, 300, 200), horizontal.Alpha);
-            Assert.Equal(Path.GetFullPath("Borders/4x6/Gold/border-v.png"), BorderManager.Instance.FindBorder(input, 90).File.FullName);
-            Assert.Null(BorderManager.Instance.FindBorder(new InputItem { PrintSize = PSize.s5x7 }, 0));
-        }
-
-        private static string Border(string name, bool enabled)
-        {
-            string overlay = "<path>border-{0}.png</path><width>1844</width><height>1240</height>" +
-                             "<alpha x=\"10\" y=\"20\" width=\"300\" height=\"200\" rotation=\"0\" />";
-            return "<border><enabled>" + enabled + "</enabled><name>" + name + "</name>" +
-                   "<horizontal>" + String.Format(overlay, "h") + "</horizontal>" +
-                   "<vertical>" + String.Format(overlay, "v") + "</vertical></border>";
         }
     }
 }

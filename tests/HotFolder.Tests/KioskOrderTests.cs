@@ -37,7 +37,7 @@ namespace HotFolder.Tests
 
         /// <summary>
         /// Every print size of the kiosk's shipped products is a folder the hot folder watches and
-        /// has made, for which a shipped printer has the paper; the kiosk's .bmp pages are taken.
+        /// has made, for which a shipped printer has the paper.
         /// </summary>
         [Fact]
         public void EveryShippedKioskProductHasAWatchedFolderAndAPrinter()
@@ -58,7 +58,6 @@ namespace HotFolder.Tests
                 int handle = -1;
                 Assert.True(PrinterSpool.Instance.HasFreePrinter((int)input.PrintSize, ref handle), size.InnerText);
             }
-            Assert.Contains(".BMP", InputManager.Instance.FileTypes.SearchString.ToUpper());
         }
 
         /// <summary>

@@ -8,7 +8,7 @@ using TorteNia.Classes.Printers;
 using TorteNia.Classes.Printers.Definitions;
 using Xunit;
 
-// Both test classes share the program folder, the working directory and the Settings singleton.
+// The test classes share the program folder, the working directory and the Settings singleton.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace HotFolder.Tests
@@ -38,28 +38,21 @@ namespace HotFolder.Tests
         {
             string cn = string.Format("server={0};port={1};user=DB_USER;password=DB_PASSWORD;database=eddb",
                 Settings.Instance.GetString(Settings.ServerIPAddress), Settings.Instance.GetString(Settings.ServerPortNumber));
-            MySqlConnection connection = new MySqlConnection(cn);
-            try
+            using (MySqlConnection connection = new MySqlConnection(cn))
             {
                 connection.Open();
-            }
-            catch (MySqlException ex)
-            {
-                throw new InvalidOperationException("No database eddb for DB_USER at " + cn.Split(';')[0] +
-                    ": install and prepare MariaDB as README.md says (.ci/run does it). " + ex.Message, ex);
-            }
-            using (connection)
-            using (MySqlDataReader reader = new MySqlCommand(sql, connection).ExecuteReader())
-            {
-                List<string[]> rows = new List<string[]>();
-                while (reader.Read())
+                using (MySqlDataReader reader = new MySqlCommand(sql, connection).ExecuteReader())
                 {
-                    string[] row = new string[reader.FieldCount];
-                    for (int i = 0; i < row.Length; i++)
-                        row[i] = reader.IsDBNull(i) ? null : Convert.ToString(reader.GetValue(i));
-                    rows.Add(row);
+                    List<string[]> rows = new List<string[]>();
+                    while (reader.Read())
+                    {
+                        string[] row = new string[reader.FieldCount];
+                        for (int i = 0; i < row.Length; i++)
+                            row[i] = reader.IsDBNull(i) ? null : Convert.ToString(reader.GetValue(i));
+                        rows.Add(row);
+                    }
+                    return rows;
                 }
-                return rows;
             }
         }
 

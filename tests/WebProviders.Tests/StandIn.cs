@@ -58,7 +58,7 @@ namespace WebProviders.Tests
         /// Writes settings into the program's config file (appSettings) and reloads it; the port is
         /// only known now, so they can't stand in the test's own config file.
         /// </summary>
-        public static void Settings(Dictionary<string, string> values)
+        private static void Settings(Dictionary<string, string> values)
         {
             // Mono swaps in System.Web's config system, which reads only machine.config outside a
             // web site, as soon as a plug-in calls HttpUtility: let that happen now, then put the
@@ -109,16 +109,14 @@ namespace WebProviders.Tests
     [CollectionDefinition("StandIn")]
     public class StandInCollection : ICollectionFixture<StandIn> { }
 
-    /// <summary>Collects what a provider's listing raises until its Completed event.</summary>
+    /// <summary>Collects what a provider's listing raises until its Completed event (or an error).</summary>
     public class Listing<T>
     {
         public readonly List<T> Items = new List<T>();
         private readonly ManualResetEvent _done = new ManualResetEvent(false);
-        public bool Failed;
 
         public void Add(T item) { lock (Items) Items.Add(item); }
         public void Complete() { _done.Set(); }
-        public void Fail() { Failed = true; _done.Set(); }
 
         public List<T> Wait()
         {
@@ -134,7 +132,7 @@ namespace WebProviders.Tests
             var listing = new Listing<albumItem>();
             webProvider.AlbumProgressChange changed = listing.Add;
             webProvider.AlbumProgressComplete completed = listing.Complete;
-            webProvider.anErrorWasEncountered failed = listing.Fail;
+            webProvider.anErrorWasEncountered failed = listing.Complete;
             provider.AlbumProgressChanged += changed;
             provider.AlbumProgressCompleted += completed;
             provider.AnErrorWasEncountered += failed;
@@ -156,7 +154,7 @@ namespace WebProviders.Tests
             var listing = new Listing<imageItem>();
             webProvider.ImageProgressChange changed = listing.Add;
             webProvider.ImageProgressComplete completed = listing.Complete;
-            webProvider.anErrorWasEncountered failed = listing.Fail;
+            webProvider.anErrorWasEncountered failed = listing.Complete;
             provider.ImageProgressChanged += changed;
             provider.ImageProgressCompleted += completed;
             provider.AnErrorWasEncountered += failed;

@@ -110,7 +110,7 @@ namespace HotFolderPrint.UI.Admin
                 {
                     // A renamed border leaves its old folder behind.
                     if (_edited.RootDir != null && _edited.RootDir.Exists &&
-                        !Path.GetFullPath(_edited.RootDir.FullName).TrimEnd('/', '\\').Equals(dir.FullName.TrimEnd('/', '\\'), StringComparison.OrdinalIgnoreCase))
+                        !_edited.RootDir.FullName.TrimEnd('/', '\\').Equals(dir.FullName.TrimEnd('/', '\\'), StringComparison.OrdinalIgnoreCase))
                     {
                         _edited.RootDir.Delete(true);
                     }

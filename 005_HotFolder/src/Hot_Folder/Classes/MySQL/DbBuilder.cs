@@ -29,7 +29,7 @@ namespace Hot_Folder.Classes.MySQL
         public void AddColumn(ColTypes type, string columnName, bool isIndex, bool isPrimary, int charlen, bool isnull)
         {
             // A primary key is an index too, which makes an int column NOT NULL.
-            columns.Add(new DbColumn(type, columnName, isIndex || isPrimary, isPrimary, charlen, isnull && !isPrimary));
+            columns.Add(new DbColumn(type, columnName, isIndex || isPrimary, isPrimary, charlen, isnull));
         }
 
         public string BuildSQL()

@@ -85,8 +85,6 @@ namespace TorteNia.Classes.Printers
                     pi.Handle = handle;
                     pi.Name = state.Model;
                     pi.PrinterType = (PrinterTypes)Enum.Parse(typeof(PrinterTypes), state.Model);
-                    pi.Type = (int)pi.PrinterType;
-                    pi.isDuplex = pi.PrinterType == PrinterTypes.DS80D;
                     pi.LastPrinterStatusChange = DateTime.Now;
                     Update(pi, state);
                     found.Add(pi);
@@ -284,7 +282,6 @@ namespace TorteNia.Classes.Printers
                 pi.LastPrinterStatusChange = DateTime.Now;
             }
             pi.RawStatus = (uint)status;
-            pi.Time = DateTime.Now;
         }
     }
 }
