@@ -113,6 +113,23 @@ namespace HotFolder.Tests
             Assert.False(PrinterSpool.Instance.IsPaperSupported(PaperTypes.CSP_8X12));
         }
 
+        /// <summary>
+        /// 8x10 prints on 8x10 paper first, then on 8x12: with the 8x10 printer out of paper, the
+        /// order processor's free-printer check gives the 8x12 printer, which prints the 8x10 layout.
+        /// </summary>
+        [Fact]
+        public void HasFreePrinterFallsBackToALaterPaperOfTheSize()
+        {
+            Attach("DS80 31 0", "DS80D 32 10");
+            int handle = -1;
+            Assert.True(PrinterSpool.Instance.HasFreePrinter((int)PSize.s8x10, ref handle));
+            Assert.Equal(1, handle);
+            PrinterSpool.Instance.Print(Job(PSize.s8x10, 240, 300), handle);
+            using (Bitmap page = new Bitmap("Printed/DS80D-1_000001_31.png"))
+                Assert.Equal(new Size(2448, 3036), page.Size);
+            Assert.Equal(9, PrinterSpool.Instance.Printers[1].RemainingMedia);
+        }
+
         [Fact]
         public void PrintWritesThePageAtThePapersBufferAndCountsTheSheets()
         {

@@ -63,7 +63,16 @@ namespace HotFolderPrint.UI.Admin
             ofd.Multiselect = false;
             if (ofd.ShowDialog(this) != true)
                 return null;
-            ShowOverlay(preview, ofd.FileName);
+            try
+            {
+                ShowOverlay(preview, ofd.FileName);
+            }
+            catch (Exception ex)
+            {
+                log.Warn("Border import: {0}", ex.Message);
+                tbError.Text = GetText("NoTransparency");
+                return null;
+            }
             return ofd.FileName;
         }
 

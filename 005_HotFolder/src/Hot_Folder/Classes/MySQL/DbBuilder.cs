@@ -41,8 +41,6 @@ namespace Hot_Folder.Classes.MySQL
             {
                 if (col.isPrimary)
                     parts.Add("PRIMARY KEY (`" + col.colName + "`)");
-                else if (col.IsIndex)
-                    parts.Add("INDEX (`" + col.colName + "`)");
             }
             return "CREATE TABLE IF NOT EXISTS `" + tableName + "` (" + String.Join(", ", parts) + ")";
         }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
+using System.Xml.XPath;
 using HotFolderPrints.Commons;
 using NLog;
 using PhotoPrinters;
@@ -114,18 +115,21 @@ namespace TorteNia.Classes.Printers
         }
 
         /// <summary>
-        /// Finds a ready printer with sheets left that has the paper this print size is mapped to.
+        /// Finds a ready printer with sheets left that has a paper this print size is mapped to,
+        /// walking the size's papers in the order of PrintSizeMapping.xml.
         /// </summary>
         public bool HasFreePrinter(int printSize, ref int phandle)
         {
-            int paper = MediaType.GetPrintSize(printSize, this);
-            if (paper == -1) return false;
-            foreach (PrinterInfo pi in Printers)
+            XPathNavigator nav = new XPathDocument("./Res/PrintSizeMapping.xml").CreateNavigator();
+            foreach (XPathNavigator paper in nav.Select(String.Format("//PrintSizeMapping/size[@id='{0}']/paper", printSize)))
             {
-                if (pi.PaperType == paper && pi.Status == PrinterStatus.STATUS_OK && pi.RemainingMedia > 0)
+                foreach (PrinterInfo pi in Printers)
                 {
-                    phandle = pi.Handle;
-                    return true;
+                    if (pi.PaperType == Convert.ToInt16(paper.GetAttribute("id", "")) && pi.Status == PrinterStatus.STATUS_OK && pi.RemainingMedia > 0)
+                    {
+                        phandle = pi.Handle;
+                        return true;
+                    }
                 }
             }
             return false;
