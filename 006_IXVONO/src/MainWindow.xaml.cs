@@ -265,6 +265,7 @@ namespace IXVONO
         private void btnProductCategories_Click(object sender, RoutedEventArgs e)
         {
             btnProductCategories.Visibility = Visibility.Hidden;
+            productPanel.SetMediaList(new List<VHPProductInfo>());
             productPanel.SetMediaList(Globals.VHPP_ProductCats.FindAll(c => ((ProductCategories)c.objectinfo).Available));
         }
 
@@ -279,6 +280,7 @@ namespace IXVONO
             {
                 Globals.CurrentProdCat = cat;
                 btnProductCategories.Visibility = Visibility.Visible;
+                productPanel.SetMediaList(new List<VHPProductInfo>());
                 productPanel.SetMediaList(Globals.GetProductListForCategory(cat.ID));
                 return;
             }
@@ -294,7 +296,7 @@ namespace IXVONO
         /// the photos that fill its empty places (when Commands.SelectProductFirst), or goes to the
         /// editor.
         /// </summary>
-        private void ShowPhotosOrProducts()
+        public void ShowPhotosOrProducts()
         {
             if (Globals.CurrentTemplate == null)
             {
@@ -306,6 +308,7 @@ namespace IXVONO
                 photos.iamClosing += delegate(bool canceled) { photos.mediaPanel.Stop(); CloseScreen(photos); };
                 ShowScreen(photos);
                 photos.UpdateLayout();
+                photos.mediaPanel.SetMediaList(new List<VHPObjectInfo>());
                 photos.mediaPanel.SetMediaList(Globals.mediaContent);
                 photos.mediaPanel.Start();
             }
@@ -447,7 +450,7 @@ namespace IXVONO
                     ShowPhotosOrProducts();
                     break;
                 case 4:
-                    ShowWebLoader();
+                    ShowWebLoader(canCancel);
                     break;
                 // 3, the hard drive, has no browser behind it.
             }
@@ -488,21 +491,30 @@ namespace IXVONO
         }
 
         /// <summary>
-        /// Lets the customer pick a web album service, then shows its login.
+        /// Lets the customer pick a web album service, then shows its login. With nothing open
+        /// behind (canCancel false), a cancel of either goes back to the choice of photo source.
         /// </summary>
-        private void ShowWebLoader()
+        private void ShowWebLoader(bool canCancel)
         {
             LoadFromWeb lfw = new LoadFromWeb();
             lfw.Owner = this;
             lfw.SetupLoadOptions();
             if (lfw.ShowDialog() != true)
             {
+                if (!canCancel)
+                {
+                    ShowLoadFromWhere(false);
+                }
                 return;
             }
             CloseInputScreens();
             webLoader = new LoadFromWebSite();
             webLoader.workspace = ContentGrid;
             webLoader.CancelWebloaderEvent += CloseInputScreens;
+            if (!canCancel)
+            {
+                webLoader.CancelWebloaderEvent += delegate { ShowLoadFromWhere(false); };
+            }
             webLoader.ImportMediaEvent += ImportMedia;
             webLoader.SeletProvider(lfw.SelectedIndex);
             webLoader.Login();

@@ -29,6 +29,7 @@ namespace IXVONO.Tests
                 Assert.False(Commands.UseCart);
                 Assert.False(Commands.AllowLayoutRotateLeft90);
                 Assert.True(Commands.AllowLayoutRotateRight90);
+                Assert.False(Commands.AllowLocalDrives);
             }
             finally
             {

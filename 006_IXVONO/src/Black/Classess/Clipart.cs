@@ -41,6 +41,7 @@ namespace IXVONO.Black.Classess
             //add the image to the panel...
             var fileitem = new MediaItem();
             fileitem.Filename = clipart.Fullsize;
+            fileitem.Thumbnail = clipart.Fullsize;
             panel.mi = fileitem;
 
             //add the panel...

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Text;
 using System.IO;
 using IXVONO.Black.Configs;
@@ -239,6 +240,26 @@ namespace IXVONO.Black.Classess
                         sbx.AppendLine("                   <Blue>" + Globals.CurrentTemplate.Pages[p].Panels[pnl].Text.Color.Blue + "</Blue>");
                         sbx.AppendLine("                </Color>");
                         sbx.AppendLine("             </Text>");
+                    }
+
+                    // The calendar panel, in the form Globals.LoadTemplate reads.
+                    ProductCalendarPanel cal = Globals.CurrentTemplate.Pages[p].Panels[pnl].Calendar;
+                    if (cal != null)
+                    {
+                        sbx.AppendLine("             <Calendar>");
+                        foreach (KeyValuePair<string, ProductColor> color in new Dictionary<string, ProductColor> { { "GridColor", cal.GridColor }, { "TextColor", cal.TextColor }, { "BackgroundColor", cal.BackgroundColor } })
+                        {
+                            sbx.AppendLine("                <" + color.Key + ">");
+                            sbx.AppendLine("                   <Alpha>" + color.Value.Alpha + "</Alpha>");
+                            sbx.AppendLine("                   <Red>" + color.Value.Red + "</Red>");
+                            sbx.AppendLine("                   <Green>" + color.Value.Green + "</Green>");
+                            sbx.AppendLine("                   <Blue>" + color.Value.Blue + "</Blue>");
+                            sbx.AppendLine("                </" + color.Key + ">");
+                        }
+                        sbx.AppendLine("                <FontName><![CDATA[" + cal.FontName + "]]></FontName>");
+                        sbx.AppendLine("                <Year>" + cal.Year + "</Year>");
+                        sbx.AppendLine("                <Month>" + cal.Month + "</Month>");
+                        sbx.AppendLine("             </Calendar>");
                     }
 
                     sbx.AppendLine("          </Panel>");

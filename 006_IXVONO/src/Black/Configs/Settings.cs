@@ -28,14 +28,15 @@ namespace IXVONO.Black.Configs {
 
 	/// <summary>
 	/// Switches for what the customer may do, read once from Configs\Settings.xml (the
-	/// &lt;commands&gt; part) when first used. A switch the file does not name stays on.
+	/// &lt;commands&gt; part) when first used. A switch the file does not name keeps its default:
+	/// on, but for AllowLocalDrives (the hard drive has nothing behind it).
 	/// </summary>
 	public static class Commands {
 		public static bool UseCart = true;
 		public static bool UsePrintButton = true;
 		public static bool UseSaveWork = true;
 		public static bool AllowSocialSites = true;
-		public static bool AllowLocalDrives = true;
+		public static bool AllowLocalDrives = false;
 		public static bool SelectProductFirst = true;
 		public static bool StartOverOnPrint = true;
 

@@ -86,8 +86,8 @@ namespace IXVONO.Black.Controls {
             // Add Item to cart
             Configs.Globals.CartItems.Add(ciData);
             msgAddtoCart.Visibility = Visibility.Visible;
-            // The button stays disabled after one add, so the same layout is added to the cart
-            // only once from this screen.
+            // The button stays disabled until OK moves on, so the same layout is added to the cart
+            // only once.
             btnAddToCart.IsEnabled = false; // disable button
 
             // Go To generate thumb for product
@@ -125,6 +125,10 @@ namespace IXVONO.Black.Controls {
 
         private void btnOk_Click(object sender, RoutedEventArgs e) {
             msgAddtoCart.Visibility = System.Windows.Visibility.Collapsed;
+            // The layout stays in the cart as it is; the customer goes on to the next product.
+            btnAddToCart.IsEnabled = true;
+            Configs.Globals.CurrentTemplate = null;
+            mwParent.ShowPhotosOrProducts();
         }
 
         private void btnNextPage_Click(object sender, RoutedEventArgs e) {
