@@ -28,6 +28,13 @@ namespace IXVONO
 
         void Translate()
         {
+            lblStartOver.SetResourceReference(TextBlock.TextProperty, "StartOver");
+            lblLangs.SetResourceReference(TextBlock.TextProperty, "Languages");
+            lblLoadImages.SetResourceReference(TextBlock.TextProperty, "LoadPhotos");
+            lblHelp.SetResourceReference(TextBlock.TextProperty, "Help");
+            lblHide.SetResourceReference(TextBlock.TextProperty, "Hide");
+            lblClose.SetResourceReference(TextBlock.TextProperty, "Close");
+            lblCart1.SetResourceReference(TextBlock.TextProperty, "Cart");
         }
 
         private void btnHide_Click(object sender, RoutedEventArgs e)

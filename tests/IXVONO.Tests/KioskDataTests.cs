@@ -64,9 +64,11 @@ namespace IXVONO.Tests
                 root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
             }
             HashSet<string> keys = new HashSet<string>();
-            foreach (string cs in Directory.GetFiles(Path.Combine(root, "006_IXVONO", "src"), "*.cs", SearchOption.AllDirectories))
+            // The code's FindResource("X") and SetResourceReference(..., "X"), and the XAML's {DynamicResource X}.
+            foreach (string file in Directory.GetFiles(Path.Combine(root, "006_IXVONO"), "*.*", SearchOption.AllDirectories)
+                .Where(f => f.EndsWith(".cs") || f.EndsWith(".xaml")))
             {
-                foreach (Match m in Regex.Matches(File.ReadAllText(cs), "FindResource\\(\"(\\w+)\"\\)"))
+                foreach (Match m in Regex.Matches(File.ReadAllText(file), "(?:FindResource\\(\"|SetResourceReference\\([\\w.]+, \"|\\{DynamicResource )(\\w+)"))
                 {
                     keys.Add(m.Groups[1].Value);
                 }
