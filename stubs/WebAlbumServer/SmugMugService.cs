@@ -65,10 +65,17 @@ namespace WebAlbumServer
                     var album = AlbumOf(user, query);
                     if (album == null)
                         return Fail(4, "invalid album", method);
+                    // Image ids number the store's pictures (users, albums, pictures, each by name) on
+                    // from past its album count: as the service's, unique across albums and users, and
+                    // none equals an album's number (tiles and thumbnails share the kiosk's downloads).
+                    var all = new System.IO.DirectoryInfo(Store.Root).GetDirectories().OrderBy(d => d.Name, StringComparer.Ordinal)
+                        .SelectMany(d => Store.Albums(d.Name)).ToList();
+                    int before = all.Count + all.TakeWhile(a => !a.FullName.Equals(album.FullName, StringComparison.OrdinalIgnoreCase))
+                        .Sum(a => Store.Pictures(a).Count);
                     return new JObject(new JProperty("stat", "ok"), new JProperty("method", method),
                         new JProperty("Album", new JObject(new JProperty("id", query["AlbumID"]), new JProperty("Key", query["AlbumKey"]),
                             new JProperty("Images", new JArray(Store.Pictures(album).Select((p, i) => new JObject(
-                                new JProperty("id", i + 1), new JProperty("Key", Key(p.Name)), new JProperty("FileName", p.Name),
+                                new JProperty("id", before + i + 1), new JProperty("Key", Key(p.Name)), new JProperty("FileName", p.Name),
                                 new JProperty("LastUpdated", p.LastWriteTime.ToString("yyyy-MM-dd HH:mm:ss")),
                                 new JProperty("TinyURL", Url("photos/" + Store.RelativePath(p)) + "?size=tiny"),
                                 new JProperty("OriginalURL", Url("photos/" + Store.RelativePath(p))))))))));

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -62,6 +63,33 @@ namespace WebProviders.Tests
             }
             Assert.False(smugmug.Authenticated);
             Assert.Empty(Helpers.Downloads.GetFiles());
+        }
+
+        /// <summary>
+        /// The kiosk matches picks by image id and saves thumbnails as downloads\<id>.png beside the
+        /// album tiles downloads\<n>.png, n counting the listed albums from 1.
+        /// </summary>
+        [Fact]
+        public void ImageIdsAreUniqueAcrossAlbumsAndUsersAndNoAlbumsNumber()
+        {
+            var ids = new List<string>();
+            int albumCount = 0;
+            foreach (string user in new[] { "alice", "bob" })
+            {
+                try
+                {
+                    Assert.True(smugmug.Login(user, ""));
+                    var albums = smugmug.Albums(smugmug.Me);
+                    albumCount = Math.Max(albumCount, albums.Count);
+                    ids.AddRange(albums.SelectMany(a => smugmug.Images(a)).Select(i => i.ID));
+                }
+                finally
+                {
+                    smugmug.LogoutAndWait();
+                }
+            }
+            Assert.Equal(4, ids.Distinct().Count());
+            Assert.DoesNotContain(ids, id => int.Parse(id) <= albumCount);
         }
 
         [Fact]
