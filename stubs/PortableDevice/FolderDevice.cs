@@ -1,8 +1,9 @@
 // Stand-in for an attached camera or phone as Windows' portable-device API shows it (see
 // PortableDeviceApi.cs): a folder on disk. The devices are the sub-folders of the folder named by
 // the appSettings key PortableDeviceRoot (relative to the program's folder; default "Devices").
-// A device's folders and picture files are its objects; device.txt in its folder may give
-// name=, manufacturer=, model=, type= (WPD device type number) and thumbnails=no.
+// A device's folders and the picture files in them are its objects: its top level, as a real
+// device's, holds only folders (files right in its folder are not listed). device.txt in its
+// folder may give name=, manufacturer=, model=, type= (WPD device type number) and thumbnails=no.
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -92,7 +93,7 @@ namespace PortableDeviceApiLib
         {
             string path = PathOf(pszParentObjectID);
             IEnumerable<string> children = Directory.GetDirectories(path).OrderBy(p => p, StringComparer.Ordinal)
-                .Concat(Directory.GetFiles(path).Where(f => PictureTypes.Contains(Path.GetExtension(f).ToLowerInvariant())).OrderBy(p => p, StringComparer.Ordinal));
+                .Concat(Directory.GetFiles(path).Where(f => pszParentObjectID != DeviceObject && PictureTypes.Contains(Path.GetExtension(f).ToLowerInvariant())).OrderBy(p => p, StringComparer.Ordinal));
             string prefix = pszParentObjectID == DeviceObject ? "" : pszParentObjectID + "\\";
             ppEnum = new ObjectIDs(children.Select(c => prefix + Path.GetFileName(c)));
         }

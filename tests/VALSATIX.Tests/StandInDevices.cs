@@ -10,9 +10,9 @@ namespace VALSATIX.Tests
     /// Three device folders in the stand-in's default root ("Devices" beside the test assembly),
     /// and a fresh working folder for what the library writes:
     /// Camera ("Holiday Camera", Canon, no thumbnail resource): DCIM/IMG_0001.JPG (640x480),
-    /// DCIM/IMG_0002.png, Trip/beach.jpg, cover.jpg, anim.gif, .thumbs/;
+    /// DCIM/IMG_0002.png, DCIM/anim.gif, DCIM/100CANON/cover.jpg, Trip/beach.jpg, .thumbs/;
     /// Phone ("Galaxy", Samsung, with thumbnails): DCIM/IMG_0001.JPG (640x480);
-    /// Empty: nothing but its device.txt.
+    /// Empty: its device.txt and stray.jpg beside it, which a device's top level does not list.
     /// </summary>
     public class StandInDevices
     {
@@ -30,12 +30,13 @@ namespace VALSATIX.Tests
             Picture("Camera/DCIM/IMG_0001.JPG", 640, 480, ImageFormat.Jpeg);
             Picture("Camera/DCIM/IMG_0002.png", 300, 400, ImageFormat.Png);
             Picture("Camera/Trip/beach.jpg", 120, 80, ImageFormat.Jpeg);
-            Picture("Camera/cover.jpg", 100, 100, ImageFormat.Jpeg);
-            Picture("Camera/anim.gif", 50, 50, ImageFormat.Gif);
+            Picture("Camera/DCIM/100CANON/cover.jpg", 100, 100, ImageFormat.Jpeg);
+            Picture("Camera/DCIM/anim.gif", 50, 50, ImageFormat.Gif);
             Directory.CreateDirectory(Path.Combine(Root, "Camera", ".thumbs"));
             Device("Phone", "name=Galaxy\nmanufacturer=Samsung\n");
             Picture("Phone/DCIM/IMG_0001.JPG", 640, 480, ImageFormat.Jpeg);
             Device("Empty", "name=Empty\n");
+            Picture("Empty/stray.jpg", 50, 50, ImageFormat.Jpeg);
 
             Work = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "valsatix-" + Guid.NewGuid().ToString("N"))).FullName;
             Environment.CurrentDirectory = Work;

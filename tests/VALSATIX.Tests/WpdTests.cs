@@ -27,11 +27,20 @@ namespace VALSATIX.Tests
             return (PortableDeviceFile)parent.Files.First(f => f.Name == name);
         }
 
+        /// <summary>
+        /// A device's top level holds only folders: Empty's picture beside them is not listed, so it
+        /// counts as empty, and detecting raises no indexing event (the kiosk's handler wants an
+        /// open object).
+        /// </summary>
         [Fact]
-        public void DetectDevices_ListsDevicesWithPicturesByNameAndVendor()
+        public void DetectDevices_ListsDevicesWithPictureFoldersByNameAndVendor()
         {
-            var found = new WPD().DetectDevices();
+            WPD wpd = new WPD();
+            int indexed = 0;
+            wpd.indexingobjectevent += (sender, count, total) => indexed++;
+            var found = wpd.DetectDevices();
 
+            Assert.Equal(0, indexed);
             Assert.Equal(new[] { "Holiday Camera/Canon/WPD_CAMERA", "Galaxy/Samsung/WPD_CAMERA" },
                 found.Select(d => d.Name + "/" + d.Vendor + "/" + d.DevType));
             Assert.Equal(devices.DeviceId("Camera"), found[0].DeviceID);
@@ -44,13 +53,13 @@ namespace VALSATIX.Tests
             wpd.OpenDevice(devices.DeviceId("Camera"));
 
             PortableDeviceFolder root = (PortableDeviceFolder)wpd.GetFileList(null);
-            Assert.Equal(3, root.Files.Count);
-            Assert.All(root.Files.Take(2), f => Assert.IsType<PortableDeviceFolder>(f));
-            Assert.Equal(new[] { "DCIM", "Trip" }, root.Files.Take(2).Select(f => f.Name).OrderBy(n => n));
-            Assert.Equal("cover.jpg", Assert.IsType<PortableDeviceFile>(root.Files[2]).Name);
+            Assert.All(root.Files, f => Assert.IsType<PortableDeviceFolder>(f));
+            Assert.Equal(new[] { "DCIM", "Trip" }, root.Files.Select(f => f.Name).OrderBy(n => n));
 
             PortableDeviceFolder dcim = (PortableDeviceFolder)wpd.GetFileList(root.Files.First(f => f.Name == "DCIM"));
-            Assert.Equal(new[] { "IMG_0001.JPG", "IMG_0002.png" }, dcim.Files.Select(f => f.Name).OrderBy(n => n));
+            Assert.Equal(3, dcim.Files.Count);
+            Assert.Equal("100CANON", Assert.IsType<PortableDeviceFolder>(dcim.Files[0]).Name);
+            Assert.Equal(new[] { "IMG_0001.JPG", "IMG_0002.png" }, dcim.Files.Skip(1).Select(f => f.Name).OrderBy(n => n));
             Assert.All(dcim.Files, f => Assert.Same(dcim, f.Parent));
             wpd.CloseCurrentDevice();
         }
