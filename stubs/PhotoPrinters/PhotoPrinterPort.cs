@@ -32,6 +32,8 @@ namespace PhotoPrinters
         public int CounterM;
         /// <summary>Jobs waiting in the printer's standard queue.</summary>
         public int Queued;
+        /// <summary>Duplex fronts printed whose backs are still to come; a back goes on the oldest.</summary>
+        public int Fronts;
         public string Temp;
         public string Humidity;
         /// <summary>OK, or a fault such as COVEROPEN or PAPERJAM.</summary>
@@ -43,8 +45,9 @@ namespace PhotoPrinters
     /// PhotoPrintersFile (default Res/photoprinters.txt) and the output folder by
     /// PhotoPrintersOutput (default Printed). The file has one [printer] block per printer, each
     /// followed by key=value lines (model, serial, paper, sheets, firmware, colordata, medialot,
-    /// lifecounter, countera, counterb, counterm, queued, temp, humidity, status). It is read on
-    /// every call, so it can be edited while the program runs, and written back after each print.
+    /// lifecounter, countera, counterb, counterm, queued, fronts, temp, humidity, status). It is
+    /// read on every call, so it can be edited while the program runs, and written back after each
+    /// print.
     /// </summary>
     public class PhotoPrinterPort
     {
@@ -79,10 +82,12 @@ namespace PhotoPrinters
         }
 
         /// <summary>
-        /// Prints the page on the printer at the port: writes it as a PNG file named after the
-        /// printer's serial, its life counter, the paper code and the duplex side, then counts the
-        /// copies off the sheets and onto the counters (a duplex back is on its front's sheet).
-        /// Returns false, printing nothing, when no printer is there or it is not ready.
+        /// Prints the page on the printer at the port: counts the copies off the sheets, as many as
+        /// are left (then none left reads as paper out), and onto the counters, then writes the page
+        /// as a PNG file named after the printer's serial, the life counter of its (last) sheet, the
+        /// paper code and the duplex side. A duplex back takes no sheet: it is on the sheet of the
+        /// oldest front still waiting for its back. Returns false, printing nothing, when no printer
+        /// is there, it is not ready or it has no sheet left for a page that needs one.
         /// </summary>
         public bool Print(int port, Bitmap page, int paper, int copies, int resolution, int overcoat,
                           uint cutterMode, bool duplexFront, bool duplexBack)
@@ -94,8 +99,8 @@ namespace PhotoPrinters
                     return false;
                 PrinterState state = printers[port];
                 bool ready = String.IsNullOrEmpty(state.Status) || state.Status.Equals("OK", StringComparison.OrdinalIgnoreCase);
-                int sheets = duplexBack ? 0 : Math.Max(copies, 1);
-                if (!ready || state.Sheets < sheets)
+                int sheets = duplexBack ? 0 : Math.Min(Math.Max(copies, 1), state.Sheets);
+                if (!ready || (sheets == 0 && !duplexBack))
                     return false;
 
                 state.Sheets -= sheets;
@@ -104,10 +109,11 @@ namespace PhotoPrinters
                 state.CounterB += sheets;
                 if (overcoat == 1)
                     state.CounterM += sheets;
+                state.Fronts += duplexFront ? sheets : duplexBack && state.Fronts > 0 ? -1 : 0;
 
                 Directory.CreateDirectory(outputFolder);
                 string side = duplexFront ? "_front" : duplexBack ? "_back" : "";
-                string name = String.Format("{0}_{1:D6}_{2}{3}.png", state.Serial, state.LifeCounter, paper, side);
+                string name = String.Format("{0}_{1:D6}_{2}{3}.png", state.Serial, state.LifeCounter - (duplexBack ? state.Fronts : 0), paper, side);
                 page.Save(Path.Combine(outputFolder, name), ImageFormat.Png);
                 Save(printers);
                 return true;
@@ -166,6 +172,7 @@ namespace PhotoPrinters
                     case "counterb": state.CounterB = ToInt(value); break;
                     case "counterm": state.CounterM = ToInt(value); break;
                     case "queued": state.Queued = ToInt(value); break;
+                    case "fronts": state.Fronts = ToInt(value); break;
                     case "temp": state.Temp = value; break;
                     case "humidity": state.Humidity = value; break;
                     case "status": state.Status = value; break;
@@ -193,6 +200,7 @@ namespace PhotoPrinters
                 sb.AppendLine("counterb=" + s.CounterB);
                 sb.AppendLine("counterm=" + s.CounterM);
                 sb.AppendLine("queued=" + s.Queued);
+                sb.AppendLine("fronts=" + s.Fronts);
                 sb.AppendLine("temp=" + s.Temp);
                 sb.AppendLine("humidity=" + s.Humidity);
                 sb.AppendLine("status=" + s.Status);

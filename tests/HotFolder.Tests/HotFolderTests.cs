@@ -164,13 +164,20 @@ namespace HotFolder.Tests
             Assert.Equal(4, PrinterSpool.Instance.Printers[1].RemainingMedia);
         }
 
+        /// <summary>
+        /// A job wanting more copies than sheets are left prints on those it has and is taken, so the
+        /// order processor moves on to the next file; the printer then reads as out of paper.
+        /// </summary>
         [Fact]
-        public void TheLastSheetLeavesThePrinterOutOfPaper()
+        public void TheLastSheetsLeaveThePrinterOutOfPaper()
         {
-            Attach("DS40 3 1");
+            Attach("DS40 3 2");
             PrinterInfo ds40 = PrinterSpool.Instance.Printers[0];
-            PrinterSpool.Instance.Print(Job(PSize.s4x6, 180, 120), 0);
+            PrintJob pj = Job(PSize.s4x6, 180, 120);
+            pj.copies = 3;
+            PrinterSpool.Instance.Print(pj, 0);
             Assert.Equal(0, ds40.RemainingMedia);
+            Assert.Equal(2, ds40.LifeCounter);
             Assert.Equal(PrinterStatus.STATUS_PAPEROUT, ds40.Status);
             int handle = -1;
             Assert.False(PrinterSpool.Instance.HasFreePrinter((int)PSize.s4x6, ref handle));

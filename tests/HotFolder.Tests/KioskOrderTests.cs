@@ -83,23 +83,7 @@ namespace HotFolder.Tests
             Assert.Equal(2, job.orderid);
             Assert.Equal(new[] { front + ".dp", back + ".dp" }, job.files.Select(f => f.file));
 
-            int handle = -1;
-            Assert.True(PrinterSpool.Instance.HasFreePrinter((int)PSize.s8x10D, ref handle));
-            foreach (DuplexFileData page in job.files)
-            {
-                MediaItem media = new MediaItem(new FileInfo(page.file));
-                // Its metadata reader needs WPF: what it reads on Windows is set here.
-                media.Bmp = media.Bmp ?? new Bitmap(page.file);
-                typeof(MediaItem).GetProperty("OriginalWidth").SetValue(media, 2400);
-                typeof(MediaItem).GetProperty("OriginalHeight").SetValue(media, 3000);
-                new Packager(media, page.input).Package();
-                PrintJob pj = new PrintJob(media.Bmp);
-                media.Dispose();
-                pj.PrintSize = page.input.PrintSize;
-                pj.duplexFront = page.page == 1;
-                pj.duplexBack = page.page == 2;
-                PrinterSpool.Instance.Print(pj, handle);
-            }
+            Print(job, 2400, 3000);
             using (Bitmap sheet = new Bitmap("Printed/DS80D-0001_000001_231_front.png"))
             {
                 Assert.Equal(new Size(2448, 3036), sheet.Size);
@@ -108,6 +92,59 @@ namespace HotFolder.Tests
             using (Bitmap sheet = new Bitmap("Printed/DS80D-0001_000001_331_back.png"))
             {
                 Assert.Equal(Color.Blue.ToArgb(), sheet.GetPixel(1224, 1518).ToArgb());
+            }
+        }
+
+        /// <summary>
+        /// A two-up 8x6 duplex order of four pages prints both fronts, then both backs (pages 1, 3,
+        /// 2, 4), and each page leaves a file of its own: each back on its front's sheet.
+        /// </summary>
+        [Fact]
+        public void ATwoUpDuplexOrderLeavesEveryPageOnItsSheet()
+        {
+            OrderProcessor op = new OrderProcessor();
+            MethodInfo check = typeof(OrderProcessor).GetMethod("CheckForDuplex", BindingFlags.NonPublic | BindingFlags.Instance);
+            Color[] colors = { Color.Red, Color.Green, Color.Blue, Color.Yellow };
+            for (int p = 1; p <= 4; p++)
+            {
+                string page = KioskPage("8x6x2D", "print20" + p + "_KID7_P" + p + "_PO4_OID3", 600, 450, colors[p - 1]);
+                Assert.True((bool)check.Invoke(op, new object[] { new FileInfo(page), Input("8x6x2D") }));
+            }
+            DuplexPrintJob job = Assert.Single(op.DuplexJobs);
+            Assert.Equal(new[] { 1, 3, 2, 4 }, job.files.Select(f => f.page));
+
+            Print(job, 600, 450);
+            string[] sheets = { "000001_239_front", "000002_239_front", "000001_339_back", "000002_339_back" };
+            for (int i = 0; i < 4; i++)
+            {
+                Assert.True(File.Exists("Printed/DS80D-0001_" + sheets[i] + ".png"), sheets[i]);
+                using (Bitmap sheet = new Bitmap("Printed/DS80D-0001_" + sheets[i] + ".png"))
+                    Assert.Equal(colors[job.files[i].page - 1].ToArgb(), sheet.GetPixel(sheet.Width / 2, sheet.Height / 2).ToArgb());
+            }
+        }
+
+        /// <summary>
+        /// Prints the job's pages in its order as ProcessJob does: each packaged to its mat, odd
+        /// pages on the front, even ones on the back.
+        /// </summary>
+        private static void Print(DuplexPrintJob job, int width, int height)
+        {
+            int handle = -1;
+            Assert.True(PrinterSpool.Instance.HasFreePrinter((int)job.files[0].input.PrintSize, ref handle));
+            foreach (DuplexFileData page in job.files)
+            {
+                MediaItem media = new MediaItem(new FileInfo(page.file));
+                // Its metadata reader needs WPF: what it reads on Windows is set here.
+                media.Bmp = media.Bmp ?? new Bitmap(page.file);
+                typeof(MediaItem).GetProperty("OriginalWidth").SetValue(media, width);
+                typeof(MediaItem).GetProperty("OriginalHeight").SetValue(media, height);
+                new Packager(media, page.input).Package();
+                PrintJob pj = new PrintJob(media.Bmp);
+                media.Dispose();
+                pj.PrintSize = page.input.PrintSize;
+                pj.duplexFront = page.page % 2 == 1;
+                pj.duplexBack = page.page % 2 == 0;
+                PrinterSpool.Instance.Print(pj, handle);
             }
         }
 
