@@ -65,11 +65,10 @@ namespace WebAlbumServer
                     var album = AlbumOf(user, query);
                     if (album == null)
                         return Fail(4, "invalid album", method);
-                    // Image ids number the store's pictures (users, albums, pictures, each by name) on
+                    // Image ids number the store's pictures (users, from Albums(""), albums, pictures, each by name) on
                     // from past its album count: as the service's, unique across albums and users, and
                     // none equals an album's number (tiles and thumbnails share the kiosk's downloads).
-                    var all = new System.IO.DirectoryInfo(Store.Root).GetDirectories().OrderBy(d => d.Name, StringComparer.Ordinal)
-                        .SelectMany(d => Store.Albums(d.Name)).ToList();
+                    var all = Store.Albums("").SelectMany(d => Store.Albums(d.Name)).ToList();
                     int before = all.Count + all.TakeWhile(a => !a.FullName.Equals(album.FullName, StringComparison.OrdinalIgnoreCase))
                         .Sum(a => Store.Pictures(a).Count);
                     return new JObject(new JProperty("stat", "ok"), new JProperty("method", method),

@@ -66,8 +66,8 @@ namespace WebProviders.Tests
         }
 
         /// <summary>
-        /// The kiosk matches picks by image id and saves thumbnails as downloads\<id>.png beside the
-        /// album tiles downloads\<n>.png, n counting the listed albums from 1.
+        /// The kiosk matches picks by image id and saves thumbnails as downloads\&lt;id&gt;.png beside the
+        /// album tiles downloads\&lt;n&gt;.png, n counting the listed albums from 1.
         /// </summary>
         [Fact]
         public void ImageIdsAreUniqueAcrossAlbumsAndUsersAndNoAlbumsNumber()

@@ -123,9 +123,10 @@ namespace TorteNia.Classes.Printers
             XPathNavigator nav = new XPathDocument("./Res/PrintSizeMapping.xml").CreateNavigator();
             foreach (XPathNavigator paper in nav.Select(String.Format("//PrintSizeMapping/size[@id='{0}']/paper", printSize)))
             {
+                int id = Convert.ToInt16(paper.GetAttribute("id", ""));
                 foreach (PrinterInfo pi in Printers)
                 {
-                    if (pi.PaperType == Convert.ToInt16(paper.GetAttribute("id", "")) && pi.Status == PrinterStatus.STATUS_OK && pi.RemainingMedia > 0)
+                    if (pi.PaperType == id && pi.Status == PrinterStatus.STATUS_OK && pi.RemainingMedia > 0)
                     {
                         phandle = pi.Handle;
                         return true;
