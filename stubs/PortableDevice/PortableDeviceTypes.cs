@@ -75,6 +75,29 @@ namespace PortableDeviceTypesLib
             pValue = (Guid)Find(key);
         }
 
+        #region Not called: the interface's other slots
+        void IPortableDeviceValues.GetCount(ref uint pcelt) { throw new NotSupportedException(); }
+        void IPortableDeviceValues.GetAt(uint index, ref _tagpropertykey pKey, ref tag_inner_PROPVARIANT pValue) { throw new NotSupportedException(); }
+        void IPortableDeviceValues.GetUnsignedIntegerValue(ref _tagpropertykey key, out uint pValue) { throw new NotSupportedException(); }
+        void IPortableDeviceValues.SetSignedIntegerValue(ref _tagpropertykey key, int Value) { throw new NotSupportedException(); }
+        void IPortableDeviceValues.GetSignedIntegerValue(ref _tagpropertykey key, out int pValue) { throw new NotSupportedException(); }
+        void IPortableDeviceValues.SetUnsignedLargeIntegerValue(ref _tagpropertykey key, ulong Value) { throw new NotSupportedException(); }
+        void IPortableDeviceValues.GetUnsignedLargeIntegerValue(ref _tagpropertykey key, out ulong pValue) { throw new NotSupportedException(); }
+        void IPortableDeviceValues.SetSignedLargeIntegerValue(ref _tagpropertykey key, long Value) { throw new NotSupportedException(); }
+        void IPortableDeviceValues.GetSignedLargeIntegerValue(ref _tagpropertykey key, out long pValue) { throw new NotSupportedException(); }
+        void IPortableDeviceValues.SetFloatValue(ref _tagpropertykey key, float Value) { throw new NotSupportedException(); }
+        void IPortableDeviceValues.GetFloatValue(ref _tagpropertykey key, out float pValue) { throw new NotSupportedException(); }
+        void IPortableDeviceValues.SetErrorValue(ref _tagpropertykey key, int Value) { throw new NotSupportedException(); }
+        void IPortableDeviceValues.GetErrorValue(ref _tagpropertykey key, out int pValue) { throw new NotSupportedException(); }
+        void IPortableDeviceValues.SetKeyValue(ref _tagpropertykey key, ref _tagpropertykey Value) { throw new NotSupportedException(); }
+        void IPortableDeviceValues.GetKeyValue(ref _tagpropertykey key, out _tagpropertykey pValue) { throw new NotSupportedException(); }
+        void IPortableDeviceValues.SetBoolValue(ref _tagpropertykey key, int Value) { throw new NotSupportedException(); }
+        void IPortableDeviceValues.GetBoolValue(ref _tagpropertykey key, out int pValue) { throw new NotSupportedException(); }
+        void IPortableDeviceValues.SetIUnknownValue(ref _tagpropertykey key, object pValue) { throw new NotSupportedException(); }
+        void IPortableDeviceValues.GetIUnknownValue(ref _tagpropertykey key, out object ppValue) { throw new NotSupportedException(); }
+        void IPortableDeviceValues.SetGuidValue(ref _tagpropertykey key, ref Guid Value) { throw new NotSupportedException(); }
+        #endregion
+
         private object Find(_tagpropertykey key)
         {
             object value;

@@ -44,7 +44,8 @@ namespace VALSATIX.Tests
             var thumbs = WinPortableDeviceHelper.GetThumbs(devices.DeviceId("Camera"), files, "cam");
 
             Assert.Equal(4, thumbs.Count);
-            Assert.Equal(Path.Combine("WPD", "cam", "img_0001_thumb.jpg"), thumbs.Single(t => t.imagename == "img_0001.jpg").thumbpath);
+            Assert.Single(WinPortableDeviceHelper.GetThumbs(devices.DeviceId("Camera"), new List<WinPortableDeviceHelper.ObjectInfo> { new WinPortableDeviceHelper.ObjectInfo { objid = "DCIM\\gone.jpg" }, files[0] }, "cam"));
+            Assert.Equal(Path.Combine("WPD", "cam", "IMG_0001_thumb.JPG"), thumbs.Single(t => t.imagename == "img_0001.jpg").thumbpath);
             foreach (var thumb in thumbs)
             {
                 using (Image image = Image.FromFile(thumb.thumbpath))

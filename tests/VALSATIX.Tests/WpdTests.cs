@@ -46,6 +46,26 @@ namespace VALSATIX.Tests
             Assert.Equal(devices.DeviceId("Camera"), found[0].DeviceID);
         }
 
+        /// <summary>
+        /// A device whose properties can't be read (its type is no number) is left out; the
+        /// devices after it are still listed.
+        /// </summary>
+        [Fact]
+        public void DetectDevices_SkipsADeviceThatFailsAndListsTheRest()
+        {
+            string broken = Directory.CreateDirectory(Path.Combine(devices.Root, "Broken")).FullName;
+            File.WriteAllText(Path.Combine(broken, "device.txt"), "type=camera\n");
+            try
+            {
+                Assert.Equal(new[] { "Holiday Camera", "Galaxy" }, new WPD().DetectDevices().Select(d => d.Name));
+                Assert.Equal(new[] { devices.DeviceId("Camera"), devices.DeviceId("Empty"), devices.DeviceId("Phone") }, WinPortableDeviceHelper.DetectDevices());
+            }
+            finally
+            {
+                Directory.Delete(broken, true);
+            }
+        }
+
         [Fact]
         public void GetFileList_ListsFoldersFirstThenPictureFilesOnly()
         {

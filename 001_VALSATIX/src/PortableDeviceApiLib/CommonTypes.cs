@@ -10,11 +10,31 @@ namespace PortableDeviceApiLib
     [ComImport, TypeIdentifier, Guid("6848F6F2-3155-4F86-B6F5-263EEEAB3143"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IPortableDeviceValues
     {
+        void GetCount([In] ref uint pcelt);
+        void GetAt([In] uint index, [In, Out] ref _tagpropertykey pKey, [In, Out] ref tag_inner_PROPVARIANT pValue);
         void SetValue([In] ref _tagpropertykey key, [In] ref tag_inner_PROPVARIANT pValue);
         void GetValue([In] ref _tagpropertykey key, out tag_inner_PROPVARIANT pValue);
         void SetStringValue([In] ref _tagpropertykey key, [MarshalAs(UnmanagedType.LPWStr), In] string Value);
         void GetStringValue([In] ref _tagpropertykey key, [MarshalAs(UnmanagedType.LPWStr)] out string pValue);
         void SetUnsignedIntegerValue([In] ref _tagpropertykey key, [In] uint Value);
+        void GetUnsignedIntegerValue([In] ref _tagpropertykey key, out uint pValue);
+        void SetSignedIntegerValue([In] ref _tagpropertykey key, [In] int Value);
+        void GetSignedIntegerValue([In] ref _tagpropertykey key, out int pValue);
+        void SetUnsignedLargeIntegerValue([In] ref _tagpropertykey key, [In] ulong Value);
+        void GetUnsignedLargeIntegerValue([In] ref _tagpropertykey key, out ulong pValue);
+        void SetSignedLargeIntegerValue([In] ref _tagpropertykey key, [In] long Value);
+        void GetSignedLargeIntegerValue([In] ref _tagpropertykey key, out long pValue);
+        void SetFloatValue([In] ref _tagpropertykey key, [In] float Value);
+        void GetFloatValue([In] ref _tagpropertykey key, out float pValue);
+        void SetErrorValue([In] ref _tagpropertykey key, [In, MarshalAs(UnmanagedType.Error)] int Value);
+        void GetErrorValue([In] ref _tagpropertykey key, [MarshalAs(UnmanagedType.Error)] out int pValue);
+        void SetKeyValue([In] ref _tagpropertykey key, [In] ref _tagpropertykey Value);
+        void GetKeyValue([In] ref _tagpropertykey key, out _tagpropertykey pValue);
+        void SetBoolValue([In] ref _tagpropertykey key, [In] int Value);
+        void GetBoolValue([In] ref _tagpropertykey key, out int pValue);
+        void SetIUnknownValue([In] ref _tagpropertykey key, [In, MarshalAs(UnmanagedType.IUnknown)] object pValue);
+        void GetIUnknownValue([In] ref _tagpropertykey key, [MarshalAs(UnmanagedType.IUnknown)] out object ppValue);
+        void SetGuidValue([In] ref _tagpropertykey key, [In] ref Guid Value);
         void GetGuidValue([In] ref _tagpropertykey key, out Guid pValue);
     }
 

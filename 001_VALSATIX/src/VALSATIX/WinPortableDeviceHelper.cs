@@ -76,19 +76,24 @@ namespace VALSATIX
                 {
                     string[] deviceIdArray = new string[count];
                     manager.GetDevices(deviceIdArray, ref count);
-                    // An exception thrown for one device leaves this loop through the outer catch.
-                    // Devices after it are then skipped and only the IDs gathered so far are
-                    // returned.
+                    // A device that throws is left out, and the devices after it are still checked.
                     foreach (String deviceid in deviceIdArray)
                     {
-                        if (DeviceIsNotStorage(deviceid))
+                        try
                         {
+                            if (DeviceIsNotStorage(deviceid))
+                            {
 
-                            //here we can create and populate our devices
-                            if (devices == null)
-                                devices = new List<string>();
+                                //here we can create and populate our devices
+                                if (devices == null)
+                                    devices = new List<string>();
 
-                            devices.Add(deviceid);
+                                devices.Add(deviceid);
+                            }
+                        }
+                        catch (Exception e)
+                        {
+                            Console.WriteLine("Exception: " + e.Message);
                         }
                     }
                 }
@@ -127,30 +132,35 @@ namespace VALSATIX
             // Cache the properties from the device most commonly used for
             // enumeration and file transfers
             IPortableDeviceValues pDevProper;
-            pContentProperties.GetValues("DEVICE", null, out pDevProper);
-
-           // Get the device type
-            tag_inner_PROPVARIANT devTypeProperty = new tag_inner_PROPVARIANT();
-
-            PropVariant prop;
-            // The raw COM PROPVARIANT is converted so that its variant type can be checked before
-            // the value is read.
-            pDevProper.GetValue(ref PortableDeviceConstants.PortableDevicePKeys.WPD_DEVICE_TYPE, out devTypeProperty);
-            prop = PropVariantHelper.GetPropVariantFromTagPropVariant(devTypeProperty);
-            if (prop.variantType == (int)PropVariantType.VT_UI4)
+            try
             {
-                    // The UInt32 cast keeps the range test unsigned. WPD_GENERIC is 0, so only the
-                    // upper bound can actually exclude a device.
-                    UInt32 d = (UInt32)prop.longValue;
-                    if ( d >= (UInt32)WinPortableDeviceHelper.DeviceTypes.WPD_GENERIC && d <= (UInt32)WinPortableDeviceHelper.DeviceTypes.WPD_AUDIO_RECORDER) {
-                        //this is a camera, phone, video player... I want it!
-                        ret = true;
-                    }
-            }
+                pContentProperties.GetValues("DEVICE", null, out pDevProper);
 
-            // Close is not reached when any call above throws. The exception then goes to the
-            // caller, which is the catch in DetectDevices.
-            device.Close();
+               // Get the device type
+                tag_inner_PROPVARIANT devTypeProperty = new tag_inner_PROPVARIANT();
+
+                PropVariant prop;
+                // The raw COM PROPVARIANT is converted so that its variant type can be checked before
+                // the value is read.
+                pDevProper.GetValue(ref PortableDeviceConstants.PortableDevicePKeys.WPD_DEVICE_TYPE, out devTypeProperty);
+                prop = PropVariantHelper.GetPropVariantFromTagPropVariant(devTypeProperty);
+                if (prop.variantType == (int)PropVariantType.VT_UI4)
+                {
+                        // The UInt32 cast keeps the range test unsigned. WPD_GENERIC is 0, so only the
+                        // upper bound can actually exclude a device.
+                        UInt32 d = (UInt32)prop.longValue;
+                        if ( d >= (UInt32)WinPortableDeviceHelper.DeviceTypes.WPD_GENERIC && d <= (UInt32)WinPortableDeviceHelper.DeviceTypes.WPD_AUDIO_RECORDER) {
+                            //this is a camera, phone, video player... I want it!
+                            ret = true;
+                        }
+                }
+            }
+            finally
+            {
+                // The device is closed even when a call above throws; the exception then goes to
+                // the caller, which is the catch in DetectDevices.
+                device.Close();
+            }
             
             return ret;
         }
@@ -199,6 +209,7 @@ namespace VALSATIX
                 // The string is copied out of native memory that is owned by the PROPVARIANT.
                 ret = Marshal.PtrToStringUni(prop.pointerValue);
             }
+            device.Close();
             return ret.Trim();
         }
 
@@ -278,9 +289,8 @@ namespace VALSATIX
             {
                 bool isAllowed = false;
 
-                // Object IDs are lowercased before matching, and the lowercased ID is what gets
-                // stored in objid. A device whose IDs are case sensitive could then fail to find
-                // the object later.
+                // Object IDs are lowercased before matching; objid keeps the ID as the device
+                // gave it, so that later reads find the object.
                 string objectLower = objectid.ToLower();
 
                 if (objectLower.Contains('.'))
@@ -294,7 +304,7 @@ namespace VALSATIX
                         if (objectLower.Contains(typelower))
                         {
                             _oi = new ObjectInfo();
-                            _oi.objid = objectLower;
+                            _oi.objid = objectid;
                             _oi.imagename = objectLower.Substring(objectLower.LastIndexOf('\\') + 1);
                             // File.GetCreationTime reads the local file system using the object ID
                             // as a path. For a path that does not exist it returns a fixed
@@ -561,7 +571,7 @@ namespace VALSATIX
                     if (objlow.Contains(objectLower))
                     {
                         ObjectInfo _oi = new ObjectInfo();
-                        _oi.objid = objlow;
+                        _oi.objid = objectid;
                         _oi.imagename = objlow;
                         images.Add(_oi);
 
@@ -821,8 +831,16 @@ namespace VALSATIX
 
                     string path = Path.Combine("WPD", devicename, newname);
                     content.thumbpath = path;
-                    if (WriteThumb(pResources, content, path))
-                        img = content;
+                    // A stream or decoding error leaves img null, as for the objects below.
+                    try
+                    {
+                        if (WriteThumb(pResources, content, path))
+                            img = content;
+                    }
+                    catch (Exception e)
+                    {
+                        Console.WriteLine("Exception: " + e.Message);
+                    }
                 }
             }
             else
@@ -949,8 +967,9 @@ namespace VALSATIX
                     Marshal.FreeHGlobal(pIntTo);
                 } while (f == true);
 
-                // The MemoryStream position is at the end after writing. Decoding relies on Bitmap
-                // reading from the start of the stream.
+                // The MemoryStream position is at the end after writing, so it is rewound for
+                // Bitmap to read from the start of the stream.
+                fs.Position = 0;
                 System.Drawing.Bitmap bm = new System.Drawing.Bitmap(fs);
                 if (!rotate90)
                 {

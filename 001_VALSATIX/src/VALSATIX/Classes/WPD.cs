@@ -107,20 +107,29 @@ namespace VALSATIX.Classes {
                     pdm.GetDevices(deviceIds, ref numDevices);
                     // Each device is opened, checked and closed again, so after detection no
                     // device is left open.
+                    // A device that fails to open or to answer is left out, and the next one is
+                    // still checked.
                     foreach (string id in deviceIds) {
-                        OpenDevice(id);
-                        // Devices that report themselves as storage, or that have no pictures or
-                        // folders at the top level, are left out of the list.
-                        if (DeviceIsNotStorage() && !IsDeviceEmpty()) {
-                            DeviceData data = new DeviceData();
-                            data.DeviceID = id;
-                            data.Name = GetDeviceFriendlyName();
-                            data.Vendor = GetDeviceVendor();
-                            data.DevType = GetDeviceType();
-                            DeviceList.Add(data);
+                        try {
+                            OpenDevice(id);
+                            // Devices that report themselves as storage, or that have no pictures or
+                            // folders at the top level, are left out of the list.
+                            if (DeviceIsNotStorage() && !IsDeviceEmpty()) {
+                                DeviceData data = new DeviceData();
+                                data.DeviceID = id;
+                                data.Name = GetDeviceFriendlyName();
+                                data.Vendor = GetDeviceVendor();
+                                data.DevType = GetDeviceType();
+                                DeviceList.Add(data);
 
+                            }
                         }
-                        CloseCurrentDevice();
+                        catch (Exception ex) {
+                            Console.WriteLine("Exception: " + ex.Message);
+                        }
+                        finally {
+                            CloseCurrentDevice();
+                        }
                     }
                 }
             }
@@ -595,6 +604,7 @@ namespace VALSATIX.Classes {
                     }
                 } while (fetchdata);
                 Marshal.FreeHGlobal(bytesRead);
+                fileData.Position = 0;
                 // Decoding fails for data that is not a valid image. The stream, buffer and COM
                 // objects are then released only by the collector.
                 Bitmap thumb = new Bitmap(fileData);
@@ -733,7 +743,7 @@ namespace VALSATIX.Classes {
                     }
                 } while (fetchdata);
                 Marshal.FreeHGlobal(bytesRead);
-                
+                fileData.Position = 0;
      
                 // The image is decoded and saved again through System.Drawing rather than copied
                 // byte for byte, so the saved file is a re-encoding.
