@@ -570,8 +570,10 @@ namespace WebProviders
                 {
                     log.Error("Download Failed: " + ex.Message);
                 }
-
-                count++;
+                finally
+                {
+                    count++;
+                }
             }
 
             // Raised even when some or all images failed or were skipped.

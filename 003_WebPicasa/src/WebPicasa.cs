@@ -148,6 +148,8 @@ namespace WebPicasa
         {
             if (base.DisplayPreLoadedImages(album))
                 return;
+            // A cancelled or failed load left part of the album: it is read again in full.
+            album._Images.Clear();
 
             try
             {

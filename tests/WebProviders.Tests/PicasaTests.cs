@@ -39,6 +39,10 @@ namespace WebProviders.Tests
                 var images = picasa.Images(albums[1]).OrderBy(i => i.Name).ToList();
                 Assert.Equal(new[] { "beach.jpg", "sea.png" }, images.Select(i => i.Name));
                 Assert.True(albums[1].isLoaded);
+                // An album whose load was cut short is read again without keeping the first pass.
+                albums[1].isLoaded = false;
+                Assert.Equal(2, picasa.Images(albums[1]).Count);
+                Assert.Equal(2, albums[1].Images.Count);
                 // The largest of the listed thumbnails, and the full-size address capped at 4096 pixels.
                 Assert.Contains("/s288/", images[0].Thumbnail);
                 Assert.EndsWith("/photos/alice/Holiday/beach.jpg?imgmax=4096", images[0].Original);

@@ -113,6 +113,8 @@ namespace WebSmugmug
         protected override void GetImagesThread(albumItem album)
         {
             if (DisplayPreLoadedImages(album)) return;
+            // A cancelled or failed load left part of the album: it is read again in full.
+            album._Images.Clear();
             
             try
             {

@@ -225,6 +225,8 @@ namespace WebFacebook
             // made.
             if (DisplayPreLoadedImages(album))
                 return;
+            // A cancelled or failed load left part of the album: it is read again in full.
+            album._Images.Clear();
 
             try
             {
@@ -245,7 +247,7 @@ namespace WebFacebook
                         image.Original = x.ImageOriginal;
 
                         // Images are added one at a time, so a cancel leaves a partial list while
-                        // isLoaded is still false.
+                        // isLoaded is still false; the next load clears it.
                         album._Images.Add(image);
                         InvokeImageProgressChanged(image);
                     }
