@@ -89,13 +89,14 @@ namespace IXVONO.Black.Controls
                     {
                         if (this.volocity != 0.0)
                         {
+                            // Stops at zero, so a fractional speed cannot flip sign and back.
                             if (this.volocity > 0.0)
                             {
-                                this.volocity -= 0.5;
+                                this.volocity = Math.Max(0.0, this.volocity - 0.5);
                             }
                             if (this.volocity < 0.0)
                             {
-                                this.volocity += 0.5;
+                                this.volocity = Math.Min(0.0, this.volocity + 0.5);
                             }
                             // Floor keeps the offset whole pixels. Positive speed moves content
                             // right, so xpos falls.
@@ -158,8 +159,8 @@ namespace IXVONO.Black.Controls
                     imagePanel.img.Source = null;
                 }
                 this.CleanupImageCanvas();
-                // xpos resets only for an empty list. A nonempty list keeps the current offset
-                // even if it is shorter.
+                // xpos resets only for an empty list. A nonempty list keeps the current offset,
+                // which UpdateMediaListPositions clamps to the new content width.
                 if (ml.Count == 0)
                 {
                     this.xpos = 0.0;
@@ -269,6 +270,11 @@ namespace IXVONO.Black.Controls
             // Adds the last, possibly partial, column. With 7 items in 3 rows there are 3 columns,
             // so maxxpos = 600.
             this.maxxpos += this.ipwidth;
+            // Brings an offset left from a longer list back within the content.
+            if (this.xpos > this.maxxpos - this.imageCanvas.ActualWidth)
+            {
+                this.xpos = Math.Max(0.0, this.maxxpos - this.imageCanvas.ActualWidth);
+            }
             if (redraw)
             {
                 this.UpdateTimeLine(this.UpdateVisual());
@@ -407,13 +413,13 @@ namespace IXVONO.Black.Controls
                 num3 = actualWidth - num5;
             }
             // Takes 10 px off so the frame stays clear of the right edge. On narrow content this
-            // can make the width negative.
+            // can make the width negative, so the width set is at least zero.
             num3 -= 10.0;
             Thickness margin = this.timeLineFrame.Margin;
             margin.Left = num5;
             margin.Right = 0.0;
             this.timeLineFrame.Margin = margin;
-            this.timeLineFrame.Width = num3;
+            this.timeLineFrame.Width = Math.Max(0.0, num3);
         }
 
         private void imageCanvas_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -643,7 +649,7 @@ namespace IXVONO.Black.Controls
 
         /// <summary>
         /// Marks the item whose objectinfo is this same MediaItem instance as selected, and ticks
-        /// its panel if it is on screen. totalSelected goes up only when a panel is found.
+        /// its panel if it is on screen. totalSelected goes up whether or not a panel is found.
         /// </summary>
         internal void SetSelectedChild(MediaItem mediaItem)
         {
@@ -664,10 +670,10 @@ namespace IXVONO.Black.Controls
                                 imagePanel.image_checked.Visibility = Visibility.Visible;
                             }
                             vhpobjectInfo.Selected = true;
-                            this.totalSelected++;
                             break;
                         }
                     }
+                    this.totalSelected++;
                     this.mediaList[i].Selected = true;
                     return;
                 }

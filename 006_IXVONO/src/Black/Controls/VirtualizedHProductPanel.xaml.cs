@@ -119,14 +119,15 @@ namespace IXVONO.Black.Controls
                         {
                             if (volocity != 0)
                             {
+                                // Stops at zero, so a fractional speed cannot flip sign and back.
                                 if (volocity > 0)
                                 {
-                                    volocity -= .5;
+                                    volocity = Math.Max(0, volocity - .5);
                                 }
 
                                 if (volocity < 0)
                                 {
-                                    volocity += .5;
+                                    volocity = Math.Min(0, volocity + .5);
                                 }
                                 // Flooring keeps the offset on whole pixels so thumbnails are not
                                 // drawn at fractional positions.
@@ -190,8 +191,8 @@ namespace IXVONO.Black.Controls
 
                 CleanupImageCanvas();
 
-                // The offset is kept for a non-empty list, so a shorter list can leave xpos beyond
-                // the new end until the next scroll clamps it.
+                // The offset is kept for a non-empty list; UpdateMediaListPositions clamps it to
+                // the new end.
                 if (ml.Count == 0)
                 {
                     xpos = 0;
@@ -244,7 +245,8 @@ namespace IXVONO.Black.Controls
         /// </summary>
         public void UpdateMediaListPositions(bool redraw = true)
         {
-            this.imageCanvas.Height = Math.Floor((this.ActualHeight - 50) / ipheight) * ipheight;
+            // Not below zero, as before the control is laid out its height is zero.
+            this.imageCanvas.Height = Math.Max(0, Math.Floor((this.ActualHeight - 50) / ipheight) * ipheight);
             this.imageCanvas.UpdateLayout();
             double pageheight = this.imageCanvas.Height;
 
@@ -288,6 +290,12 @@ namespace IXVONO.Black.Controls
             {
                 this.imageCanvas.Width = this.timeLineGrid.ActualWidth;
                 this.timeLineGrid.Visibility = Visibility.Hidden;
+            }
+
+            // Brings an offset left from a longer list back within the content.
+            if (xpos > (this.maxxpos - this.imageCanvas.ActualWidth))
+            {
+                xpos = Math.Max(0, this.maxxpos - this.imageCanvas.ActualWidth);
             }
 
             if (redraw == true)

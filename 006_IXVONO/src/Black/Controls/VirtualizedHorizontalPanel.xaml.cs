@@ -86,14 +86,15 @@ namespace IXVONO.Black.Controls
                         {
                             if (volocity != 0)
                             {
+                                // Stops at zero, so a fractional speed cannot flip sign and back.
                                 if (volocity > 0)
                                 {
-                                    volocity -= .5;
+                                    volocity = Math.Max(0, volocity - .5);
                                 }
 
                                 if (volocity < 0)
                                 {
-                                    volocity += .5;
+                                    volocity = Math.Min(0, volocity + .5);
                                 }
 
                                 // Friction: each 16 ms tick moves the speed 0.5 toward zero, so a
@@ -164,8 +165,8 @@ namespace IXVONO.Black.Controls
 
                 CleanupImageCanvas();
                 
-                // An empty list resets the scroll position. A non-empty list keeps the old xpos
-                // and relies on the layout to place it.
+                // An empty list resets the scroll position. A non-empty list keeps the old xpos,
+                // which UpdateMediaListPositions clamps to the new content.
                 if (ml.Count == 0)
                 {
                     xpos = 0;
@@ -284,6 +285,12 @@ namespace IXVONO.Black.Controls
             {
                 imageCanvas.Width = timeLineGrid.ActualWidth;
                 timeLineGrid.Visibility = System.Windows.Visibility.Hidden;
+            }
+
+            // Brings an offset left from a longer list back within the content.
+            if (xpos > maxxpos - imageCanvas.ActualWidth)
+            {
+                xpos = Math.Max(0, maxxpos - imageCanvas.ActualWidth);
             }
 
             if (redraw)
@@ -719,8 +726,8 @@ namespace IXVONO.Black.Controls
         }
 
         /// <summary>
-        /// The item is marked selected even when its panel is not loaded. In that case
-        /// totalSelected is not incremented, so the count can lag behind the Selected flags.
+        /// The item is marked selected and counted in totalSelected even when its panel is not
+        /// loaded.
         /// </summary>
         internal void SetSelectedChild(MediaItem mediaItem)
         {
@@ -745,11 +752,11 @@ namespace IXVONO.Black.Controls
                             }
 
                             oi.Selected = true;
-                            totalSelected++;
                             break;
                         }
                     }
 
+                    totalSelected++;
                     mediaList[i].Selected = true;
                     return;
                 }
