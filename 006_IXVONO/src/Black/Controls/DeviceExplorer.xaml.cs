@@ -105,6 +105,8 @@ namespace IXVONO.Black.Controls
             btnShowSelected.IsEnabled = false;
             btnImport.IsEnabled = false;
 
+            // Stop any running loader before the device, selection and currentObject change.
+            SpinWhileAbortting();
             DeviceData dev = devList[indx];
             selectedFiles.Clear();
             if (dev != null)
@@ -234,7 +236,9 @@ namespace IXVONO.Black.Controls
                 {
                     // -1/-1 means there was no folder to list, and the host is asked to cancel
                     // with a failure caption.
-                    string v = this.FindResource("Communicating") + " " + currentObject.Name + " " + this.FindResource("Failed");
+                    // currentObject is null at the device root; the caption is then the one
+                    // run_ThumbLoader's catch uses.
+                    string v = currentObject != null ? this.FindResource("Communicating") + " " + currentObject.Name + " " + this.FindResource("Failed") : this.FindResource("CommunicationFailed") as string;
                     if (ImportMediaEvent != null)
                     {
                         ImportMediaEvent(this, new MediaEventArgs() { action = "Cancel", caption = v, props = null });
@@ -271,13 +275,15 @@ namespace IXVONO.Black.Controls
                 {
                     msgBox.Visibility = Visibility.Visible;
                 }
+                // At the device root currentObject is null and there is no folder name.
+                string name = currentObject != null ? currentObject.Name : "";
                 if (count == -1)
                 {
-                    txtMsg.Text = this.FindResource("Communicating") + " " + currentObject.Name;
+                    txtMsg.Text = this.FindResource("Communicating") + " " + name;
                 }
                 else
                 {
-                    txtMsg.Text = this.FindResource("Indexing") + " " + currentObject.Name + " "
+                    txtMsg.Text = this.FindResource("Indexing") + " " + name + " "
                                                                     + this.FindResource("Found") + " " + count + " " +
                                                                     this.FindResource("Items");
                 }

@@ -35,10 +35,14 @@ namespace IXVONO.Black.Controls
         }
         /// <summary>
         /// Runs back on the UI thread, so setting DialogResult here is allowed; a timed close
-        /// counts as OK.
+        /// counts as OK. If a button already closed the window, nothing is left to do.
         /// </summary>
         private void bgw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (!this.IsVisible)
+            {
+                return;
+            }
             this.DialogResult = true;
             this.Close();
         }
