@@ -188,6 +188,8 @@ namespace IXVONO.Black
 		/// </summary>
 		private void btnAdvancedColor_Click(object sender, RoutedEventArgs e)
 		{
+			// The step buttons change the model only; the sliders are brought up to date here.
+			SetupControls();
 			colorEffects.Visibility = Visibility.Hidden;
 			colorEffects_Advanced.Visibility = Visibility.Visible;
 		}

@@ -237,8 +237,8 @@ namespace IXVONO.Black
             var imgScaleX = preview.Width*psc/bounds.X;
             var imgScaleY = preview.Height*psc/bounds.Y;
 
-            dpiHeight *= imgScaleX;
-            dpiWidth *= imgScaleY;
+            dpiHeight *= imgScaleY;
+            dpiWidth *= imgScaleX;
 
             var w = cropMask.ActualWidth - dpiWidth;
             var h = cropMask.ActualHeight - dpiHeight;

@@ -298,9 +298,7 @@ namespace IXVONO.Black
                                 // Children[0].
                                 Image nImg = new Image();
                                 Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Panels[item.panelid].mi = obj.objectinfo as MediaItem;
-                                // This branch passes the loop index k as the panel index, not
-                                // item.panelid.
-                                System.Drawing.Bitmap bmp = tEngine.BuildTemplatePart(Globals.CurrentTemplate, Globals.CurrentTemplatePage, k, Globals.PreviewDPI);
+                                System.Drawing.Bitmap bmp = tEngine.BuildTemplatePart(Globals.CurrentTemplate, Globals.CurrentTemplatePage, item.panelid, Globals.PreviewDPI);
                                 nImg.Source = Utilities.ConvertToSource(bmp);
                                 bmp.Dispose();
                                 bmp = null;
@@ -692,7 +690,7 @@ namespace IXVONO.Black
 
         /// <summary>
         /// Toggles the selected panel's FlipOrientation. Both branches reset the crop centre and
-        /// Scale to defaults, so the previous framing does not carry over.
+        /// CropScale to defaults, so the previous framing does not carry over.
         /// </summary>
         private void FlipOrientation()
         {
@@ -705,14 +703,14 @@ namespace IXVONO.Black
                     Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Panels[itm.panelid].FlipOrientation = false;
                     Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Panels[itm.panelid].CropCenterX = 0.5;
                     Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Panels[itm.panelid].CropCenterY = 0.5;
-                    Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Panels[itm.panelid].Scale = 1;
+                    Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Panels[itm.panelid].CropScale = 1;
                 }
                 else
                 {
                     Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Panels[itm.panelid].FlipOrientation = true;
                     Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Panels[itm.panelid].CropCenterX = 0.5;
                     Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Panels[itm.panelid].CropCenterY = 0.5;
-                    Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Panels[itm.panelid].Scale = 1;
+                    Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Panels[itm.panelid].CropScale = 1;
                 }
 
                 // Only the existing preview is refreshed. An item with no Image at Children[0] is
@@ -921,9 +919,8 @@ namespace IXVONO.Black
                 }
                 else
                 {
-                    // When insert is disallowed in configuration, this changes Visibility rather
-                    // than IsEnabled.
-                    btnInsertPhoto.Visibility = System.Windows.Visibility.Visible;
+                    // When insert is disallowed in configuration, the button stays collapsed.
+                    btnInsertPhoto.Visibility = System.Windows.Visibility.Collapsed;
                 }
             }
             else if (Globals.GetTotalImagePanels() == Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].MaxImages)
