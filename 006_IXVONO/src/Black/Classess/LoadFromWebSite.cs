@@ -92,9 +92,7 @@ namespace IXVONO.Black.Classess
                         {
                             if (importimages[i].ID == ((imageItem)obj.objectinfo).ID)
                             {
-                                // The item is removed by reference, so nothing is removed if the
-                                // list holds a different object that has the same ID.
-                                importimages.Remove(image);
+                                importimages.RemoveAt(i);
                                 break;
                             }
 
@@ -241,9 +239,9 @@ namespace IXVONO.Black.Classess
         {
             // Each selected image's full-resolution file and thumbnail are moved into WPD\Import.
             // The thumbnail is renamed to the full-res base name plus "_thumb" and the full-res
-            // extension, so "beach.jpg" gives "WPD\Import\beach_thumb.jpg". File.Move throws if
-            // the target already exists, and an exception here stops the loop before
-            // ImportMediaEvent is raised.
+            // extension, so "beach.jpg" gives "WPD\Import\beach_thumb.jpg". A name already taken
+            // gets "(n)" on both, as a device import does: "beach(1).jpg", "beach_thumb(1).jpg".
+            // An image whose download failed has no FullResImage and is left out.
             string temp="";
             for (int i = 0; i < importimages.Count; i++)
             {
@@ -251,13 +249,31 @@ namespace IXVONO.Black.Classess
                 {
                         Directory.CreateDirectory("WPD\\Import");
                 }
-                File.Move(importimages[i].FullResImage.FullName,"WPD\\Import\\"+ importimages[i].FullResImage.Name);
+                if (importimages[i].FullResImage == null)
+                {
+                    continue;
+                }
                 // LastIndexOf('.') returns -1 for a name without a dot, and Substring(0, -1) then
                 // throws.
                 temp="WPD\\Import\\"+ importimages[i].FullResImage.Name.Substring(0,importimages[i].FullResImage.Name.LastIndexOf('.'));
-                temp+="_thumb"+importimages[i].FullResImage.Extension;
+                string suffix = "";
+                for (int n = 1; File.Exists(temp + suffix + importimages[i].FullResImage.Extension) || File.Exists(temp + "_thumb" + suffix + importimages[i].FullResImage.Extension); n++)
+                {
+                    suffix = "(" + n + ")";
+                }
+                string full = temp + suffix + importimages[i].FullResImage.Extension;
+                File.Move(importimages[i].FullResImage.FullName, full);
+                temp+="_thumb"+suffix+importimages[i].FullResImage.Extension;
                
-                File.Move(importimages[i].Thumbnail, temp);
+                // A thumbnail that failed to download is made from the photo.
+                if (File.Exists(importimages[i].Thumbnail))
+                {
+                    File.Move(importimages[i].Thumbnail, temp);
+                }
+                else
+                {
+                    File.Copy(full, temp);
+                }
             }
 
 
@@ -422,10 +438,16 @@ namespace IXVONO.Black.Classess
             {
                 string thumbName = ToFileName(Convert.ToString(image.ID)) + ".png";
                 WebClient webClient = new WebClient();
-                // This download has no try/catch, so a failed fetch throws out of this handler and
-                // the image is never added to the panel or to myimages.
-                webClient.DownloadFile(uri, @"downloads\" + thumbName);
-                image.Thumbnail = @"downloads\" + thumbName;
+                // A thumbnail that fails to download is ignored, as an album's is: the image is
+                // listed without a picture, and the import makes its thumbnail from the photo.
+                try
+                {
+                    webClient.DownloadFile(uri, @"downloads\" + thumbName);
+                    image.Thumbnail = @"downloads\" + thumbName;
+                }
+                catch (Exception)
+                {
+                }
             }
 
             VHPObjectInfo vp = new VHPObjectInfo();
