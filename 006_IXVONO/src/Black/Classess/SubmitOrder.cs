@@ -67,13 +67,18 @@ namespace IXVONO.Black.Classess
             MainGrid.Children.Remove(mb);
             MsgBoxWnd wnd = new MsgBoxWnd();
             wnd.buttonPanel.Visibility = Visibility.Hidden;
-            wnd.txtMsg.Text = mwParent.FindResource("OrderSubmitted") as string;
+            // A page that failed to render or save stops the worker; the cart is then kept.
+            wnd.txtMsg.Text = e.Error == null ? mwParent.FindResource("OrderSubmitted") as string : mwParent.FindResource("Print") + " " + mwParent.FindResource("Failed");
             wnd.KillInXSeconds = 10;
             wnd.Width = mwParent.ActualWidth;
             wnd.Height = mwParent.ActualHeight;
             wnd.Top = 0;
             wnd.Left = 0;
             wnd.ShowDialog();
+            if (e.Error != null)
+            {
+                return;
+            }
             // The cart is cleared only after the dialog closes, so nothing else reads it while the
             // worker runs.
             Globals.CartItems.Clear();
@@ -93,24 +98,21 @@ namespace IXVONO.Black.Classess
                 {
                     int TotalPages = 0;
                     int FileNum = 1;
-                    // Only one delegate is made, and it reads the loop variable x when the
-                    // dispatcher runs it, not when it is queued, so it may show a later item than
-                    // the one being rendered.
-                    if (del == null)
+                    // Each item gets its own delegate and copy of x, as the dispatcher may run it
+                    // after the loop has moved on.
+                    int item = x;
+                    del = delegate()
                     {
-                        del = delegate()
+                        if (Globals.CartItems.Count < 2)
                         {
-                            if (Globals.CartItems.Count < 2)
-                            {
-                                mb.opbar.Visibility = Visibility.Collapsed;
-                            }
-                            mb.txtOrder.Text = Globals.CartItems[x].pc.Name + " : " + Globals.CartItems[x].p.Name;
-                            mb.opbar.Value = x;
-                            mb.pbar.Maximum = Globals.CartItems[x].pt.Pages.Count;
-                            mb.pbar.Minimum = 0;
-                            mb.pbar.Value = 0;
-                        };
-                    }
+                            mb.opbar.Visibility = Visibility.Collapsed;
+                        }
+                        mb.txtOrder.Text = Globals.CartItems[item].pc.Name + " : " + Globals.CartItems[item].p.Name;
+                        mb.opbar.Value = item;
+                        mb.pbar.Maximum = Globals.CartItems[item].pt.Pages.Count;
+                        mb.pbar.Minimum = 0;
+                        mb.pbar.Value = 0;
+                    };
                     UpdateScreenDel ds = del;
                     try
                     {
@@ -137,16 +139,13 @@ namespace IXVONO.Black.Classess
                     UpdateScreenDel del2 = null;
                     for (int p = 0; p < Globals.CartItems[x].pt.Pages.Count; p++)
                     {
-                        // This delegate also reads p late, so the page shown can lag or lead the
-                        // page being rendered, and it starts at 0.
-                        if (del2 == null)
+                        // So does each page, and the page shown starts at 0.
+                        int page = p;
+                        del2 = delegate()
                         {
-                            del2 = delegate()
-                            {
-                                mb.txtWorkingOn.Text = string.Format(strf, p, Globals.CartItems[x].pt.Pages.Count);
-                                mb.pbar.Value = p;
-                            }; 
-                        }
+                            mb.txtWorkingOn.Text = string.Format(strf, page, Globals.CartItems[item].pt.Pages.Count);
+                            mb.pbar.Value = page;
+                        }; 
                         UpdateScreenDel ds2 = del2;
                         try
                         {
@@ -200,8 +199,8 @@ namespace IXVONO.Black.Classess
         }
 
         /// <summary>
-        /// Does nothing unless the hot folder is on. Any failure is caught and ignored, so a page
-        /// that fails to save is dropped without notice.
+        /// Does nothing unless the hot folder is on. A failure goes on to the worker, so the order
+        /// is not reported as sent.
         /// </summary>
         private void SaveBitmap(Bitmap bmp, int pagenum, int totalpages, string printsize)
         {
@@ -232,7 +231,7 @@ namespace IXVONO.Black.Classess
                     File.Move(tmpfolder, folder);
                 }
                 catch (Exception e)
-                { }
+                { throw; }
             }
         }
     }
