@@ -32,7 +32,7 @@ namespace IXVONO.Black.Classess
             // Products.xml is rewritten before the template is written, so the product list can
             // name an ID whose template file does not exist yet if WriteTemplate throws.
             WriteProducts();
-            WriteTemplate();
+            WriteTemplate(templatename);
         }
 
         private void CreateProduct(string templatename, int catid)
@@ -134,14 +134,14 @@ namespace IXVONO.Black.Classess
         /// Writes the current layout as Product_Templates\&lt;newid&gt;.xml, page by page and panel
         /// by panel, in the element names listed here.
         /// </summary>
-        private void WriteTemplate()
+        private void WriteTemplate(string templatename)
         {
             StringBuilder sbx = new StringBuilder();
             sbx.AppendLine("<?xml version=\"1.0\" encoding=\"utf-8\" ?>");
             sbx.AppendLine("<Template>");
             sbx.AppendLine("  <Version>1.0</Version>");
             sbx.AppendLine("  <Product>");
-            sbx.AppendLine("    <Name><![CDATA[" + Globals.CurrentTemplate.Name + "]]></Name>");
+            sbx.AppendLine("    <Name><![CDATA[" + templatename + "]]></Name>");
             sbx.AppendLine("    <ID>" + newid + "</ID>");
             sbx.AppendLine("    <Panoramic>" + (Globals.CurrentTemplate.Panoramic ? "True" : "False") + "</Panoramic>");
             sbx.AppendLine("    <Pages>");
@@ -310,11 +310,15 @@ namespace IXVONO.Black.Classess
                 Directory.CreateDirectory(path);
             }
 
-            // If a file of that name is already in the folder, nothing is copied and Filename
-            // keeps its old path, so that panel still refers to the original file.
-            if (!File.Exists(path + image))
+            // A file of that name from another folder is copied under a numbered name, e.g.
+            // "\1_a.jpg"; a MediaItem already pointing into the folder is left as it is.
+            if (mediaItem.Filename != path + image)
             {
                 string newimage = path + image;
+                for (int n = 1; File.Exists(newimage); n++)
+                {
+                    newimage = path + "\\" + n + "_" + image.Substring(1);
+                }
                 File.Copy(mediaItem.Filename, newimage);
                 mediaItem.Filename = newimage;
             }
@@ -322,9 +326,13 @@ namespace IXVONO.Black.Classess
             // The thumbnail is handled on its own, so one of the pair can be repointed while the
             // other is not.
             image = mediaItem.Thumbnail.Substring(mediaItem.Thumbnail.LastIndexOf('\\'));
-            if (!File.Exists(path + image))
+            if (mediaItem.Thumbnail != path + image)
             {
                 string newimage = path + image;
+                for (int n = 1; File.Exists(newimage); n++)
+                {
+                    newimage = path + "\\" + n + "_" + image.Substring(1);
+                }
                 File.Copy(mediaItem.Thumbnail, newimage);
                 mediaItem.Thumbnail = newimage;
             }
