@@ -4,7 +4,10 @@ using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Threading;
+using Hot_Folder.Classes.Media_Control;
+using HotFolderPrint.Classes.ImageFilters;
 using HotFolderPrint.Classes.InputManagement;
+using HotFolderPrint.Commons;
 using HotFolderPrints.Commons;
 using TorteNia.Classes.Converters;
 using TorteNia.Classes.Langs;
@@ -276,6 +279,37 @@ namespace HotFolder.Tests
             Settings.Instance.SetInt(Settings.PrintCopies, copies);
             Settings.Instance.SetBool(Settings.AchiveImages, archive);
             Settings.Instance.Save();
+        }
+
+        /// <summary>
+        /// The packager's gamma step: 5 pixels of 3 bytes leave a padding byte at each row's end.
+        /// </summary>
+        [Fact]
+        public void GammaCurvesEveryPixelOfEveryRow()
+        {
+            using (Bitmap bmp = new Bitmap(5, 2, System.Drawing.Imaging.PixelFormat.Format24bppRgb))
+            {
+                for (int x = 0; x < 5; x++)
+                    for (int y = 0; y < 2; y++)
+                        bmp.SetPixel(x, y, Color.FromArgb(64, 128, 192));
+                Utilities.ApplyGamma(bmp, 2, 1, 1);
+                for (int x = 0; x < 5; x++)
+                    for (int y = 0; y < 2; y++)
+                        Assert.Equal(Color.FromArgb(128, 128, 192).ToArgb(), bmp.GetPixel(x, y).ToArgb());
+            }
+        }
+
+        [Fact]
+        public void ColorScienceParamsSurviveASaveAndLoad()
+        {
+            CommonsDirectory.Instance.Directory = new DirectoryInfo(Folder);
+            ColorScienceParams p = ColorScienceParams.Instance;
+            p.LNR_Parameters = 0.5f;
+            p.Save();
+            p.LNR_Parameters = 0;
+            p.Load();
+            Assert.False(p.UseDefaults);
+            Assert.Equal(0.5f, p.LNR_Parameters);
         }
     }
 }

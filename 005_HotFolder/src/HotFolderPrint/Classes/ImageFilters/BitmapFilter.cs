@@ -87,7 +87,7 @@ namespace HotFolderPrint.Classes.ImageFilters
                         Bitmap tmp = new Bitmap(b.Width, b.Height, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
                         Graphics gTmp = Graphics.FromImage(tmp);
                         gTmp.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
-                        gTmp.DrawImage(b, 0, 0);
+                        gTmp.DrawImage(b, 0, 0, b.Width, b.Height);
                         gTmp.Dispose();
                         b = tmp;
                     }
@@ -240,6 +240,10 @@ namespace HotFolderPrint.Classes.ImageFilters
                     if (xPathIt.MoveNext())
                         LNR_Activation = xPathIt.Current.ValueAsInt;
 
+                    xPathIt = xPathNavigator.Select("settings/LNR_Parameters");
+                    if (xPathIt.MoveNext())
+                        LNR_Parameters = (float)xPathIt.Current.ValueAsDouble;
+
                     xPathIt = xPathNavigator.Select("settings/RER_Activation");
                     if (xPathIt.MoveNext())
                         RER_Activation = xPathIt.Current.ValueAsInt;
@@ -327,6 +331,7 @@ namespace HotFolderPrint.Classes.ImageFilters
                     el.Add(new System.Xml.Linq.XElement("LSE_Activation", LSE_Activation));
                     el.Add(new System.Xml.Linq.XElement("LSE_Parameters", (float)LSE_Parameters));
                     el.Add(new System.Xml.Linq.XElement("LNR_Activation", LNR_Activation));
+                    el.Add(new System.Xml.Linq.XElement("LNR_Parameters", (float)LNR_Parameters));
                     el.Add(new System.Xml.Linq.XElement("RER_Activation", RER_Activation));
                     el.Add(new System.Xml.Linq.XElement("RER_Parameters", (float)RER_Parameters));
                     el.Add(new System.Xml.Linq.XElement("Brightness", (float)Brightness));

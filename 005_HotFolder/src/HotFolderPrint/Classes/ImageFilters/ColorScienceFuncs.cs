@@ -112,7 +112,7 @@ namespace HotFolderPrint.Classes.ImageFilters
                 SHE_activation = ColorScienceParams.Instance.SHE_Activation;
                 SHE_Params = ColorScienceParams.Instance.SHE_Parameters;
                 MCE_activation = ColorScienceParams.Instance.MCE_Activation;
-                MCE_Params = ColorScienceParams.Instance.ACE_Parameters;
+                MCE_Params = ColorScienceParams.Instance.MCE_Parameters;
                 LSE_activation = ColorScienceParams.Instance.LSE_Activation;
                 LSE_Params = ColorScienceParams.Instance.LSE_Parameters;
                 LNR_activation = ColorScienceParams.Instance.LNR_Activation;
@@ -292,15 +292,15 @@ namespace HotFolderPrint.Classes.ImageFilters
                 // Reordering or renumbering ColorAdjustSource changes which source type the engine
                 // receives.
                 stImage.sourcetype = (IncludesWrapper.I2E_SourceType)((int)source - 1);
-                // GDI+ stores 24 and 32 bit pixels in blue, green, red order in memory, so BGR
-                // with 8-bit channels (maxval 255) describes the locked data.
+                // The bits are locked as 24bpp, which GDI+ stores in blue, green, red order in
+                // memory, so BGR with 8-bit channels (maxval 255) describes the locked data.
                 stImage.colororder = IncludesWrapper.I2E_ColorOrder.I2E_BGR;
                 stImage.datatype = IncludesWrapper.I2E_DataType.I2E_UChar;
                 stImage.width = b.Width;
                 stImage.height = b.Height;
 
                 Rectangle roi = new Rectangle(0, 0, b.Width, b.Height);
-                BitmapData bd = b.LockBits(roi, ImageLockMode.WriteOnly, b.PixelFormat);
+                BitmapData bd = b.LockBits(roi, ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
 
                 // Rows can be padded, so the engine is given the actual stride rather than width
                 // times bytes per pixel.
@@ -372,7 +372,7 @@ namespace HotFolderPrint.Classes.ImageFilters
                 stImage.height = b.Height;
 
                 Rectangle roi = new Rectangle(0, 0, b.Width, b.Height);
-                BitmapData bd = b.LockBits(roi, ImageLockMode.WriteOnly, b.PixelFormat);
+                BitmapData bd = b.LockBits(roi, ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
 
                 stImage.bytesperline = bd.Stride;
                 stImage.maxval = 255;
@@ -383,11 +383,11 @@ namespace HotFolderPrint.Classes.ImageFilters
                 IntPtr ptr_inImg = Marshal.AllocHGlobal(Marshal.SizeOf(stImage));
                 Marshal.StructureToPtr(stImage, ptr_inImg, false);
 
-                // unlock the input image
-                b.UnlockBits(bd);
-
                 // call face detection and receive structure of faces
                 IntPtr ptr = IncludesWrapper.I2E_DetectFaces(i2eObject, ptr_inImg, 1);
+
+                // unlock the input image
+                b.UnlockBits(bd);
 
                 // A null result means the engine returned no face structure, and the method
                 // returns an empty list.
@@ -407,12 +407,12 @@ namespace HotFolderPrint.Classes.ImageFilters
                     int y28 = (int)0;
                     // This is the byte size of one native face record, used as the step between
                     // consecutive entries of the native array.
-                    int faceSize = Marshal.SizeOf(faces[0]);
+                    int faceSize = Marshal.SizeOf(typeof(IncludesWrapper.I2E_FaceRect));
                     for (int i = 0; i < I2E_Faces.NumberOfObjects; i++)
                     {
                         // This computes the address of the i-th face record as the array start
                         // plus i times the record size.
-                        IntPtr ptrrr = (IntPtr)((int)I2E_Faces.ObjectRects + (faceSize * i));
+                        IntPtr ptrrr = IntPtr.Add(I2E_Faces.ObjectRects, faceSize * i);
                         faces[i] = (IncludesWrapper.I2E_FaceRect)Marshal.PtrToStructure(ptrrr, typeof(IncludesWrapper.I2E_FaceRect));
 
                         if (faces[i].X < x18)
@@ -434,8 +434,9 @@ namespace HotFolderPrint.Classes.ImageFilters
                     }
                     // Only one rectangle is added, the union of all detected faces. With the
                     // example above it is (10,5,50,55). The list stays empty when the engine
-                    // returns no face structure.
-                    rectangles.Add(new Rectangle(x18, y18, x28 - x18, y28 - y18));
+                    // returns no face structure or no faces.
+                    if (I2E_Faces.NumberOfObjects > 0)
+                        rectangles.Add(new Rectangle(x18, y18, x28 - x18, y28 - y18));
                 }
 
                 // free the image

@@ -104,6 +104,10 @@ namespace Hot_Folder.Classes.Media_Control {
             return bit;
         }
         public static System.Drawing.Bitmap ConvertToBitmap(System.Windows.Media.Imaging.BitmapSource bitmapSource) {
+            // The pixels are copied as they are, so any format but Bgr24 is first converted to
+            // Bgra32, the memory layout of Format32bppArgb.
+            if (bitmapSource.Format != System.Windows.Media.PixelFormats.Bgr24 && bitmapSource.Format != System.Windows.Media.PixelFormats.Bgra32)
+                bitmapSource = new FormatConvertedBitmap(bitmapSource, System.Windows.Media.PixelFormats.Bgra32, null, 0);
             var width = bitmapSource.PixelWidth;
             var height = bitmapSource.PixelHeight;
             var bytesPerPixel = (bitmapSource.Format.BitsPerPixel + 7) / 8;
@@ -168,9 +172,11 @@ namespace Hot_Folder.Classes.Media_Control {
 
             Marshal.Copy(ptr, bytes, 0, length);
 
-            // Steps one 3-byte pixel at a time through the locked 24bpp buffer. In memory a
-            // Format24bppRgb pixel is ordered blue, green, red.
-            for (int i = 0; i < (length - 3); i += 3) {
+            // Steps one 3-byte pixel at a time through each row of the locked 24bpp buffer,
+            // leaving the row's padding alone. In memory a Format24bppRgb pixel is ordered blue,
+            // green, red.
+            for (int y = 0; y < bmp.Height; y++)
+            for (int i = y * bitmapData.Stride; i < y * bitmapData.Stride + bmp.Width * 3; i += 3) {
                 byte red1 = bytes[i];
                 byte green1 = bytes[i + 1];
                 byte blue1 = bytes[i + 2];
@@ -315,7 +321,7 @@ namespace Hot_Folder.Classes.Media_Control {
                 ia.Dispose();
                 g.Dispose();
             }
-            return true;
+            return retval;
         }
 
         /// <summary>
