@@ -85,7 +85,8 @@ namespace MediaControl {
             BitmapEncoder encoder = null;
 
             // Expects an extension with its leading dot, for example ".PNG" or ".jpeg". Case is
-            // ignored, and any other value leaves encoder null.
+            // ignored, and any other value leaves encoder null, so nothing is encoded and null is
+            // returned.
             switch (preferredFormat.ToLower()) {
                 case ".jpg":
                 case ".jpeg":
@@ -110,7 +111,7 @@ namespace MediaControl {
             }
 
             // Returns null for an ImageSource that is not a BitmapSource.
-            if (image is BitmapSource) {
+            if (image is BitmapSource && encoder != null) {
                 MemoryStream ms = new MemoryStream();
                 encoder.Frames.Add(BitmapFrame.Create(image as BitmapSource));
                 encoder.Save(ms);

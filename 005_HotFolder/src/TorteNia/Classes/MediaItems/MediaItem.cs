@@ -36,9 +36,10 @@ namespace TorteNia.Classes.MediaItems
 
                 Bmp = new Bitmap(_file.FullName, false);
 
-                // Pixels are turned only when a rotation is set and the stored image is landscape.
-                // A portrait image keeps its pixels even when ExifRotation is 90.
-                if ((ExifRotation != 0) && (OriginalWidth > OriginalHeight))
+                // Pixels are turned only when a rotation is set and the stored image is landscape,
+                // or is to be turned upside down. A portrait image keeps its pixels even when
+                // ExifRotation is 90.
+                if ((ExifRotation != 0) && (OriginalWidth > OriginalHeight || ExifRotation == 180))
                 {
 
                     switch (ExifRotation) {

@@ -23,6 +23,7 @@ namespace TorteNia.Classes.Packaging
         private TorteNia.Classes.MediaItems.MediaItem _mediaItem;
         private InputItem _input;
         private Border border;
+        private static NLog.Logger log = NLog.LogManager.GetCurrentClassLogger();
 
         internal Packager(TorteNia.Classes.MediaItems.MediaItem mItem, InputItem input)
         {
@@ -140,17 +141,19 @@ namespace TorteNia.Classes.Packaging
 
         /// <summary>
         /// Crops the photo to fill the border's Alpha window on a shell the size of the border,
-        /// then draws the border file over it. Exceptions are caught here, so Package returns
+        /// then draws the border file over it. Exceptions are logged here, so Package returns
         /// normally either way.
         /// </summary>
         private void Border()
         {
+            Bitmap shell = null;
+            Graphics g = null;
             try
             {
                 // resize
                 CenterCrop(border.Alpha);
-                Bitmap shell = new Bitmap(border.width, border.height);
-                Graphics g = Graphics.FromImage(shell);
+                shell = new Bitmap(border.width, border.height);
+                g = Graphics.FromImage(shell);
                 g.InterpolationMode = InterpolationMode.HighQualityBicubic;
                 g.SmoothingMode = SmoothingMode.AntiAlias;
                 g.PageUnit = GraphicsUnit.Pixel;
@@ -197,9 +200,11 @@ namespace TorteNia.Classes.Packaging
                 _mediaItem.Bmp = (Bitmap)shell.Clone();
                 shell.Dispose();
             }
-            catch(Exception)
+            catch(Exception e)
             {
-
+                log.Warn("Border {0} not applied: {1}", border.File.FullName, e.Message);
+                if (g != null) g.Dispose();
+                if (shell != null) shell.Dispose();
             }
         }
 

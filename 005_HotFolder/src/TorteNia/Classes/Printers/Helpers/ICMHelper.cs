@@ -140,6 +140,7 @@ namespace TorteNia.Classes.Printers.Helpers
                     g.InterpolationMode = InterpolationMode.HighQualityBicubic;
                     g.Clear(System.Drawing.Color.White);
                     g.DrawImage(bmp, new System.Drawing.Point(0, 0));
+                    g.Dispose();
 
                     // The original bitmap is disposed here, and the caller's reference is swapped
                     // to the copy through ref.
