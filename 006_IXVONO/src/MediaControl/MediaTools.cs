@@ -119,9 +119,9 @@ namespace MediaControl
                 default:
                     break;
             }
-            // Only a BitmapSource is encoded. Any other ImageSource, such as a DrawingImage, gives
-            // null.
-            if (image is BitmapSource)
+            // Only a BitmapSource is encoded, in a listed format. Any other ImageSource, such as a
+            // DrawingImage, or format gives null.
+            if (image is BitmapSource && encoder != null)
             {
                 MemoryStream ms = new MemoryStream();
                 encoder.Frames.Add(BitmapFrame.Create(image as BitmapSource));

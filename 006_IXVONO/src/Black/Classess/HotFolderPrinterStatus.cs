@@ -53,11 +53,11 @@ namespace IXVONO.Black.Classess
                         {
                             tempdata = new printerdata();
                         }
-                        else if (alllines[i].Trim() == "}")
+                        else if (alllines[i].Trim().TrimEnd(',') == "}")
                         {
                             _printers.Add(tempdata);
                         }
-                        else if (alllines[i][0] == '"')
+                        else if (alllines[i].StartsWith("\""))
                         {
                             // "key":"value", becomes key,value; any comma inside a value would
                             // split it wrongly.

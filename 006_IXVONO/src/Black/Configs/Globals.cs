@@ -910,7 +910,7 @@ namespace IXVONO.Black.Configs {
 			return true;
 		}
 		internal static List<VHPObjectInfo> GetBorderCategoryList() {
-			return VHPO_TextureCats;
+			return VHPO_BorderCats;
 		}
 		/// <summary>
 		/// Copies the entries, so the caller may change the returned list without touching the

@@ -450,7 +450,7 @@ namespace IXVONO.Black.Template_Engine
                 graphics.TranslateTransform((float)(bmp.Width / 2), (float)(bmp.Height / 2));
                 graphics.RotateTransform(angle);
                 graphics.TranslateTransform((float)(-bmp.Width / 2), (float)(-bmp.Height / 2));
-                graphics.DrawImage(bmp, new System.Drawing.Point(0, 0));
+                graphics.DrawImage(bmp, new System.Drawing.Rectangle(0, 0, bmp.Width, bmp.Height));
             }
 
             return returnBitmap;
@@ -718,7 +718,7 @@ namespace IXVONO.Black.Template_Engine
             else
             {
                 //portrait destination, apply image as is
-                gstarget.DrawImage(alpha, tack.X, tack.Y);
+                gstarget.DrawImage(alpha, tack.X, tack.Y, alpha.Width, alpha.Height);
             }
 
 
@@ -756,9 +756,9 @@ namespace IXVONO.Black.Template_Engine
                 Bitmap bmpnew = new Bitmap(b.Width, b.Height, fmt);
                 bmpnew.SetResolution(72, 72);
 
-                //apply source image onto new image, 72 dpi
+                //apply source image onto new image, pixel for pixel whatever its dpi
                 Graphics g = Graphics.FromImage(bmpnew);
-                g.DrawImage(b, 0, 0);
+                g.DrawImage(b, 0, 0, b.Width, b.Height);
                 g.Dispose();
                 b.Dispose();
                 b = null;
@@ -923,9 +923,8 @@ namespace IXVONO.Black.Template_Engine
         {
             //http://stackoverflow.com/questions/13023119/c-sharp-bitmap-requires-alpha-channel-to-be-32bit
             //http://social.msdn.microsoft.com/Forums/en/csharpgeneral/thread/330fcf21-22e0-4f4d-9789-91604c54c24a
-            StreamReader sr = new StreamReader(filePath);
-            Bitmap fi = (Bitmap)Image.FromStream(sr.BaseStream);
-            sr.Close();
+            // GDI+ reads the stream for the bitmap's whole life, so it is held in memory and left open.
+            Bitmap fi = (Bitmap)Image.FromStream(new MemoryStream(File.ReadAllBytes(filePath)));
 
             int width = fi.Width;
             int height = fi.Height;
