@@ -75,6 +75,7 @@ namespace IXVONO.Black
 
                             System.Drawing.Bitmap BitmapImage = tEngine.BuildTemplatePart(IXVONO.Black.Configs.Globals.CurrentTemplate, IXVONO.Black.Configs.Globals.CurrentTemplatePage, guiidentifier.panelid, IXVONO.Black.Configs.Globals.PreviewDPI);
                             image.Source = Utilities.ConvertToSource(BitmapImage);
+                            BitmapImage.Dispose();
                            
                         }
                     }

@@ -130,6 +130,7 @@ namespace IXVONO.Black
             Image viewImage = new Image();
             System.Drawing.Image panelImage = tEngine.BuildTemplatePart(Globals.CurrentTemplate, Globals.CurrentTemplatePage, cn.panelid, Globals.PreviewDPI);
             viewImage.Source = Utilities.ConvertToSource(panelImage);
+            panelImage.Dispose();
             // The preview image is inserted at child 0, because every later refresh looks for it
             // at LayoutRoot.Children[0].
             cn.LayoutRoot.Children.Insert(0, viewImage);
@@ -227,6 +228,7 @@ namespace IXVONO.Black
                 {
                     System.Drawing.Image panelImage = tEngine.BuildTemplatePart(Globals.CurrentTemplate, Globals.CurrentTemplatePage, cn.panelid, Globals.PreviewDPI);
                     viewImage.Source = Utilities.ConvertToSource(panelImage);
+                    panelImage.Dispose();
                 }
 
                 // Update Selected
@@ -256,6 +258,7 @@ namespace IXVONO.Black
                     {
                         System.Drawing.Image panelImage = tEngine.BuildTemplatePart(Globals.CurrentTemplate, Globals.CurrentTemplatePage, cn.panelid, Globals.PreviewDPI);
                         viewImage.Source = Utilities.ConvertToSource(panelImage);
+                        panelImage.Dispose();
                     }
                 }
             }
@@ -309,6 +312,7 @@ namespace IXVONO.Black
                     {
                         System.Drawing.Image panelImage = tEngine.BuildTemplatePart(Globals.CurrentTemplate, Globals.CurrentTemplatePage, cn.panelid, Globals.PreviewDPI);
                         viewImage.Source = Utilities.ConvertToSource(panelImage);
+                        panelImage.Dispose();
                     }
                 }
             }
@@ -328,6 +332,7 @@ namespace IXVONO.Black
                     {
                         System.Drawing.Image panelImage = tEngine.BuildTemplatePart(Globals.CurrentTemplate, Globals.CurrentTemplatePage, cn.panelid, Globals.PreviewDPI);
                         viewImage.Source = Utilities.ConvertToSource(panelImage);
+                        panelImage.Dispose();
                     }
                 }
             }
@@ -349,6 +354,7 @@ namespace IXVONO.Black
                     {
                         System.Drawing.Image panelImage = tEngine.BuildTemplatePart(Globals.CurrentTemplate, Globals.CurrentTemplatePage, cn.panelid, Globals.PreviewDPI);
                         viewImage.Source = Utilities.ConvertToSource(panelImage);
+                        panelImage.Dispose();
                     }
                 }
             }

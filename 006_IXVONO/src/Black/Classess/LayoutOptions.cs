@@ -196,6 +196,7 @@ namespace IXVONO.Black.Classess
                             // left/top computed below depend on this new size.
                             item.Width = img.Width = tempBit.Width;
                             item.Height = img.Height = tempBit.Height;
+                            tempBit.Dispose();
 
                             // This turns the centre fraction back into a top-left corner. For XPos
                             // 0.5 on a 1000-wide page with a 200-wide item, left is 500 - 100 =
