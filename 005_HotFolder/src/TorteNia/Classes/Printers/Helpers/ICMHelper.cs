@@ -139,7 +139,7 @@ namespace TorteNia.Classes.Printers.Helpers
                     Graphics g = Graphics.FromImage(nuBmp);
                     g.InterpolationMode = InterpolationMode.HighQualityBicubic;
                     g.Clear(System.Drawing.Color.White);
-                    g.DrawImage(bmp, new System.Drawing.Point(0, 0));
+                    g.DrawImage(bmp, 0, 0, bmp.Width, bmp.Height);
                     g.Dispose();
 
                     // The original bitmap is disposed here, and the caller's reference is swapped
