@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Runtime.CompilerServices;
 using Hot_Folder.Classes.MySQL;
 using HotFolderPrints.Commons;
@@ -15,8 +16,9 @@ namespace HotFolder.Tests
 {
     /// <summary>
     /// Online logging against the MariaDB (or MySQL) server the settings name (127.0.0.1:3306),
-    /// database eddb with the user and password of PrinterStatusMySql's connection string, as
-    /// .ci/run and the README prepare it. Each test starts without the three tables.
+    /// database eddb with the user and password of the config file's DatabaseUser and
+    /// DatabasePassword, as .ci/run and the README prepare it. Each test starts without the three
+    /// tables.
     /// </summary>
     public class OnlineLoggingTests
     {
@@ -36,8 +38,9 @@ namespace HotFolder.Tests
         /// </summary>
         private static List<string[]> Query(string sql)
         {
-            string cn = string.Format("server={0};port={1};user=DB_USER;password=DB_PASSWORD;database=eddb",
-                Settings.Instance.GetString(Settings.ServerIPAddress), Settings.Instance.GetString(Settings.ServerPortNumber));
+            string cn = string.Format("server={0};port={1};user={2};password={3};database=eddb",
+                Settings.Instance.GetString(Settings.ServerIPAddress), Settings.Instance.GetString(Settings.ServerPortNumber),
+                ConfigurationManager.AppSettings["DatabaseUser"], ConfigurationManager.AppSettings["DatabasePassword"]);
             using (MySqlConnection connection = new MySqlConnection(cn))
             {
                 connection.Open();

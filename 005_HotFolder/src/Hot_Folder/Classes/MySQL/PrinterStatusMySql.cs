@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using TorteNia.Classes.Printers;
 using HotFolderPrints.Commons;
 using MySqlConnector;
@@ -20,13 +21,13 @@ namespace Hot_Folder.Classes.MySQL
         private Logger log = NLog.LogManager.GetCurrentClassLogger();
 
         /// <summary>
-        /// The constructor replaces serverip and portnumber from Settings; user and password are
-        /// used exactly as written here.
+        /// The constructor replaces serverip and portnumber from Settings; user and password come
+        /// from the program's config file (appSettings DatabaseUser and DatabasePassword).
         /// </summary>
         private string serverip = "203.0.113.10";
         private string portnumber = "3306";
-        private string user = "DB_USER";
-        private string password = "DB_PASSWORD";
+        private string user = ConfigurationManager.AppSettings["DatabaseUser"];
+        private string password = ConfigurationManager.AppSettings["DatabasePassword"];
 
         private string userkey1 = "";
         private string userkey2 = "";
