@@ -122,6 +122,22 @@ namespace HotFolder.Tests
             Assert.Single(Query("SELECT indexnum FROM hfp_user_printjobs"));
         }
 
+        /// <summary>
+        /// Connect again on the same instance, as after a lost connection: the tables are made
+        /// through the new connection.
+        /// </summary>
+        [Fact]
+        public void AReconnectCreatesAMissingTableOnTheNewConnection()
+        {
+            PrinterStatusMySql mySql = new PrinterStatusMySql();
+            Assert.True(mySql.Connect());
+            Query("DROP TABLE hfp_user_printers");
+
+            Assert.True(mySql.Connect());
+
+            Assert.Contains("hfp_user_printers", Query("SHOW TABLES").ConvertAll(r => r[0]));
+        }
+
         [Fact]
         public void APrintedPageAddsARowWithTheJobsValues()
         {

@@ -66,6 +66,7 @@ namespace Hot_Folder.Classes.MySQL
             try
             {
                 myConnection = new MySqlConnection(cn);
+                command = null;
                 myConnection.Open();
 
                 // LoadTables handles its own MySqlExceptions, so Connect can return true while
@@ -212,7 +213,8 @@ namespace Hot_Folder.Classes.MySQL
         }
 
         /// <summary>
-        /// Created on first use and bound to the connection held at that moment.
+        /// Created on first use and bound to the connection held at that moment; Connect drops it,
+        /// so the next use binds the new connection.
         /// </summary>
         public MySqlCommand Command
         {
