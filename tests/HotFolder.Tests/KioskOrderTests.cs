@@ -124,6 +124,21 @@ namespace HotFolder.Tests
         }
 
         /// <summary>
+        /// A printed page whose move to the archive fails (a file stands where its folder goes)
+        /// still leaves the hot folder, so the next scan does not print it again.
+        /// </summary>
+        [Fact]
+        public void APrintedPageLeavesTheHotFolderWhenItsArchiveFails()
+        {
+            string page = KioskPage("4x6", "print300_KID7_P1_PO1_OID5", 60, 40, Color.Green);
+            Directory.CreateDirectory("Prints/Archive");
+            File.WriteAllText("Prints/Archive/blocked", "");
+            MethodInfo move = typeof(OrderProcessor).GetMethod("MoveToNextFile", BindingFlags.NonPublic | BindingFlags.Instance);
+            move.Invoke(new OrderProcessor(), new object[] { new FileInfo(page), new FileInfo("Prints/Archive/blocked/4x6/" + Path.GetFileName(page)) });
+            Assert.False(File.Exists(page));
+        }
+
+        /// <summary>
         /// Prints the job's pages in its order as ProcessJob does: each packaged to its mat, odd
         /// pages on the front, even ones on the back.
         /// </summary>

@@ -406,7 +406,7 @@ namespace TorteNia.Classes.OrderProcessing
                     || input.PrintSize == PSize.s8x6x2D
                     || input.PrintSize == PSize.s4x4x2x3D)
                 {
-                    //AnnualOffering_60023931_P3_PO20_OID2_KID72.dp
+                    //print45296_KID72_P3_PO20_OID2.bmp, as the kiosk's SubmitOrder writes it
                     if (pj.Name.Contains("_KID") && pj.Name.Contains("_P") && pj.Name.Contains("_PO") && pj.Name.Contains("_OID"))
                     {
                         int kioskid = 0;
@@ -1025,8 +1025,11 @@ namespace TorteNia.Classes.OrderProcessing
                     file.MoveTo(finalname);
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                // A file left in the hot folder would be printed again on the next scan.
+                log.Error("MoveToNextFile: {0}, {1}", file.FullName, ex.Message);
+                file.Delete();
             }
         }
 
