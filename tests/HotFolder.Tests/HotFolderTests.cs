@@ -251,6 +251,8 @@ namespace HotFolder.Tests
         [Fact]
         public void SettingsSurviveASaveAndReloadUnderAnyCulture()
         {
+            // A second Initialize (the program folder's was the first) keeps what was loaded.
+            Settings.Instance.Initialize();
             double gRed = Settings.Instance.GetDouble(Settings.GRed);
             int copies = Settings.Instance.GetInt(Settings.PrintCopies);
             bool archive = Settings.Instance.GetBool(Settings.AchiveImages);

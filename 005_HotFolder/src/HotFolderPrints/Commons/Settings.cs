@@ -71,7 +71,7 @@ namespace HotFolderPrints.Commons
             {
                 if (instance == null)
                 {
-                    lock (syncRoot) { instance = new Settings(); }
+                    lock (syncRoot) { if (instance == null) instance = new Settings(); }
                 }
                 return instance;
             }
@@ -108,6 +108,7 @@ namespace HotFolderPrints.Commons
                 // The relative path resolves against the current working directory.
                 this.File = new FileInfo(@"./Res/fw_settings.xml");
                 Load();
+                _initialized = true;
                 this.IsXP = false;
                 OperatingSystem os = Environment.OSVersion;
                 // Major version 5 with minor above 0 matches 5.1 and 5.2; 5.0 is not matched.

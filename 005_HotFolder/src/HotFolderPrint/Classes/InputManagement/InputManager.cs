@@ -23,7 +23,8 @@ namespace HotFolderPrint.Classes.InputManagement {
             get {
                 if (instance == null) {
                     lock (syncRoot) {
-                        instance = new InputManager();
+                        if (instance == null)
+                            instance = new InputManager();
                     }
                 }
                 return instance;
