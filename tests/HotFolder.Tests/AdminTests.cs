@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Runtime.CompilerServices;
+using System.Xml.Linq;
 using HotFolderPrint.Classes.InputManagement;
 using HotFolderPrints.Commons;
 using TorteNia.Classes.MediaItems;
@@ -66,6 +67,29 @@ namespace HotFolder.Tests
             Assert.Equal(Path.GetFullPath("Borders/8x10/Frame/border-v.png"), frame.File.FullName);
             Assert.Equal(new Rectangle(6, 5, 80, 70), frame.Alpha);
             Assert.Null(BorderManager.Instance.FindBorder(new InputItem { PrintSize = PSize.s5x7 }, 0));
+        }
+
+        /// <summary>
+        /// A border that can't be read back (its vertical overlay gone from the file) is passed
+        /// over: the borders after it load, and saving the list keeps them.
+        /// </summary>
+        [Fact]
+        public void BordersAfterAnUnreadableOneLoadAndSurviveASave()
+        {
+            Directory.CreateDirectory("Borders/6x8");
+            AdminBorderManager borders = new AdminBorderManager();
+            borders.Load(new FileInfo("Borders/6x8/borders.xml"), PSize.s6x8);
+            borders.Add(Imported("6x8", "Broken"));
+            borders.Add(Imported("6x8", "Plain"));
+            borders.Save();
+            XElement file = XElement.Load("Borders/6x8/borders.xml");
+            file.Element("border").Element("vertical").Remove();
+            file.Save("Borders/6x8/borders.xml");
+
+            borders.Load(new FileInfo("Borders/6x8/borders.xml"), PSize.s6x8);
+            borders.Save();
+            borders.Load(new FileInfo("Borders/6x8/borders.xml"), PSize.s6x8);
+            Assert.Equal("Plain", Assert.Single(borders).name);
         }
 
         [Fact]

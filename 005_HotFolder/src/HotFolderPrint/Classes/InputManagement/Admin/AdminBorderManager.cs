@@ -20,8 +20,8 @@ namespace HotFolderPrint.Classes.InputManagement.Admin
 		FileInfo _BorderFile;
 
 		/// <summary>
-		/// Clears the list before parsing. On any parse error the list keeps only the entries added
-		/// before the failure.
+		/// Clears the list before parsing. A border entry that can't be read is left out; an
+		/// unreadable file leaves the list empty.
 		/// </summary>
 		public void Load(FileInfo BorderFile, PSize printSize)
 		{
@@ -32,8 +32,8 @@ namespace HotFolderPrint.Classes.InputManagement.Admin
 			_BorderFile = BorderFile;
 
 
-			// Any missing element or attribute, or any bad number, throws. The empty catch
-			// swallows it, so loading stops partway without any signal.
+			// Any missing element or attribute, or any bad number, throws: within a border entry
+			// the entry is left out, otherwise the empty catch swallows it.
 			try
 			{
 				if (_BorderFile.Exists == true)
@@ -42,44 +42,52 @@ namespace HotFolderPrint.Classes.InputManagement.Admin
 
 					foreach (XElement border in borders.Elements("border"))
 					{
-						// Read from the root once per border.
-						_size = borders.Attribute("size").Value;
-						BorderParent parent = new BorderParent();
-						parent.name = border.Element("name").Value;
-						// RootDir is relative to the working directory, while the image files use
-						// the XML file's own directory.
-						parent.RootDir = new DirectoryInfo("./Borders/" + BorderFile.Directory.Name + "/" + parent.name);
-						parent.enabled = System.Convert.ToBoolean((string)border.Element("enabled").Value);
+						try
+						{
+							// Read from the root once per border.
+							_size = borders.Attribute("size").Value;
+							BorderParent parent = new BorderParent();
+							parent.name = border.Element("name").Value;
+							// RootDir is relative to the working directory, while the image files use
+							// the XML file's own directory.
+							parent.RootDir = new DirectoryInfo("./Borders/" + BorderFile.Directory.Name + "/" + parent.name);
+							parent.enabled = System.Convert.ToBoolean((string)border.Element("enabled").Value);
 
-						parent.Horizontal = new Border();
-						parent.Horizontal.File = new FileInfo(BorderFile.DirectoryName + "/" + parent.name + "/" + (string)border.Element("horizontal").Element("path").Value);
-						// ToInt16 throws on values outside -32768 to 32767, even though the result
-						// is stored as int.
-						parent.Horizontal.width = System.Convert.ToInt16((string)border.Element("horizontal").Element("width").Value);
-						parent.Horizontal.height = System.Convert.ToInt16((string)border.Element("horizontal").Element("height").Value);
-						XElement size = border.Element("horizontal").Element("alpha");
-						int x = System.Convert.ToInt16((string)size.Attribute("x").Value);
-						int y = System.Convert.ToInt16((string)size.Attribute("y").Value);
-						int width = System.Convert.ToInt16((string)size.Attribute("width").Value);
-						int height = System.Convert.ToInt16((string)size.Attribute("height").Value);
-						// The alpha rectangle is read from attributes, not child elements. Save
-						// writes it the same way.
-						parent.Horizontal.Alpha = new Rectangle(x, y, width, height);
-						parent.Horizontal.Rotation = System.Convert.ToInt16((string)size.Attribute("rotation").Value);
+							parent.Horizontal = new Border();
+							parent.Horizontal.File = new FileInfo(BorderFile.DirectoryName + "/" + parent.name + "/" + (string)border.Element("horizontal").Element("path").Value);
+							// ToInt16 throws on values outside -32768 to 32767, even though the result
+							// is stored as int.
+							parent.Horizontal.width = System.Convert.ToInt16((string)border.Element("horizontal").Element("width").Value);
+							parent.Horizontal.height = System.Convert.ToInt16((string)border.Element("horizontal").Element("height").Value);
+							XElement size = border.Element("horizontal").Element("alpha");
+							int x = System.Convert.ToInt16((string)size.Attribute("x").Value);
+							int y = System.Convert.ToInt16((string)size.Attribute("y").Value);
+							int width = System.Convert.ToInt16((string)size.Attribute("width").Value);
+							int height = System.Convert.ToInt16((string)size.Attribute("height").Value);
+							// The alpha rectangle is read from attributes, not child elements. Save
+							// writes it the same way.
+							parent.Horizontal.Alpha = new Rectangle(x, y, width, height);
+							parent.Horizontal.Rotation = System.Convert.ToInt16((string)size.Attribute("rotation").Value);
 
-						parent.Vertical = new Border();
-						parent.Vertical.File = new FileInfo(BorderFile.DirectoryName + "/" + parent.name + "/" + (string)border.Element("vertical").Element("path").Value);
-						parent.Vertical.width = System.Convert.ToInt16((string)border.Element("vertical").Element("width").Value);
-						parent.Vertical.height = System.Convert.ToInt16((string)border.Element("vertical").Element("height").Value);
-						size = border.Element("vertical").Element("alpha");
-						x = System.Convert.ToInt16((string)size.Attribute("x").Value);
-						y = System.Convert.ToInt16((string)size.Attribute("y").Value);
-						width = System.Convert.ToInt16((string)size.Attribute("width").Value);
-						height = System.Convert.ToInt16((string)size.Attribute("height").Value);
-						parent.Vertical.Alpha = new Rectangle(x, y, width, height);
-						parent.Vertical.Rotation = System.Convert.ToInt16((string)size.Attribute("rotation").Value);
+							parent.Vertical = new Border();
+							parent.Vertical.File = new FileInfo(BorderFile.DirectoryName + "/" + parent.name + "/" + (string)border.Element("vertical").Element("path").Value);
+							parent.Vertical.width = System.Convert.ToInt16((string)border.Element("vertical").Element("width").Value);
+							parent.Vertical.height = System.Convert.ToInt16((string)border.Element("vertical").Element("height").Value);
+							size = border.Element("vertical").Element("alpha");
+							x = System.Convert.ToInt16((string)size.Attribute("x").Value);
+							y = System.Convert.ToInt16((string)size.Attribute("y").Value);
+							width = System.Convert.ToInt16((string)size.Attribute("width").Value);
+							height = System.Convert.ToInt16((string)size.Attribute("height").Value);
+							parent.Vertical.Alpha = new Rectangle(x, y, width, height);
+							parent.Vertical.Rotation = System.Convert.ToInt16((string)size.Attribute("rotation").Value);
 
-						Add(parent);
+							Add(parent);
+						}
+						catch
+						{
+							// An entry that can't be read is passed over, so the ones after it load and a
+							// later Save keeps them.
+						}
 					}
 				}
 			}
