@@ -66,23 +66,23 @@ namespace HotFolderPrint.Commons
         /// </summary>
         public void Load()
         {
-            // Reads "Commons Directory" under the HKLM key. CreateSubKey creates the key if it is
-            // absent, which needs write access to HKLM. A missing value is thrown and then logged
-            // by the catch, so Load never throws and Directory keeps its earlier value.
+            // Reads "Commons Directory" under the HKLM key, opened read-only. A missing value is
+            // thrown and then logged by the catch, so Load never throws and Directory keeps its
+            // earlier value.
             lock (lockObj)
             {
                 const string regKey = @"SOFTWARE\LanvaBex";
                 try
                 {
                     ////open registry key
-                    RegistryKey rk = Registry.LocalMachine.CreateSubKey(regKey);
+                    RegistryKey rk = Registry.LocalMachine.OpenSubKey(regKey);
                     if (rk != null)
                     {
                         object dir = rk.GetValue("Commons Directory");
+                        rk.Close();
                         if (dir == null) throw new Exception("Unable to find key value");
                         Directory = new DirectoryInfo(dir.ToString());
                     }
-                    rk.Close();
 
                     if (this.Directory == null)
                     {
