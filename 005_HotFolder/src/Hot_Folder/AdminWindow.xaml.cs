@@ -129,17 +129,13 @@ namespace Hot_Folder
 
             Bitmap b = new Bitmap(ColorTestBitmap);
 
-            if (cbUseColorCorrect.IsChecked == true)
-            {
-                b = BitmapFilter.AutoColorAdjust(b, ColorAdjustSource.Camera) ?? b;
-            }
-
             Utilities.ApplyColorEnhancements(b,
               colorMods.red, colorMods.green, colorMods.blue,
               colorMods.cred, colorMods.cgreen, colorMods.cblue,
               colorMods.bred, colorMods.bgreen, colorMods.bblue);
             Utilities.ApplySaturation(b, colorMods.saturation);
             Utilities.ApplySharpen(b, colorMods.sharpen);
+            Utilities.ApplyGamma(b, colorMods.gred, colorMods.ggreen, colorMods.gblue);
             imgAdjusted.Source = Utilities.CreateBitmapSourceFromBitmap(b);
             b.Dispose();
             b = null;
@@ -1203,11 +1199,20 @@ namespace Hot_Folder
                         {
                             for (int i = 0; i < filenames.Count; i++)
                             {
-                                ThumbnailContainer tc = new ThumbnailContainer();
-                                tc.thumb.Source = MediaControl.MediaTools.CreateImage(MediaControl.MediaTools.LoadImageData(filenames[i]), 100, 0);
-                                tc.filename = filenames[i];
-                                tc.AllowDrop = true;
-                                wpFilenames.Children.Add(tc);
+                                try
+                                {
+                                    ThumbnailContainer tc = new ThumbnailContainer();
+                                    tc.thumb.Source = MediaControl.MediaTools.CreateImage(MediaControl.MediaTools.LoadImageData(filenames[i]), 100, 0);
+                                    tc.filename = filenames[i];
+                                    tc.AllowDrop = true;
+                                    wpFilenames.Children.Add(tc);
+                                }
+                                catch (Exception ex)
+                                {
+                                    // A picture that can't be decoded gets no thumbnail, so it is
+                                    // not printed; the others are listed and the overlay closes.
+                                    log.Error("PopulateThumbs: " + filenames[i] + ": " + ex.Message);
+                                }
                             }
                             // Print is enabled only when at least one image is listed.
                             bPrint.IsEnabled = true;
