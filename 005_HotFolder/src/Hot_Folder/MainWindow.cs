@@ -568,9 +568,9 @@ namespace Hot_Folder
                 return;
             try
             {
-                // JSON is built by hand. Every value is written as a quoted string without
-                // escaping, so a quote or backslash in a name or serial shows up as-is in the
-                // file.
+                // JSON is built by hand. Every value is written as a quoted string; the printer's
+                // texts have their backslashes and quotes escaped.
+                string Json(string v) => v == null ? null : v.Replace("\\", "\\\\").Replace("\"", "\\\"");
                 StringBuilder s = new StringBuilder();
                 s.AppendLine("{");
                 s.AppendLine("\"printers\":[");
@@ -584,14 +584,14 @@ namespace Hot_Folder
                     if (pp != null)
                     {
                         s.AppendLine("{");
-                        s.AppendLine("\"Name\":\"" + PrinterList[index].Name + "\",");
+                        s.AppendLine("\"Name\":\"" + Json(PrinterList[index].Name) + "\",");
                         s.AppendLine("\"StatusString\":\"" + DeviceStatusConverter.Instance.GetString("DEVICE_STATUS", PrinterList[index].Status.ToString(), SupportedLangs.Instance.SelectedLang.CultureInfo) + "\",");
                         s.AppendLine("\"RemainingMedia\":\"" + PrinterList[index].RemainingMedia + "\",");
-                        s.AppendLine("\"SerialNumber\":\"" + PrinterList[index].SerialNumber + "\",");
+                        s.AppendLine("\"SerialNumber\":\"" + Json(PrinterList[index].SerialNumber) + "\",");
                         s.AppendLine("\"PaperType\":\"" + PrinterList[index].PaperType + "\",");
                         s.AppendLine("\"LifeCounter\":\"" + PrinterList[index].LifeCounter + "\",");
-                        s.AppendLine("\"FirmwareVer\":\"" + PrinterList[index].FirmwareVer + "\",");
-                        s.AppendLine("\"ColorDataVer\":\"" + PrinterList[index].ColorDataVer + "\",");
+                        s.AppendLine("\"FirmwareVer\":\"" + Json(PrinterList[index].FirmwareVer) + "\",");
+                        s.AppendLine("\"ColorDataVer\":\"" + Json(PrinterList[index].ColorDataVer) + "\",");
                         s.AppendLine("\"LastPrinterStatusChange\":\"" + PrinterList[index].LastPrinterStatusChange.ToLocalTime() + "\",");
                         s.AppendLine("\"RawStatus\":\"" + PrinterList[index].RawStatus + "\",");
                         s.AppendLine("\"PrinterType\":\"" + (int)PrinterList[index].PrinterType + "\",");

@@ -85,11 +85,11 @@ namespace TorteNia.Classes.Langs
                     Enabled = Convert.ToBoolean(xIt.Current.Value);
                 }
 
-                log.Debug("Completed loading SupportedLang {0} {1}.", ci.EnglishName, ci.NativeName);
+                log.Debug("Completed loading SupportedLang {0} {1}.", ci?.EnglishName, ci?.NativeName);
             }
             catch (Exception ex)
             {
-                log.Fatal("Error loading SupportedLang {0}. Error: {1}.", ci.EnglishName, ex.Message);
+                log.Fatal("Error loading SupportedLang {0}. Error: {1}.", ci?.EnglishName, ex.Message);
                 throw ex;
             }
         }
