@@ -96,6 +96,21 @@ namespace HotFolder.Tests
         }
 
         /// <summary>
+        /// A duplex page named with its kiosk tag last is taken into its order's job too.
+        /// </summary>
+        [Fact]
+        public void ADuplexPageWithItsKioskTagLastJoinsItsJob()
+        {
+            string page = KioskPage("8x10D", "AnnualOffering_60023931_P1_PO2_OID9_KID72", 60, 75, Color.Red);
+            OrderProcessor op = new OrderProcessor();
+            MethodInfo check = typeof(OrderProcessor).GetMethod("CheckForDuplex", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.True((bool)check.Invoke(op, new object[] { new FileInfo(page), Input("8x10D") }));
+            DuplexPrintJob job = Assert.Single(op.DuplexJobs);
+            Assert.Equal(72, job.kioskid);
+            Assert.Equal(9, job.orderid);
+        }
+
+        /// <summary>
         /// A two-up 8x6 duplex order of four pages prints both fronts, then both backs (pages 1, 3,
         /// 2, 4), and each page leaves a file of its own: each back on its front's sheet.
         /// </summary>

@@ -129,6 +129,11 @@ namespace Hot_Folder
 
             Bitmap b = new Bitmap(ColorTestBitmap);
 
+            if (cbUseColorCorrect.IsChecked == true)
+            {
+                b = BitmapFilter.AutoColorAdjust(b, ColorAdjustSource.Camera) ?? b;
+            }
+
             Utilities.ApplyColorEnhancements(b,
               colorMods.red, colorMods.green, colorMods.blue,
               colorMods.cred, colorMods.cgreen, colorMods.cblue,

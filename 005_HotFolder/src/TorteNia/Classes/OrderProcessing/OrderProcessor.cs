@@ -406,7 +406,9 @@ namespace TorteNia.Classes.OrderProcessing
                     || input.PrintSize == PSize.s8x6x2D
                     || input.PrintSize == PSize.s4x4x2x3D)
                 {
-                    //print45296_KID72_P3_PO20_OID2.bmp, as the kiosk's SubmitOrder writes it
+                    //AnnualOffering_60023931_P3_PO20_OID2_KID72.dp
+                    // Each number ends at the next '_' or '.', so the tags may come in either
+                    // order, as in the kiosk's print45296_KID72_P3_PO20_OID2.bmp.
                     if (pj.Name.Contains("_KID") && pj.Name.Contains("_P") && pj.Name.Contains("_PO") && pj.Name.Contains("_OID"))
                     {
                         int kioskid = 0;
@@ -415,22 +417,22 @@ namespace TorteNia.Classes.OrderProcessing
                         int orderid = 0;
                         int alindex = pj.Name.IndexOf("_KID");
                         string altemp = pj.Name.Substring(alindex + 4);
-                        altemp = altemp.Substring(0, altemp.IndexOf("_"));
+                        altemp = altemp.Substring(0, altemp.IndexOfAny(new[] { '_', '.' }));
                         kioskid = Convert.ToInt32(altemp);
                         // "_P" also matches "_PO", so the page number must appear before the _PO
                         // tag in the name, or this reads the wrong value.
                         alindex = pj.Name.IndexOf("_P");
                         altemp = pj.Name.Substring(alindex + 2);
-                        altemp = altemp.Substring(0, altemp.IndexOf("_"));
+                        altemp = altemp.Substring(0, altemp.IndexOfAny(new[] { '_', '.' }));
                         pagenum = Convert.ToInt32(altemp);
                         alindex = pj.Name.IndexOf("_PO");
                         altemp = pj.Name.Substring(alindex + 3);
-                        altemp = altemp.Substring(0, altemp.IndexOf("_"));
+                        altemp = altemp.Substring(0, altemp.IndexOfAny(new[] { '_', '.' }));
                         pagecount = Convert.ToInt32(altemp);
 
                         alindex = pj.Name.IndexOf("_OID");
                         altemp = pj.Name.Substring(alindex + 4);
-                        altemp = altemp.Substring(0, altemp.IndexOf("."));
+                        altemp = altemp.Substring(0, altemp.IndexOfAny(new[] { '_', '.' }));
                         orderid = Convert.ToInt32(altemp);
 
                         bool foundmatch = false;
