@@ -57,9 +57,9 @@ namespace VALSATIX
         public static event IndexingObjectsEvent indexingobjectevent;
 
         /// <summary>
-        /// Returns the IDs of the devices that pass DeviceIsNotStorage. It returns null, not an
-        /// empty list, when no device is attached, none qualifies, or any exception is thrown, so
-        /// callers must check for null.
+        /// Returns the IDs of the devices that pass DeviceIsNotStorage; a device that throws is left
+        /// out. It returns null, not an empty list, when no device is attached, none qualifies, or
+        /// the device list can't be read, so callers must check for null.
         /// </summary>
         public static List<string> DetectDevices()
         {
