@@ -359,8 +359,7 @@ namespace VALSATIX
                                                 // VT_DATE holds an OLE Automation date, counted in
                                                 // days from 1899-12-30. For example, 1.5 is noon on
                                                 // 1899-12-31.
-                                                DateTime createDateTime = DateTime.FromOADate(d.dateValue);
-                                                _oi.created = createDateTime;
+                                                _oi.created = DateTime.FromOADate(d.dateValue);
                                             }
                                         }
                                         catch (Exception e)
@@ -466,7 +465,7 @@ namespace VALSATIX
                 System.Runtime.InteropServices.ComTypes.IStream comIStream = stream as System.Runtime.InteropServices.ComTypes.IStream;
                 if (comIStream != null)
                 {
-                    bool f = true;
+                    bool fetchdata = true;
                     do
                     {
                         // Set up the buffer to read the next chunk of data.  
@@ -477,21 +476,21 @@ namespace VALSATIX
                         // Read the data  
                         comIStream.Read(chunk, (int)optimalChunkSize, pIntTo);
                         // Fetch the value actually read  
-                        int it = Marshal.ReadInt32(pIntTo);
+                        int count = Marshal.ReadInt32(pIntTo);
                         // Check for end of stream  
-                        if (it == 0)
+                        if (count == 0)
                         {
-                            f = false;
+                            fetchdata = false;
                         }
                         else
                         {
-                            fs.Write(chunk, 0, it);
+                            fs.Write(chunk, 0, count);
                             // Flush(true) also flushes the operating system buffers to disk after
                             // every chunk.
                             fs.Flush(true);
                         }
                         Marshal.FreeHGlobal(pIntTo);
-                    } while (f == true);
+                    } while (fetchdata == true);
                     // fs is closed only when the stream is an IStream. Otherwise the file handle
                     // stays open until it is finalized.
                     fs.Close();
@@ -566,13 +565,13 @@ namespace VALSATIX
             {
                 foreach (string s in allowedFileTypes)
                 {
-                    string objectLower = s.ToLower();
-                    string objlow = objectid.ToLower();
-                    if (objlow.Contains(objectLower))
+                    string typelower = s.ToLower();
+                    string objectLower = objectid.ToLower();
+                    if (objectLower.Contains(typelower))
                     {
                         ObjectInfo _oi = new ObjectInfo();
                         _oi.objid = objectid;
-                        _oi.imagename = objlow;
+                        _oi.imagename = objectLower;
                         images.Add(_oi);
 
                         string shortname = "";
@@ -601,7 +600,7 @@ namespace VALSATIX
                         System.Runtime.InteropServices.ComTypes.IStream comIStream = stream as System.Runtime.InteropServices.ComTypes.IStream;
                         if (comIStream != null)
                         {
-                            bool f = true;
+                            bool fetchdata = true;
                             do
                             {
                                 // Set up the buffer to read the next chunk of data.  
@@ -612,19 +611,19 @@ namespace VALSATIX
                                 // Read the data  
                                 comIStream.Read(chunk, (int)optimalChunkSize, pIntTo);
                                 // Fetch the value actually read  
-                                int it = Marshal.ReadInt32(pIntTo);
+                                int count = Marshal.ReadInt32(pIntTo);
                                 // Check for end of stream  
-                                if (it == 0)
+                                if (count == 0)
                                 {
-                                    f = false;
+                                    fetchdata = false;
                                 }
                                 else
                                 {
-                                    fs.Write(chunk, 0, it);
+                                    fs.Write(chunk, 0, count);
                                     fs.Flush(true);
                                 }
                                 Marshal.FreeHGlobal(pIntTo);
-                            } while (f == true);
+                            } while (fetchdata == true);
                             fs.Close();
                         }
                         comIStream = null;
@@ -644,7 +643,7 @@ namespace VALSATIX
                             {
                                 string filename = Marshal.PtrToStringUni(p.pointerValue);
 
-                                if (filename.ToLower().Contains(objectLower))
+                                if (filename.ToLower().Contains(typelower))
                                 {
                                     ObjectInfo _oi = new ObjectInfo();
                                     _oi.objid = objectid;
@@ -658,8 +657,7 @@ namespace VALSATIX
                                         PropVariant d = PropVariantHelper.GetPropVariantFromTagPropVariant(createDate);
                                         if (d.variantType == (int)PropVariantType.VT_DATE)
                                         {
-                                            DateTime createDateTime = DateTime.FromOADate(d.dateValue);
-                                            _oi.created = createDateTime;
+                                            _oi.created = DateTime.FromOADate(d.dateValue);
                                         }
                                     }
                                     catch (Exception e)
@@ -682,7 +680,7 @@ namespace VALSATIX
                                     System.Runtime.InteropServices.ComTypes.IStream comIStream = stream as System.Runtime.InteropServices.ComTypes.IStream;
                                     if (comIStream != null)
                                     {
-                                        bool f = true;
+                                        bool fetchdata = true;
                                         do
                                         {
                                             // Set up the buffer to read the next chunk of data.  
@@ -693,19 +691,19 @@ namespace VALSATIX
                                             // Read the data  
                                             comIStream.Read(chunk, (int)optimalChunkSize, pIntTo);
                                             // Fetch the value actually read  
-                                            int it = Marshal.ReadInt32(pIntTo);
+                                            int count = Marshal.ReadInt32(pIntTo);
                                             // Check for end of stream  
-                                            if (it == 0)
+                                            if (count == 0)
                                             {
-                                                f = false;
+                                                fetchdata = false;
                                             }
                                             else
                                             {
-                                                fs.Write(chunk, 0, it);
+                                                fs.Write(chunk, 0, count);
                                                 fs.Flush(true);
                                             }
                                             Marshal.FreeHGlobal(pIntTo);
-                                        } while (f == true);
+                                        } while (fetchdata == true);
                                         fs.Close();
                                     }
                                     comIStream = null;
@@ -869,8 +867,7 @@ namespace VALSATIX
                             PropVariant d = PropVariantHelper.GetPropVariantFromTagPropVariant(createDate);
                             if (d.variantType == (int)PropVariantType.VT_DATE)
                             {
-                                DateTime createDateTime = DateTime.FromOADate(d.dateValue);
-                                content.created = createDateTime;
+                                content.created = DateTime.FromOADate(d.dateValue);
                             }
                         }
                         catch (Exception e)
@@ -916,9 +913,9 @@ namespace VALSATIX
         {
             bool ret = true;
 
-            // Despite the name, no rotation is applied anywhere. The flag only records whether the
-            // thumbnail resource was available, and the image is resized only when it was not.
-            bool rotate90 = true;
+            // Records whether the thumbnail resource was available; the image is resized only when
+            // it was not.
+            bool isThumbnail = true;
             IStream stream = null;
             uint optimalChunkSize = 0;
 
@@ -928,7 +925,7 @@ namespace VALSATIX
             }
             catch (Exception e)
             {
-                rotate90 = false;
+                isThumbnail = false;
                 // If this fallback also throws, the exception leaves WriteThumb and is caught by
                 // the caller's handler, when the caller has one.
                 pResources.GetStream(content.objid, ref PortableDeviceConstants.PortableDevicePKeys.WPD_RESOURCE_DEFAULT, 0, ref optimalChunkSize, out stream);
@@ -937,13 +934,13 @@ namespace VALSATIX
 
             // The data is collected in memory because Bitmap needs the whole image before it can
             // decode it.
-            MemoryStream fs = new MemoryStream();
+            MemoryStream fileData = new MemoryStream();
             // Build a context structure to allow us to use COM interop  
             // to make IPortableDeviceDataStream function like IStream  
             System.Runtime.InteropServices.ComTypes.IStream comIStream = stream as System.Runtime.InteropServices.ComTypes.IStream;
             if (comIStream != null)
             {
-                bool f = true;
+                bool fetchdata = true;
                 do
                 {
                     // Set up the buffer to read the next chunk of data.  
@@ -954,24 +951,24 @@ namespace VALSATIX
                     // Read the data  
                     comIStream.Read(chunk, (int)optimalChunkSize, pIntTo);
                     // Fetch the value actually read  
-                    int it = Marshal.ReadInt32(pIntTo);
+                    int count = Marshal.ReadInt32(pIntTo);
                     // Check for end of stream  
-                    if (it == 0)
+                    if (count == 0)
                     {
-                        f = false;
+                        fetchdata = false;
                     }
                     else
                     {
-                        fs.Write(chunk, 0, it);
+                        fileData.Write(chunk, 0, count);
                     }
                     Marshal.FreeHGlobal(pIntTo);
-                } while (f == true);
+                } while (fetchdata == true);
 
                 // The MemoryStream position is at the end after writing, so it is rewound for
                 // Bitmap to read from the start of the stream.
-                fs.Position = 0;
-                System.Drawing.Bitmap bm = new System.Drawing.Bitmap(fs);
-                if (!rotate90)
+                fileData.Position = 0;
+                System.Drawing.Bitmap bm = new System.Drawing.Bitmap(fileData);
+                if (!isThumbnail)
                 {
                     //resize
                     int newW;
@@ -982,7 +979,7 @@ namespace VALSATIX
                     // 150x200. A square image gives 200x200.
                     if (bm.Width > bm.Height)
                     {
-                        float factor = (float)bm.Height / (float)bm.Width;
+                        float factor = (float)bm.Height / bm.Width;
                         newW = 200;
                         // The cast truncates, so a very thin image can produce a height of 0, and
                         // new Bitmap then throws.
@@ -990,7 +987,7 @@ namespace VALSATIX
                     }
                     else
                     {
-                        float factor = (float)bm.Width / (float)bm.Height;
+                        float factor = (float)bm.Width / bm.Height;
                         newH = 200;
                         newW = (int)(newH * factor);
                     }
@@ -1007,7 +1004,7 @@ namespace VALSATIX
                 // extension in the path. A decoded thumbnail keeps its original format.
                 bm.Save(path);
                 bm.Dispose();
-                fs.Close();
+                fileData.Close();
                 stream = null;
                 comIStream = null;
             }
@@ -1125,8 +1122,7 @@ namespace VALSATIX
 
         /// <summary>
         /// Reads all supported properties of an object and classifies it as a folder or a file by
-        /// its content type GUID. The GUIDs on 959 and 965 are the same property set with pid 4 and
-        /// pid 7.
+        /// its content type GUID (WPD_OBJECT_NAME's property set, pid 7).
         /// </summary>
         private static PortableDeviceObject WrapObject(IPortableDeviceProperties properties, string objectId)
         {
@@ -1138,15 +1134,11 @@ namespace VALSATIX
             string name;
             Guid contentType;
 
-            _tagpropertykey pkey = new _tagpropertykey();
-            pkey.fmtid = new Guid(0xEF6B490D, 0x5CD8, 0x437A, 0xAF, 0xFC, 0xDA, 0x8B, 0x60, 0xEE, 0x4A, 0x3C);
-            pkey.pid = 4;
-
             // GetStringValue throws when the object has no value for this key, and the exception
             // then ends the whole enumeration.
-            objectProperties.GetStringValue(ref pkey, out name);
+            objectProperties.GetStringValue(ref PortableDeviceConstants.PortableDevicePKeys.WPD_OBJECT_NAME, out name);
 
-            pkey = new _tagpropertykey();
+            _tagpropertykey pkey = new _tagpropertykey();
             pkey.fmtid = new Guid(0xEF6B490D, 0x5CD8, 0x437A, 0xAF, 0xFC, 0xDA, 0x8B, 0x60, 0xEE, 0x4A, 0x3C);
             pkey.pid = 7;
 
@@ -1227,9 +1219,9 @@ namespace VALSATIX
 
             foreach (string s in allowedFileTypes)
             {
-                string objectLower = s.ToLower();
+                string typelower = s.ToLower();
                 String lowName = contentId.ToLower();
-                if (lowName.Contains(objectLower))
+                if (lowName.Contains(typelower))
                 {
                     validFile = true;
                     break;
@@ -1288,7 +1280,7 @@ namespace VALSATIX
             System.Runtime.InteropServices.ComTypes.IStream comIStream = stream as System.Runtime.InteropServices.ComTypes.IStream;
             if (comIStream != null)
             {
-                bool f = true;
+                bool fetchdata = true;
 
                 // One buffer is shared by every read in this method, unlike the other copy loops,
                 // which allocate a new buffer per chunk.
@@ -1308,19 +1300,19 @@ namespace VALSATIX
                         pIntTo = Marshal.AllocHGlobal(sizeof(Int32));
                         comIStream.Read(chunk, (int)optimalChunkSize, pIntTo);
                         // Fetch the value actually read  
-                        int it = Marshal.ReadInt32(pIntTo);
+                        int count = Marshal.ReadInt32(pIntTo);
                         // Check for end of stream  
-                        if (it == 0)
+                        if (count == 0)
                         {
-                            f = false;
+                            fetchdata = false;
                         }
                         else
                         {
-                            fs.Write(chunk, 0, it);
+                            fs.Write(chunk, 0, count);
                             fs.Flush(true);
                         }
                         Marshal.FreeHGlobal(pIntTo);
-                    } while (f == true);
+                    } while (fetchdata == true);
                 }
                 catch (Exception e)
                 {

@@ -39,8 +39,8 @@ namespace VALSATIX.Classes {
         /// </summary>
         public WPD() {
             pValues = (IPortableDeviceValues)(new PortableDeviceTypesLib.PortableDeviceValues());
-            pPortableDevice = (PortableDevice)(new PortableDeviceApiLib.PortableDevice());
-            pdm = (PortableDeviceManager)new PortableDeviceManager();
+            pPortableDevice = new PortableDeviceApiLib.PortableDevice();
+            pdm = new PortableDeviceManager();
             // Client identity values passed to every Open call; they must be set before the first
             // OpenDevice.
             pValues.SetStringValue(ref PortableDeviceConstants.PortableDevicePKeys.WPD_CLIENT_NAME, "TGWPD");
@@ -211,7 +211,7 @@ namespace VALSATIX.Classes {
                 type = (uint)value.longValue;
             }
             // Falls back to 0 when the property is missing or not VT_UI4.
-            return (DeviceTypes)((int)type);
+            return (DeviceTypes)type;
         }
         public string GetDeviceFriendlyName() {
             string name = "";
@@ -347,7 +347,7 @@ namespace VALSATIX.Classes {
             do {
                 string objectID;
                 // Objects are fetched one ID at a time. The loop ends when Next returns none.
-                objectIds.Next((uint)(1), out objectID, ref numFetched);
+                objectIds.Next(1, out objectID, ref numFetched);
                 if (numFetched > 0) {
                     PortableDeviceObject current = WrapObject(pProperties, objectID);
                     if (current != null) {
@@ -400,7 +400,7 @@ namespace VALSATIX.Classes {
         /// <returns>A portabledeviceobject value containing all the associated details retrieved from the device</returns>
         static PortableDeviceObject WrapObject(IPortableDeviceProperties properties, string objectId) {
             try {
-                DateTime date1 = DateTime.Now;
+                DateTime date = DateTime.Now;
                 string name = "";
                 IPortableDeviceKeyCollection keys;
                 properties.GetSupportedProperties(objectId, out keys);
@@ -458,20 +458,20 @@ namespace VALSATIX.Classes {
                     // The created date is preferred, then the modified date, then the time of
                     // enumeration. This date drives the newest-first sort.
                     if (value.variantType == (ushort)VarEnum.VT_DATE) {
-                        date1 = DateTime.FromOADate(value.dateValue);
+                        date = DateTime.FromOADate(value.dateValue);
                     }
                     else {
                         pv = new tag_inner_PROPVARIANT();
                         values.GetValue(ref PortableDeviceConstants.PortableDevicePKeys.WPD_OBJECT_DATE_MODIFIED, out pv);
                         value = PropVariantHelper.GetPropVariantFromTagPropVariant(pv);
                         if (value.variantType == (ushort)VarEnum.VT_DATE) {
-                            date1 = DateTime.FromOADate(value.dateValue);
+                            date = DateTime.FromOADate(value.dateValue);
                         }
                     }
                     if (objectId.Contains(":\\")) {
                         name = objectId.Substring(objectId.LastIndexOf('\\') + 1);
                     }
-                    return new PortableDeviceFile(objectId, name, date1);
+                    return new PortableDeviceFile(objectId, name, date);
                 }
             }
             catch (Exception) {
@@ -613,12 +613,12 @@ namespace VALSATIX.Classes {
                 if (!istb) {
                     int thumbwidth, thumbheight;
                     if (thumb.Width > thumb.Height) {
-                        float percentage = ((float)thumb.Height / (float)thumb.Width);
+                        float percentage = ((float)thumb.Height / thumb.Width);
                         thumbwidth = 200;
                         thumbheight = (int)(thumbwidth * percentage);
                     }
                     else {
-                        float percentage = ((float)thumb.Width / (float)thumb.Height);
+                        float percentage = ((float)thumb.Width / thumb.Height);
                         thumbheight = 200;
                         thumbwidth = (int)(thumbheight * percentage);
                     }
@@ -747,9 +747,9 @@ namespace VALSATIX.Classes {
      
                 // The image is decoded and saved again through System.Drawing rather than copied
                 // byte for byte, so the saved file is a re-encoding.
-                Bitmap thumb = new Bitmap(fileData);
-                thumb.Save(path);
-                thumb.Dispose();
+                Bitmap image = new Bitmap(fileData);
+                image.Save(path);
+                image.Dispose();
                 fileData.Close();
                 Marshal.ReleaseComObject(pIStream);
                 Marshal.ReleaseComObject(comPtr);
