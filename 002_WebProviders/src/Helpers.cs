@@ -65,11 +65,7 @@ namespace WebProviders
             {
                 using (TimeoutWebClient client = new TimeoutWebClient(60000))
                 {
-                    var content = client.DownloadData(Url);
-                    using (MemoryStream data = new MemoryStream(content))
-                    {
-                        return data.ToArray();
-                    }
+                    return client.DownloadData(Url);
                 }
             }
             catch (Exception ex)
@@ -102,8 +98,7 @@ namespace WebProviders
                     {
                         using(var reader = new StreamReader(data))
                         {
-                            var test = reader.ReadToEnd();
-                            return test;
+                            return reader.ReadToEnd();
                         }
                       
                     }

@@ -68,20 +68,20 @@ namespace WebProviders {
 		/// </summary>
 		public override bool Equals(object obj)
 		{
-			userItem video = (obj as userItem);
-			if (video == null)
+			userItem user = (obj as userItem);
+			if (user == null)
 				return false;
 
-			if (video.ID != this.ID)
+			if (user.ID != this.ID)
 				return false;
 
-			if (video.FirstName != this.FirstName)
+			if (user.FirstName != this.FirstName)
 				return false;
 
-			if (video.LastName != this.LastName)
+			if (user.LastName != this.LastName)
 				return false;
 
-			if (video.ProfilePicturePath != this.ProfilePicturePath)
+			if (user.ProfilePicturePath != this.ProfilePicturePath)
 				return false;
 
 			return true;

@@ -419,16 +419,16 @@ namespace WebProviders
             #region Clear Collections
             if (UserAlbums != null)
             {
-                foreach (Dictionary<string, albumItem> a in UserAlbums.Values)
+                foreach (Dictionary<string, albumItem> albums in UserAlbums.Values)
                 {
-                    foreach (albumItem b in a.Values)
+                    foreach (albumItem album in albums.Values)
                     {
                         // Images are cleared from each album before the dictionaries are emptied,
                         // so albumItem objects still held elsewhere lose their lists as well.
-                        b.Images.Clear();
+                        album.Images.Clear();
                     }
 
-                    a.Clear();
+                    albums.Clear();
                 }
 
                 UserAlbums.Clear();
@@ -542,15 +542,15 @@ namespace WebProviders
 
             int count = 1;
             log.InfoFormat("Downloading: {0} images", downloadImages.Length);
-            foreach (imageItem i in downloadImages)
+            foreach (imageItem image in downloadImages)
             {
                 try
                 {
                     // Falls back to the ID when the name is empty; every file gets a .png
                     // extension whatever the source format.
-                    string Filename = (string.IsNullOrEmpty(i.Name) ? i.ID : i.Name) + ".png";
+                    string Filename = (string.IsNullOrEmpty(image.Name) ? image.ID : image.Name) + ".png";
                     string SaveToPath = Helpers.getFileName(Filename, "-");
-                    byte[] data = Helpers.GetBytesFromUrl(i.Original, 1);
+                    byte[] data = Helpers.GetBytesFromUrl(image.Original, 1);
 
                     // A failed fetch or a file that was not written skips the image without an
                     // event, but count still advances, so reported positions keep their place in
@@ -563,7 +563,7 @@ namespace WebProviders
                     if (!fullRes.Exists)
                         continue;
 
-                    i.FullResImage = fullRes;
+                    image.FullResImage = fullRes;
                     InvokeDownloadProgressChanged(fullRes, count, downloadImages.Length);
                 }
                 catch (Exception ex)
