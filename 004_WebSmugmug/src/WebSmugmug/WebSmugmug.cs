@@ -74,28 +74,28 @@ namespace WebSmugmug
         {
             if (DisplayPreLoadedAlbums(user)) return;
 
-            List<sAlbum> val = mug.getAlbums();
+            List<sAlbum> albums = mug.getAlbums();
 
             // getAlbums never returns null, so an error reply shows up as an empty album list, not
             // as an error.
-            if (val == null)
+            if (albums == null)
             {
                 InvokeAnErrorWasEncountered();
             }
             else
             {
-                foreach (sAlbum album1 in val)
+                foreach (sAlbum album in albums)
                 {
                     if (thrGetAlbums.IsCanceled) return;
                     try
                     {
                         AlbumItem smugmugAlbum = new AlbumItem();
-                        smugmugAlbum.ID = album1.ID;
-                        smugmugAlbum.KEY = album1.KEY;
-                        smugmugAlbum.LastModified = album1.LastUpdated;
-                        smugmugAlbum.Title = album1.Title;
-                        smugmugAlbum.Thumbnail = album1.Thumbnail;
-                        smugmugAlbum.Count = album1.ImageCount;
+                        smugmugAlbum.ID = album.ID;
+                        smugmugAlbum.KEY = album.KEY;
+                        smugmugAlbum.LastModified = album.LastUpdated;
+                        smugmugAlbum.Title = album.Title;
+                        smugmugAlbum.Thumbnail = album.Thumbnail;
+                        smugmugAlbum.Count = album.ImageCount;
                         // Add throws on a duplicate album ID; the catch below skips that album and
                         // continues.
                         UserAlbums[user.ID].Add(smugmugAlbum.ID, smugmugAlbum);
