@@ -93,10 +93,10 @@ namespace OpenGraph
 		{
 			try
 			{
-                String url_params = string.Format("email={0}&password={1}&format=JSON&scope=user_photos,friends_photos,publish_stream&access_token={2}", _UserName, _Password, GetKey());
+                String url_params = string.Format(Constants.LoginUrlParams, _UserName, _Password, GetKey());
 
-                AuthFaultCode = 0; string r = string.Empty;
-                r = PostHTTP(ApiUrl + "method/auth.login", url_params);
+                AuthFaultCode = 0;
+                string r = PostHTTP(ApiUrl + "method/auth.login", url_params);
 
                 if (string.IsNullOrEmpty(r))
                 {
@@ -167,17 +167,16 @@ namespace OpenGraph
 		{
 			List<oAlbum> result = new List<oAlbum>();
 
-            Dictionary<string, oAlbum> da = new Dictionary<string, oAlbum>();
+            Dictionary<string, oAlbum> albumsById = new Dictionary<string, oAlbum>();
 
             try
             {
-                String r = string.Empty;
                 // Fetched first so a failure in the album pages still returns the Tagged album.
                 oAlbum taggedPhotos = getTaggedPhotos(id);
                 if (taggedPhotos != null)
                     result.Add(taggedPhotos);
 
-                r = Helpers.HttpGet(string.Format(GraphUrl + "{0}/albums?access_token={1}&fields=id,name,count,updated_time,cover_photo&locale={2}", id, _AccessToken, m_strLocale), 1);
+                String r = Helpers.HttpGet(string.Format(GraphUrl + "{0}/albums?access_token={1}&fields=id,name,count,updated_time,cover_photo&locale={2}", id, _AccessToken, m_strLocale), 1);
 
                 do
                 {
@@ -201,7 +200,7 @@ namespace OpenGraph
                                         oAlbum a;
                                         // Pages can repeat an album, so the first copy of each id
                                         // is kept and later copies are skipped.
-                                        if (da.TryGetValue(o["id"].ToString(), out a)) continue;
+                                        if (albumsById.TryGetValue(o["id"].ToString(), out a)) continue;
                                         a = new oAlbum();
                                         a.id = o["id"].ToString();
                                         a.name = o["name"].ToString();
@@ -212,7 +211,7 @@ namespace OpenGraph
                                         a.CoverPhoto = getImage(o["cover_photo"].ToString());
 
                                         a.updated_time = DateTime.Parse(o["updated_time"].ToString());
-                                        da.Add(a.id, a);
+                                        albumsById.Add(a.id, a);
                                     }
                                     catch
                                     {
@@ -234,7 +233,7 @@ namespace OpenGraph
                 } while (!string.IsNullOrEmpty(r));
 
                 // Newest updated_time first once both lists are joined.
-                result.AddRange(da.Values);
+                result.AddRange(albumsById.Values);
 
                 return result.OrderByDescending(a => a.updated_time).ToList();
             }
@@ -244,9 +243,9 @@ namespace OpenGraph
 
                 // On failure the albums gathered so far are still returned, after the Tagged album
                 // if it was found.
-                foreach (KeyValuePair<string, oAlbum> ka in da)
+                foreach (KeyValuePair<string, oAlbum> pair in albumsById)
                 {
-                    result.Add(ka.Value);
+                    result.Add(pair.Value);
                 }
 
                 return result.OrderByDescending(a => a.updated_time).ToList();
@@ -307,12 +306,11 @@ namespace OpenGraph
 
 		internal List<oPhoto> getImages(string AlbumID)
 		{
-			List<oPhoto> oa = new List<oPhoto>();
+			List<oPhoto> photos = new List<oPhoto>();
 
             try
             {
-                string r = string.Empty;
-                r = Helpers.HttpGet(string.Format(GraphUrl + "{0}/photos?access_token={1}&limit=9999&fields=id,created_time,images", AlbumID, _AccessToken), 1);
+                string r = Helpers.HttpGet(string.Format(GraphUrl + "{0}/photos?access_token={1}&limit=9999&fields=id,created_time,images", AlbumID, _AccessToken), 1);
 
                 do
                 {
@@ -341,7 +339,7 @@ namespace OpenGraph
                                         p.ImageLarge = images[1]["source"].ToString();
                                         p.ImageMedium = images[2]["source"].ToString();
                                         p.ImageThumbnail = images[2]["source"].ToString();
-                                        oa.Add(p);
+                                        photos.Add(p);
                                     }
                                     catch
                                     {
@@ -362,13 +360,13 @@ namespace OpenGraph
 
                 // Newest photos first; on failure the photos read so far are returned in the same
                 // order.
-                return oa.OrderByDescending(o => o.created_time).ToList();
+                return photos.OrderByDescending(o => o.created_time).ToList();
             }
             catch (Exception ex)
             {
                 log.Error("OpenGraph.getImages(): " + ex.Message);
 
-                return oa.OrderByDescending(o => o.created_time).ToList();
+                return photos.OrderByDescending(o => o.created_time).ToList();
             }
         }
 
@@ -437,8 +435,7 @@ namespace OpenGraph
         {
             try
             {
-                string result = string.Empty;
-                result = Helpers.HttpGet(string.Format(GraphUrl + "{0}?fields=id,name,first_name,last_name", id), 1);
+                string result = Helpers.HttpGet(string.Format(GraphUrl + "{0}?fields=id,name,first_name,last_name", id), 1);
 
                 if (!string.IsNullOrEmpty(result))
                 {
@@ -532,8 +529,7 @@ namespace OpenGraph
 
                 }
 
-                HttpWebResponse res;
-                res = (HttpWebResponse)req.GetResponse();
+                HttpWebResponse res = (HttpWebResponse)req.GetResponse();
                 using (StreamReader sr = new StreamReader(res.GetResponseStream()))
                 {
                     string returnvalue = sr.ReadToEnd();
@@ -589,7 +585,7 @@ namespace OpenGraph
             }
 
             log.Info("Using GENERIC KEY");
-            return "YOUR_APP_ID" + "|" + "YOUR_APP_SECRET";
+            return Constants.ApiKey + "|" + Constants.ApiSecret;
         }
 	}
 }
