@@ -82,7 +82,7 @@ namespace WebFacebook
             // The fault code is copied whenever Graph reports one, even after a successful login.
             // When it is null, the previous AuthFaultCode is left as it was.
             if (graph.AuthFaultCode != null)
-                AuthFaultCode = (int)graph.AuthFaultCode;
+                AuthFaultCode = graph.AuthFaultCode;
             return Authenticated;
         } // end Login
 
@@ -100,22 +100,22 @@ namespace WebFacebook
                 IList<OpenGraph.oUser> Friends = graph.getFriends();
                 if (Friends != null && Friends.Count > 0)
                 {
-                    Dictionary<string, WebProviders.albumItem> album;
-                    foreach (OpenGraph.oUser y in Friends)
+                    Dictionary<string, WebProviders.albumItem> albums;
+                    foreach (OpenGraph.oUser friend in Friends)
                     {
                         // Checked for every friend, so a cancel stops the loop between items.
                         // Friends already added stay in _Friends.
                         if (thrGetFriends.IsCanceled == true)
                             return;
 
-                        if (this.UserAlbums.TryGetValue(y.id, out album))
+                        if (this.UserAlbums.TryGetValue(friend.id, out albums))
                             continue;
 
                         WebProviders.userItem user = new WebProviders.userItem();
-                        user.ID = y.id;
-                        user.FirstName = y.first_name;
-                        user.LastName = y.last_name;
-                        user.ProfilePicturePath = y.profile_picture;
+                        user.ID = friend.id;
+                        user.FirstName = friend.first_name;
+                        user.LastName = friend.last_name;
+                        user.ProfilePicturePath = friend.profile_picture;
 
                         // Add user to the Friends list
                         _Friends.Add(user);
@@ -153,66 +153,62 @@ namespace WebFacebook
             // DisplayPreLoadedAlbums, or stale names would be shown from cache.
             if (graph.CurrentLocale != CurrentLocale && UserAlbums != null)
             {
-                foreach (Dictionary<string, WebProviders.albumItem> y in UserAlbums.Values)
+                foreach (Dictionary<string, WebProviders.albumItem> albums in UserAlbums.Values)
                 {
-                    foreach (WebProviders.albumItem z in y.Values)
+                    foreach (WebProviders.albumItem album in albums.Values)
                     {
-                        z.Images.Clear();
+                        album.Images.Clear();
                     }
-                    y.Clear();
+                    albums.Clear();
                 }
             }
 
             if (DisplayPreLoadedAlbums(user))
                 return;
 
+            try
             {
+                // Set before getAlbums so the request and the comparison above both use
+                // the new locale. On the next call the two match, and the cache is kept.
+                graph.CurrentLocale = CurrentLocale;
+                List<OpenGraph.oAlbum> fbAlbums = graph.getAlbums(user.ID);
+
+                for (int i = 0; i < fbAlbums.Count; i++)
                 {
+                    if (thrGetAlbums.IsCanceled == true)
+                        return;
+
                     try
                     {
-                        // Set before getAlbums so the request and the comparison above both use
-                        // the new locale. On the next call the two match, and the cache is kept.
-                        graph.CurrentLocale = CurrentLocale;
-                        List<OpenGraph.oAlbum> fbalbum = graph.getAlbums(user.ID);
-
-                        for (int i = 0; i < fbalbum.Count; i++)
-                        {
-                            if (thrGetAlbums.IsCanceled == true)
-                                return;
-
-                            try
-                            {
-                                // add the album item in the user's album list
-                                AlbumItem album = new AlbumItem();
-                                album.Title = fbalbum[i].name;
-                                album.ID = fbalbum[i].id;
-                                album.Count = fbalbum[i].count;
-                                album.Thumbnail = fbalbum[i].CoverPhoto;
-                                album.LastModified = fbalbum[i].updated_time;
-                                // Dictionary.Add throws on a duplicate album ID. The inner catch
-                                // logs it and moves on to the next album.
-                                UserAlbums[user.ID].Add(album.ID, album);
-                                // Albums are cached for any user, but progress is raised only for
-                                // the user currently shown.
-                                if (CurrentUser.Equals(user))
-                                    InvokeAlbumProgressChanged(album);
-                            }
-                            catch (Exception ex1)
-                            {
-                                log.Error(ex1.Message);
-                            } // end try-catch
-
-                        } // end for
-
-                        InvokeAlbumProgressCompleted();
-
+                        // add the album item in the user's album list
+                        AlbumItem album = new AlbumItem();
+                        album.Title = fbAlbums[i].name;
+                        album.ID = fbAlbums[i].id;
+                        album.Count = fbAlbums[i].count;
+                        album.Thumbnail = fbAlbums[i].CoverPhoto;
+                        album.LastModified = fbAlbums[i].updated_time;
+                        // Dictionary.Add throws on a duplicate album ID. The inner catch
+                        // logs it and moves on to the next album.
+                        UserAlbums[user.ID].Add(album.ID, album);
+                        // Albums are cached for any user, but progress is raised only for
+                        // the user currently shown.
+                        if (CurrentUser.Equals(user))
+                            InvokeAlbumProgressChanged(album);
                     }
-                    catch (Exception ex)
+                    catch (Exception ex1)
                     {
-                        log.Error(ex.Message);
+                        log.Error(ex1.Message);
                     } // end try-catch
-                }
+
+                } // end for
+
+                InvokeAlbumProgressCompleted();
+
             }
+            catch (Exception ex)
+            {
+                log.Error(ex.Message);
+            } // end try-catch
         } // end GetAlbumsThread
 
         /// <summary>
@@ -233,7 +229,7 @@ namespace WebFacebook
                 // Now give me all the photos
                 List<OpenGraph.oPhoto> photos = graph.getImages(album.ID);
                 log.DebugFormat("GetImagesThread: {0} images from {1} ", photos.Count, album.Title);
-                foreach (OpenGraph.oPhoto x in photos)
+                foreach (OpenGraph.oPhoto photo in photos)
                 {
                     if (thrGetImages.IsCanceled == true)
                         return;
@@ -241,10 +237,10 @@ namespace WebFacebook
                     try
                     {
                         ImageItem image = new ImageItem();
-                        image.ID = x.id;
+                        image.ID = photo.id;
                         image.Name = String.Empty;
-                        image.Thumbnail = x.ImageThumbnail;
-                        image.Original = x.ImageOriginal;
+                        image.Thumbnail = photo.ImageThumbnail;
+                        image.Original = photo.ImageOriginal;
 
                         // Images are added one at a time, so a cancel leaves a partial list while
                         // isLoaded is still false; the next load clears it.
