@@ -121,13 +121,12 @@ namespace IXVONO.Black.Controls
                                     this.UpdateTimeLine(this.UpdateVisual());
                                 };
                             }
-                            MediaExplorerVHP.UpdateScreenDel updatescreendel2 = updatescreendel;
                             try
                             {
                                 // Drawing must happen on the UI thread. BeginInvoke returns at
                                 // once, so a slow frame can let posts pile up; any error from
                                 // posting is ignored.
-                                base.Dispatcher.BeginInvoke(DispatcherPriority.Render, updatescreendel2, new object[0]);
+                                base.Dispatcher.BeginInvoke(DispatcherPriority.Render, updatescreendel, new object[0]);
                             }
                             catch (Exception)
                             {
@@ -242,8 +241,8 @@ namespace IXVONO.Black.Controls
             }
             this.imageCanvas.UpdateLayout();
             double height = this.imageCanvas.Height;
-            double num = 0.0;
-            int num3 = 0;
+            double y = 0.0;
+            int column = 0;
             this.maxxpos = 0.0;
             for (int i = 0; i < this.mediaList.Count; i++)
             {
@@ -251,16 +250,16 @@ namespace IXVONO.Black.Controls
                 {
                     this.totalSelected++;
                 }
-                this.mediaList[i].XPos = (double)num3 * this.ipwidth;
-                this.mediaList[i].YPos = num;
-                num += this.ipheight;
+                this.mediaList[i].XPos = column * this.ipwidth;
+                this.mediaList[i].YPos = y;
+                y += this.ipheight;
                 // Starts a new column when the next row would pass the canvas height. A column is
                 // added to the width only if more items follow, because the last column is added
                 // after the loop.
-                if (num + this.ipheight > height)
+                if (y + this.ipheight > height)
                 {
-                    num = 0.0;
-                    num3++;
+                    y = 0.0;
+                    column++;
                     if (i + 1 < this.mediaList.Count)
                     {
                         this.maxxpos += this.ipwidth;
@@ -388,38 +387,38 @@ namespace IXVONO.Black.Controls
         private void UpdateTimeLine(int startindx)
         {
             double actualWidth = this.imageCanvas.ActualWidth;
-            double num = this.imageCanvas.ActualWidth / this.ipwidth;
-            double num2 = this.imageCanvas.ActualHeight / this.ipheight;
-            double num3 = Math.Ceiling(num) * num2 / (double)this.mediaList.Count;
-            num3 = this.timeLine.ActualWidth * num3;
-            double num4 = (double)startindx / (double)this.mediaList.Count;
+            double cols = this.imageCanvas.ActualWidth / this.ipwidth;
+            double rows = this.imageCanvas.ActualHeight / this.ipheight;
+            double frameWidth = Math.Ceiling(cols) * rows / this.mediaList.Count;
+            frameWidth = this.timeLine.ActualWidth * frameWidth;
+            double startShare = (double)startindx / this.mediaList.Count;
             // Guards against dividing by zero when the list is empty. The share computed above can
             // be infinite, but the later clamp limits it to the canvas width.
             if (this.mediaList.Count == 0)
             {
-                num4 = 0.0;
+                startShare = 0.0;
             }
-            double num5 = actualWidth * num4;
-            if (num5 < 15.0)
+            double frameLeft = actualWidth * startShare;
+            if (frameLeft < 15.0)
             {
-                num5 = 15.0;
+                frameLeft = 15.0;
             }
-            if (num5 > actualWidth)
+            if (frameLeft > actualWidth)
             {
-                num5 = actualWidth;
+                frameLeft = actualWidth;
             }
-            if (num3 + num5 > actualWidth)
+            if (frameWidth + frameLeft > actualWidth)
             {
-                num3 = actualWidth - num5;
+                frameWidth = actualWidth - frameLeft;
             }
             // Takes 10 px off so the frame stays clear of the right edge. On narrow content this
             // can make the width negative, so the width set is at least zero.
-            num3 -= 10.0;
+            frameWidth -= 10.0;
             Thickness margin = this.timeLineFrame.Margin;
-            margin.Left = num5;
+            margin.Left = frameLeft;
             margin.Right = 0.0;
             this.timeLineFrame.Margin = margin;
-            this.timeLineFrame.Width = Math.Max(0.0, num3);
+            this.timeLineFrame.Width = Math.Max(0.0, frameWidth);
         }
 
         private void imageCanvas_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -517,22 +516,22 @@ namespace IXVONO.Black.Controls
             if (this.mouseDown)
             {
                 Point position = e.GetPosition(this.imageCanvas);
-                double num = position.X - this.mp.X;
+                double diff = position.X - this.mp.X;
                 // Limits each move step to ±50 px, so a mouse jump cannot throw the wall far.
-                if (num > 50.0)
+                if (diff > 50.0)
                 {
-                    num = 50.0;
+                    diff = 50.0;
                 }
-                if (num < -50.0)
+                if (diff < -50.0)
                 {
-                    num = -50.0;
+                    diff = -50.0;
                 }
-                this.lastDif = num;
+                this.lastDif = diff;
                 this.mp = position;
-                if (num != 0.0)
+                if (diff != 0.0)
                 {
                     // Content follows the pointer: dragging right lowers xpos.
-                    this.xpos -= num;
+                    this.xpos -= diff;
                     if (this.xpos > this.maxxpos - this.imageCanvas.ActualWidth)
                     {
                         this.xpos = this.maxxpos - this.imageCanvas.ActualWidth;
@@ -602,8 +601,8 @@ namespace IXVONO.Black.Controls
             this.timelineMouseDown = true;
             this.timeLine.CaptureMouse();
             Point position = e.GetPosition(this.timeLine);
-            double num = this.maxxpos / this.timeLine.ActualWidth;
-            this.xpos = position.X * num;
+            double ratio = this.maxxpos / this.timeLine.ActualWidth;
+            this.xpos = position.X * ratio;
             if (this.xpos > this.maxxpos - this.imageCanvas.ActualWidth)
             {
                 this.xpos = this.maxxpos - this.imageCanvas.ActualWidth;
@@ -622,8 +621,8 @@ namespace IXVONO.Black.Controls
             if (this.timelineMouseDown)
             {
                 Point position = e.GetPosition(this.timeLine);
-                double num = this.maxxpos / this.timeLine.ActualWidth;
-                this.xpos = position.X * num;
+                double ratio = this.maxxpos / this.timeLine.ActualWidth;
+                this.xpos = position.X * ratio;
                 if (this.xpos > this.maxxpos - this.imageCanvas.ActualWidth)
                 {
                     this.xpos = this.maxxpos - this.imageCanvas.ActualWidth;
@@ -655,15 +654,15 @@ namespace IXVONO.Black.Controls
         {
             for (int i = 0; i < this.mediaList.Count; i++)
             {
-                MediaItem mediaItem2 = this.mediaList[i].objectinfo as MediaItem;
-                if (mediaItem2 != null && mediaItem2 == mediaItem)
+                MediaItem localmediaItem = this.mediaList[i].objectinfo as MediaItem;
+                if (localmediaItem != null && localmediaItem == mediaItem)
                 {
                     for (int j = 0; j < this.imageCanvas.Children.Count; j++)
                     {
                         ImagePanel2 imagePanel = this.imageCanvas.Children[j] as ImagePanel2;
                         VHPObjectInfo vhpobjectInfo = imagePanel.objectinfo as VHPObjectInfo;
-                        MediaItem mediaItem3 = vhpobjectInfo.objectinfo as MediaItem;
-                        if (mediaItem3 == mediaItem2)
+                        MediaItem childmediaItem = vhpobjectInfo.objectinfo as MediaItem;
+                        if (childmediaItem == localmediaItem)
                         {
                             if (this.ShowSelection)
                             {
@@ -708,8 +707,8 @@ namespace IXVONO.Black.Controls
                 // Uses the absolute pointer position on the timeline, not the offset from the grab
                 // point, so the view jumps to where the pointer is.
                 Point position = e.GetPosition(this.timeLine);
-                double num = this.maxxpos / this.timeLine.ActualWidth;
-                this.xpos = position.X * num;
+                double ratio = this.maxxpos / this.timeLine.ActualWidth;
+                this.xpos = position.X * ratio;
                 if (this.xpos > this.maxxpos - this.imageCanvas.ActualWidth)
                 {
                     this.xpos = this.maxxpos - this.imageCanvas.ActualWidth;
