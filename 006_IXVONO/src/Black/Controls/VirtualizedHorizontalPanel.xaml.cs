@@ -229,14 +229,14 @@ namespace IXVONO.Black.Controls
             {
                 // The canvas height is rounded down to whole rows so that no thumbnail is cut off
                 // at the bottom.
-                imageCanvas.Height = (Math.Floor(this.ActualHeight / (double)ipheight)) * (double)ipheight;
+                imageCanvas.Height = (Math.Floor(this.ActualHeight / ipheight)) * ipheight;
             }
 
             imageCanvas.UpdateLayout();
 
             Double maxy = imageCanvas.Height;
 
-            Double x = 0;
+            Double y = 0;
             Int32 col = 0;
 
             maxxpos = 0;
@@ -246,14 +246,14 @@ namespace IXVONO.Black.Controls
                 if (mediaList[i].Selected) { totalSelected++; }
 
                 mediaList[i].XPos = col * ipwidth;
-                mediaList[i].YPos = x;
+                mediaList[i].YPos = y;
 
-                x += ipheight;
+                y += ipheight;
                 // The column wraps when the next item would not fit, so a 600 px canvas holds rows
                 // at y = 0, 200 and 400.
-                if (x + ipheight > maxy)
+                if (y + ipheight > maxy)
                 {
-                    x = 0;
+                    y = 0;
                     col++;
 
                     if ((i + 1) < mediaList.Count)
@@ -265,9 +265,9 @@ namespace IXVONO.Black.Controls
 
             // This recomputes maxxpos from the item count and discards the value summed in the
             // loop above.
-            Double visibleCols = maxy / (double)ipheight;
-            visibleCols = Math.Ceiling((double)mediaList.Count / visibleCols);
-            maxxpos = visibleCols * (double)ipwidth;
+            Double visibleCols = maxy / ipheight;
+            visibleCols = Math.Ceiling(mediaList.Count / visibleCols);
+            maxxpos = visibleCols * ipwidth;
 
             // Content narrower than the view shrinks the canvas and hides the timeline, since
             // there is nothing to scroll. An empty list also hides it.
@@ -419,14 +419,14 @@ namespace IXVONO.Black.Controls
         {
             double mx = imageCanvas.ActualWidth;
 
-            double cols = imageCanvas.ActualWidth / (double)ipwidth;
-            double rows = imageCanvas.ActualHeight / (double)ipheight;
+            double cols = imageCanvas.ActualWidth / ipwidth;
+            double rows = imageCanvas.ActualHeight / ipheight;
             // An empty list divides by zero here and gives an infinite ratio, which the right-edge
             // clamp below then trims.
             double ratio = ((Math.Ceiling(cols) * rows) / mediaList.Count);
 
-            ratio = ((double)timeLine.ActualWidth * ratio);
-            double wx = ((double)startindx / (double)mediaList.Count);
+            ratio = (timeLine.ActualWidth * ratio);
+            double wx = ((double)startindx / mediaList.Count);
 
             if (mediaList.Count == 0)
             {
@@ -637,7 +637,7 @@ namespace IXVONO.Black.Controls
 
         public void ClearSelectedChildern()
         {
-            ImagePanel2 ty = null;
+            ImagePanel2 panel = null;
             totalSelected = 0;
 
             //clear all the thumbs
@@ -648,14 +648,14 @@ namespace IXVONO.Black.Controls
             
             for (Int32 i = 0; i < imageCanvas.Children.Count; i++)
             {                
-                ty = imageCanvas.Children[i] as ImagePanel2;
+                panel = imageCanvas.Children[i] as ImagePanel2;
                 
                 // Every child is cast with as and dereferenced without a null check, so the canvas
                 // is expected to contain only ImagePanel2 children.
-                if (ty.image_checked.Visibility == System.Windows.Visibility.Visible)
+                if (panel.image_checked.Visibility == System.Windows.Visibility.Visible)
                 {
-                    ty.image_checked.Visibility = Visibility.Hidden;
-                    VHPObjectInfo oi = ty.objectinfo as VHPObjectInfo;
+                    panel.image_checked.Visibility = Visibility.Hidden;
+                    VHPObjectInfo oi = panel.objectinfo as VHPObjectInfo;
                     oi.Selected = false;
                 }
             }
@@ -669,7 +669,7 @@ namespace IXVONO.Black.Controls
             Point p = e.GetPosition(timeLine);                 
             // Maps a timeline x position straight to a scroll position: content width per pixel of
             // timeline width.
-            double ratio = maxxpos / (double)timeLine.ActualWidth;
+            double ratio = maxxpos / timeLine.ActualWidth;
             xpos = p.X * ratio;
             
             if (xpos > maxxpos - imageCanvas.ActualWidth)
@@ -692,7 +692,7 @@ namespace IXVONO.Black.Controls
             if (timelineMouseDown)
             {
                 Point p = e.GetPosition(timeLine);
-                double ratio = maxxpos / (double)timeLine.ActualWidth;
+                double ratio = maxxpos / timeLine.ActualWidth;
                 xpos = p.X * ratio;
 
                 if (xpos > maxxpos - imageCanvas.ActualWidth)
@@ -814,11 +814,8 @@ namespace IXVONO.Black.Controls
                 // position, so the thumb's left edge jumps to the pointer.
                 Point p = e.GetPosition(timeLine);
 
-                double dif = p.X;
-
-                double ratio = 0;
-                ratio = maxxpos / (double)timeLine.ActualWidth;
-                xpos = dif * ratio;
+                double ratio = maxxpos / timeLine.ActualWidth;
+                xpos = p.X * ratio;
 
                 if (xpos > maxxpos - imageCanvas.ActualWidth)
                 {
