@@ -251,11 +251,11 @@ namespace IXVONO.Black.Controls
             double pageheight = this.imageCanvas.Height;
 
             double yp = 0;
-            int pageCount = 0;
+            int column = 0;
 
             for (int a = 0; a < mediaList.Count; a++)
             {
-                mediaList[a].XPos = pageCount * ipwidth;
+                mediaList[a].XPos = column * ipwidth;
                 mediaList[a].YPos = yp;
 
                 yp += ipheight;
@@ -264,7 +264,7 @@ namespace IXVONO.Black.Controls
                 if ((yp + ipheight) > pageheight)
                 {
                     yp = 0;
-                    pageCount += 1;
+                    column += 1;
                 }
 
             }
@@ -402,7 +402,6 @@ namespace IXVONO.Black.Controls
         private void UpdateTimeLine(int startindx)
         {
             double cw = this.imageCanvas.ActualWidth;
-            double tm = Convert.ToDouble(this.mediaList.Count);
             double pagesPerWidth = this.imageCanvas.ActualWidth / ipwidth;
             double pagesPerHeight = this.imageCanvas.ActualHeight / ipheight;
             double pgpt = Math.Ceiling(pagesPerWidth) * pagesPerHeight;
@@ -591,20 +590,16 @@ namespace IXVONO.Black.Controls
         private productItem FindSelectedChild(System.Windows.Point p)
         {
             productItem tc = null;
-            double a = 0;
-            double b = 0;
-            double c = 0;
-            double d = 0;
+            double left = 0;
+            double top = 0;
 
             for (int z = 0; z < this.imageCanvas.Children.Count; z++)
             {
                 tc = this.imageCanvas.Children[z] as productItem;
-                a = Canvas.GetLeft(tc);
-                b = Canvas.GetTop(tc);
-                c = p.X;
-                d = p.Y;
+                left = Canvas.GetLeft(tc);
+                top = Canvas.GetTop(tc);
 
-                if ((c >= a) && (c <= (a + tc.ActualWidth)) && (d >= b) && (d <= (b + tc.ActualHeight)))
+                if ((p.X >= left) && (p.X <= (left + tc.ActualWidth)) && (p.Y >= top) && (p.Y <= (top + tc.ActualHeight)))
                 {
                     return tc;
                 }
@@ -616,10 +611,7 @@ namespace IXVONO.Black.Controls
         {
             if (this.mouseDown == true)
             {
-                Thickness t = this.timeLineFrame.Margin;
                 System.Windows.Point p = e.GetPosition(this.timeLine);
-                double x = p.X;
-                double xa = t.Left;
                 double perc = this.maxxpos / timeLine.ActualWidth;
                 xpos = p.X * perc;
                 if (xpos > (this.maxxpos - imageCanvas.ActualWidth))
