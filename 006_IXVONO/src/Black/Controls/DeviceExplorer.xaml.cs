@@ -151,16 +151,16 @@ namespace IXVONO.Black.Controls
                 if (obj.Selected == true)
                 {
                     // Match by ID, not by reference, so the same device file is listed only once.
-                    bool b = false;
+                    bool listed = false;
                     for (int i = 0; i < selectedFiles.Count; i++)
                     {
                         if (selectedFiles[i].ID == f.ID)
                         {
-                            b = true;
+                            listed = true;
                             break;
                         }
                     }
-                    if (b == false)
+                    if (listed == false)
                     {
                         selectedFiles.Add(f);
                     }
@@ -222,8 +222,8 @@ namespace IXVONO.Black.Controls
                 // on a 400-pixel track gives 100.
                 if (total > 0 && count > 0)
                 {
-                    double f = (double)count / (double)total;
-                    vhp.timeLineProgress.Width = vhp.timeLine.ActualWidth * f;
+                    double fraction = (double)count / total;
+                    vhp.timeLineProgress.Width = vhp.timeLine.ActualWidth * fraction;
                     // When complete, the bar stops 5 pixels short of the track width.
                     if (vhp.timeLineProgress.Width == vhp.timeLine.ActualWidth)
                     {
@@ -336,10 +336,10 @@ namespace IXVONO.Black.Controls
                 }
                 List<VHPObjectInfo> mediap = new List<VHPObjectInfo>();
                 vhp.SetMediaList(mediap);
-                PortableDeviceFolder currentFile = currentfolder as PortableDeviceFolder;
-                if (currentFile != null)
+                PortableDeviceFolder folder = currentfolder as PortableDeviceFolder;
+                if (folder != null)
                 {
-                    for (int i = 0; i < currentFile.Files.Count; i++)
+                    for (int i = 0; i < folder.Files.Count; i++)
                     {
 
                         // Checked once per item so SpinWhileAbortting's Join returns soon.
@@ -347,38 +347,38 @@ namespace IXVONO.Black.Controls
                         {
                             break;
                         }
-                        VHPObjectInfo mp = new VHPObjectInfo();
-                        mp.labeltext = currentFile.Files[i].Name;
-                        mp.objectinfo = currentFile.Files[i];
+                        VHPObjectInfo item = new VHPObjectInfo();
+                        item.labeltext = folder.Files[i].Name;
+                        item.objectinfo = folder.Files[i];
                         // Restores the tick on files already chosen on this device.
-                        mp.Selected = IsSelected(currentFile.Files[i]);
+                        item.Selected = IsSelected(folder.Files[i]);
 
-                        if (currentFile.Files[i] is PortableDeviceFolder)
+                        if (folder.Files[i] is PortableDeviceFolder)
                         {
-                            mp.Thumbnail = "Res\\Images\\folder_256.png";
+                            item.Thumbnail = "Res\\Images\\folder_256.png";
                         }
                         else
                         {
                             // An empty ThumbPath means no cached thumbnail, so one is downloaded.
                             // Progress uses index i, so the first download reports 0 and resets
                             // the bar.
-                            if (currentFile.Files[i].ThumbPath == "")
+                            if (folder.Files[i].ThumbPath == "")
                             {
-                                mp.Thumbnail = WPD.GetThumb(currentFile.Files[i] as PortableDeviceFile);
-                                WPD_thumbdownloadevent(null, i, currentFile.Files.Count);
+                                item.Thumbnail = WPD.GetThumb(folder.Files[i] as PortableDeviceFile);
+                                WPD_thumbdownloadevent(null, i, folder.Files.Count);
                             }
                             else
                             {
-                                mp.Thumbnail = currentFile.Files[i].ThumbPath;
+                                item.Thumbnail = folder.Files[i].ThumbPath;
                             }
                         }
-                        vhp.AddToMediaList(mp);
+                        vhp.AddToMediaList(item);
                     }
                 }
                 // Reports count equal to total on success, or -1/-1 when there was no folder.
-                if (currentFile != null)
+                if (folder != null)
                 {
-                    WPD_thumbdownloadevent(null, currentFile.Files.Count, currentFile.Files.Count);
+                    WPD_thumbdownloadevent(null, folder.Files.Count, folder.Files.Count);
                 }
                 else
                 {
