@@ -96,11 +96,11 @@ namespace IXVONO.Black.Controls {
             RenderTargetBitmap png = new RenderTargetBitmap(w, h, 96, 96, PixelFormats.Default);
             png.Render(workspace);
             // convert to usable format
-            System.Drawing.Bitmap bmp = (System.Drawing.Bitmap)Utilities.ConvertToBitmap(png);
+            System.Drawing.Bitmap bmp = Utilities.ConvertToBitmap(png);
             // scale
             bmp = Template_Engine.TemplateEngine.Resize(bmp, 150, 0, bmp.PixelFormat, false);
             // convert back and set encoding        
-            BitmapSource resized = (BitmapSource)Utilities.ConvertToSource(bmp);
+            BitmapSource resized = Utilities.ConvertToSource(bmp);
 
             // The System.Drawing bitmap is disposed only after ConvertToSource has produced the
             // resized source the encoder uses.
@@ -249,7 +249,7 @@ namespace IXVONO.Black.Controls {
             PreviewMode = true;
             mwParent.EnableActionBar(false);
             Classess.BookPreviewBuilder bpBuilder = new Classess.BookPreviewBuilder(tEngine);
-            System.Collections.Generic.List<System.Drawing.Bitmap> listOfIPvs = bpBuilder.BuildPreview();
+            System.Collections.Generic.List<System.Drawing.Bitmap> pages = bpBuilder.BuildPreview();
             // The builder is closed once the bitmaps are built; the list is handed on to
             // bookPreview.
             bpBuilder.Close();
@@ -257,7 +257,7 @@ namespace IXVONO.Black.Controls {
             PageProductGrid.Visibility = System.Windows.Visibility.Collapsed;
             HideToolBar();
             bookPreview.Visibility = System.Windows.Visibility.Visible;
-            bookPreview.SetImages(listOfIPvs);
+            bookPreview.SetImages(pages);
         }
 
         /// <summary>
@@ -323,9 +323,9 @@ namespace IXVONO.Black.Controls {
         /// Names are compared case-insensitively against all products, so "Book" matches "book". An
         /// empty product list returns false.
         /// </summary>
-        private Boolean CheckIfNamedUsed(String p) {
+        private Boolean CheckIfNamedUsed(String name) {
             for (int i = 0; i < Configs.Globals.Products.Count; i++) {
-                if (Configs.Globals.Products[i].Name.ToLower() == p.ToLower()) {
+                if (Configs.Globals.Products[i].Name.ToLower() == name.ToLower()) {
                     return true;
                 }
             }
