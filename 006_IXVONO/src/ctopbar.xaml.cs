@@ -79,12 +79,12 @@ namespace IXVONO
         {
             // Get screen coordinates of button, converted to device independent units
 
-            System.Windows.Point a = btnLangs.PointToScreen(new System.Windows.Point(0, 0));
+            System.Windows.Point screenPoint = btnLangs.PointToScreen(new System.Windows.Point(0, 0));
 
             PresentationSource source = PresentationSource.FromVisual(this);
             // PointToScreen returns physical pixels; TransformFromDevice converts them to device
             // independent units so the margin lines up under any DPI setting.
-            System.Windows.Point target = source.CompositionTarget.TransformFromDevice.Transform(a);
+            System.Windows.Point target = source.CompositionTarget.TransformFromDevice.Transform(screenPoint);
 
             Thickness t = wndParent.langControl.Margin;
             // Only the left margin follows the button; the top, right and bottom margins of the
