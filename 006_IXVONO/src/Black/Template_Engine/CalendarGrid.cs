@@ -23,7 +23,7 @@ namespace IXVONO.Black.Template_Engine
         public class ClendarData
         {
             public string pagetitle = "";
-            public int dinm;
+            public int daysInMonth;
             public int startday;
         }
         ClendarData cdata = new ClendarData();
@@ -90,13 +90,13 @@ namespace IXVONO.Black.Template_Engine
             Font titleFont = new Font(pcp.FontName, fs * f);
 
             // setup the title rectangle and text format
-            int tmx = (int)(dest.Width * 0.0);
-            int tmx2 = (int)(dest.Width * 1f);
-            int tmyy = (int)(dest.Height * 0.03f);
+            int titleX = (int)(dest.Width * 0.0);
+            int titleWidth = (int)(dest.Width * 1f);
+            int titleY = (int)(dest.Height * 0.03f);
 
-            int tmyy2 = (int)(dest.Height * 0.08f);
+            int titleHeight = (int)(dest.Height * 0.08f);
 
-            RectangleF titleRect = new RectangleF(tmx, tmyy, tmx2, tmyy2);
+            RectangleF titleRect = new RectangleF(titleX, titleY, titleWidth, titleHeight);
 
             StringFormat centerformat = new StringFormat();
             centerformat.Alignment = StringAlignment.Center;
@@ -108,7 +108,7 @@ namespace IXVONO.Black.Template_Engine
             SizeF extent;
             // A maximum of 0 means no upper limit, so the title is scaled up or down to fit, but
             // never below 1 point.
-            Font f2 = AppropriateFont(g, 1, 0, new Size(tmx2, tmyy2), cdata.pagetitle, titleFont, out extent);
+            Font f2 = AppropriateFont(g, 1, 0, new Size(titleWidth, titleHeight), cdata.pagetitle, titleFont, out extent);
 
 
             g.DrawString(cdata.pagetitle, f2, fBrush, titleRect, centerformat);
@@ -158,7 +158,7 @@ namespace IXVONO.Black.Template_Engine
             int crow = 0;
 
             // add the days in the month
-            for (int k = 1; k <= cdata.dinm; k++)
+            for (int k = 1; k <= cdata.daysInMonth; k++)
             {
                 string s = "" + k;
 
@@ -193,7 +193,7 @@ namespace IXVONO.Black.Template_Engine
         private void BuildCalendar(int year, int month)
         {
             cdata.pagetitle = Months[month] + " " + year;
-            cdata.dinm = DateTime.DaysInMonth(year, month);
+            cdata.daysInMonth = DateTime.DaysInMonth(year, month);
 
             DateTime d = new DateTime(year, month, 1);
 

@@ -49,8 +49,8 @@ namespace IXVONO.Black.Template_Engine
                     bmpSource = new Bitmap(pt.Pages[pagenum].Background.Fullsize);
                 }
 
-                int actuallocsizex = (int)(pt.Pages[pagenum].Width * dpi);
-                int actuallocsizey = (int)(pt.Pages[pagenum].Height * dpi);
+                int pageWidth = (int)(pt.Pages[pagenum].Width * dpi);
+                int pageHeight = (int)(pt.Pages[pagenum].Height * dpi);
 
 
 
@@ -58,14 +58,14 @@ namespace IXVONO.Black.Template_Engine
                 // covers both target sides. One side may therefore come out larger than the page,
                 // and Trim below cuts it back. Resize disposes the bitmap it is given, so the
                 // result must be reassigned.
-                bmpSource = Resize(bmpSource, actuallocsizex, actuallocsizey, PixelFormat.Format32bppArgb);
+                bmpSource = Resize(bmpSource, pageWidth, pageHeight, PixelFormat.Format32bppArgb);
                 // These are offsets that centre the crop window on the oversized image. For
                 // example, 1400 x 1500 trimmed to 1200 x 1500 gives px = 100 and py = 0.
-                double px = (bmpSource.Width * 0.5f) - (actuallocsizex * 0.5f);
-                double py = (bmpSource.Height * 0.5f) - (actuallocsizey * 0.5f);
+                double px = (bmpSource.Width * 0.5f) - (pageWidth * 0.5f);
+                double py = (bmpSource.Height * 0.5f) - (pageHeight * 0.5f);
 
                 // Trim also disposes its input and returns a new bitmap of exactly the page size.
-                bmpSource = Trim(bmpSource, (int)px, (int)py, actuallocsizex, actuallocsizey);
+                bmpSource = Trim(bmpSource, (int)px, (int)py, pageWidth, pageHeight);
 
                 // Combineold draws onto bmpTemplate in place and disposes bmpSource. The Dispose
                 // below is a second call on the same object, which Dispose tolerates.
@@ -105,11 +105,11 @@ namespace IXVONO.Black.Template_Engine
                     // corner. For example, on a 1200 px wide page, XPos 0.5 with a 400 px panel
                     // gives a left edge of 600 - 200 = 400. Negative results place part of the
                     // panel off the page.
-                    int plocausingdpix = (int)(pt.Pages[pagenum].Width * dpi * pt.Pages[pagenum].Panels[i].XPos - (panel.Width * 0.5f));
-                    int plocausingdpiy = (int)(pt.Pages[pagenum].Height * dpi * pt.Pages[pagenum].Panels[i].YPos - (panel.Height * 0.5f));
+                    int panelLeft = (int)(pt.Pages[pagenum].Width * dpi * pt.Pages[pagenum].Panels[i].XPos - (panel.Width * 0.5f));
+                    int panelTop = (int)(pt.Pages[pagenum].Height * dpi * pt.Pages[pagenum].Panels[i].YPos - (panel.Height * 0.5f));
 
                     // Combineold disposes panel once it has been drawn onto the page.
-                    bmpTemplate = Combineold(panel, new Rectangle(0, 0, panel.Width, panel.Height), bmpTemplate, new Rectangle(plocausingdpix, plocausingdpiy, panel.Width, panel.Height));
+                    bmpTemplate = Combineold(panel, new Rectangle(0, 0, panel.Width, panel.Height), bmpTemplate, new Rectangle(panelLeft, panelTop, panel.Width, panel.Height));
                     
                 }
             }
@@ -142,16 +142,16 @@ namespace IXVONO.Black.Template_Engine
                     bmpSource = new Bitmap(pt.Pages[pagenum].Background.Fullsize);
                 }
 
-                int actuallocsizex = (int)(pt.Pages[pagenum].Width * dpi);
-                int actuallocsizey = (int)(pt.Pages[pagenum].Height * dpi);
+                int pageWidth = (int)(pt.Pages[pagenum].Width * dpi);
+                int pageHeight = (int)(pt.Pages[pagenum].Height * dpi);
 
 
 
-                bmpSource = Resize(bmpSource, actuallocsizex, actuallocsizey, PixelFormat.Format32bppArgb);
-                double px = (bmpSource.Width * 0.5f) - (actuallocsizex * 0.5f);
-                double py = (bmpSource.Height * 0.5f) - (actuallocsizey * 0.5f);
+                bmpSource = Resize(bmpSource, pageWidth, pageHeight, PixelFormat.Format32bppArgb);
+                double px = (bmpSource.Width * 0.5f) - (pageWidth * 0.5f);
+                double py = (bmpSource.Height * 0.5f) - (pageHeight * 0.5f);
 
-                bmpSource = Trim(bmpSource, (int)px, (int)py, actuallocsizex, actuallocsizey);
+                bmpSource = Trim(bmpSource, (int)px, (int)py, pageWidth, pageHeight);
 
                 Combineold(bmpSource, new Rectangle(0, 0, bmpSource.Width, bmpSource.Height), bmpTemplate, new Rectangle(0, 0, bmpTemplate.Width, bmpTemplate.Height));
                 bmpSource.Dispose();
@@ -174,9 +174,9 @@ namespace IXVONO.Black.Template_Engine
         public Bitmap BuildTemplatePart(ProductTemplate pt, int pagenum, int panelnum, int dpi)
         {
 
-            int wwww = (int)(pt.Pages[pagenum].Panels[panelnum].Width * dpi);
-            int hhhh = (int)(pt.Pages[pagenum].Panels[panelnum].Height * dpi);
-            Bitmap panel = new Bitmap(wwww, hhhh, PixelFormat.Format32bppArgb);            
+            int panelWidth = (int)(pt.Pages[pagenum].Panels[panelnum].Width * dpi);
+            int panelHeight = (int)(pt.Pages[pagenum].Panels[panelnum].Height * dpi);
+            Bitmap panel = new Bitmap(panelWidth, panelHeight, PixelFormat.Format32bppArgb);            
             if (pt.Pages[pagenum].Panels[panelnum].PanelColor != null)
             {
                 System.Drawing.SolidBrush brush = new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(pt.Pages[pagenum].Panels[panelnum].PanelColor.Alpha, pt.Pages[pagenum].Panels[panelnum].PanelColor.Red, pt.Pages[pagenum].Panels[panelnum].PanelColor.Green, pt.Pages[pagenum].Panels[panelnum].PanelColor.Blue));
@@ -190,7 +190,7 @@ namespace IXVONO.Black.Template_Engine
                 if (dpi <= 150)
                 {
                     Bitmap border = new Bitmap(pt.Pages[pagenum].Panels[panelnum].Border.Preview);
-                    border = Resize(border, wwww, hhhh, PixelFormat.Format32bppArgb);
+                    border = Resize(border, panelWidth, panelHeight, PixelFormat.Format32bppArgb);
                     // Combine draws its first argument first and its second on top. Here the frame
                     // artwork ends up over the panel colour. Both inputs are disposed.
                     panel = Combine(panel, new Rectangle(0, 0, panel.Width, panel.Height), border, new Rectangle(0, 0, border.Width, border.Height));
@@ -200,7 +200,7 @@ namespace IXVONO.Black.Template_Engine
                 else
                 {
                     Bitmap border = new Bitmap(pt.Pages[pagenum].Panels[panelnum].Border.Fullsize);
-                    border = Resize(border, wwww, hhhh, PixelFormat.Format32bppArgb);
+                    border = Resize(border, panelWidth, panelHeight, PixelFormat.Format32bppArgb);
                     panel = Combine(panel, new Rectangle(0, 0, panel.Width, panel.Height), border, new Rectangle(0, 0, border.Width, border.Height));
                     border.Dispose();
                     border = null;
@@ -273,7 +273,7 @@ namespace IXVONO.Black.Template_Engine
 
                 // The photo is first sized to cover the whole panel, keeping its aspect ratio.
                 // CropScale then zooms beyond that cover size.
-                imgUser = Resize(imgUser, wwww, hhhh, PixelFormat.Format32bppArgb);
+                imgUser = Resize(imgUser, panelWidth, panelHeight, PixelFormat.Format32bppArgb);
 
                 if(CropScale != 1.0f)
                 {
@@ -297,7 +297,7 @@ namespace IXVONO.Black.Template_Engine
                 ProductColoredBorder cb = pt.Pages[pagenum].Panels[panelnum].ColorBorder;
                 // The border Width is a fraction of the panel width in pixels. For example, Width
                 // 0.05 on a 600 px panel gives a 30 px pen.
-                int border = (int)(wwww * cb.Width);
+                int border = (int)(panelWidth * cb.Width);
 
                 System.Drawing.SolidBrush brush = new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(cb.BorderColor.Alpha, cb.BorderColor.Red, cb.BorderColor.Green, cb.BorderColor.Blue));
 
@@ -311,7 +311,7 @@ namespace IXVONO.Black.Template_Engine
                 // A GDI+ pen straddles the path it strokes. Insetting by half the pen width keeps
                 // the full stroke inside the panel. With a 30 px pen this gives a rectangle
                 // starting at 15,15 that is 570 px wide.
-                System.Drawing.Rectangle rectBorder = new System.Drawing.Rectangle(calc, calc, wwww - border, hhhh - border);
+                System.Drawing.Rectangle rectBorder = new System.Drawing.Rectangle(calc, calc, panelWidth - border, panelHeight - border);
 
                 System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(panel);
 
@@ -924,10 +924,10 @@ namespace IXVONO.Black.Template_Engine
             //http://stackoverflow.com/questions/13023119/c-sharp-bitmap-requires-alpha-channel-to-be-32bit
             //http://social.msdn.microsoft.com/Forums/en/csharpgeneral/thread/330fcf21-22e0-4f4d-9789-91604c54c24a
             // GDI+ reads the stream for the bitmap's whole life, so it is held in memory and left open.
-            Bitmap fi = (Bitmap)Image.FromStream(new MemoryStream(File.ReadAllBytes(filePath)));
+            Bitmap bitmap = (Bitmap)Image.FromStream(new MemoryStream(File.ReadAllBytes(filePath)));
 
-            int width = fi.Width;
-            int height = fi.Height;
+            int width = bitmap.Width;
+            int height = bitmap.Height;
             if (imageDimensions.HasValue)
             {
                 var fakeSize = imageDimensions.Value;
@@ -936,12 +936,12 @@ namespace IXVONO.Black.Template_Engine
                 height = imageDimensions.Value.Height;
             }
 
-            if ((fi.PixelFormat != System.Drawing.Imaging.PixelFormat.Format32bppArgb) || (fi.Width != width) || (fi.Height != height))
+            if ((bitmap.PixelFormat != System.Drawing.Imaging.PixelFormat.Format32bppArgb) || (bitmap.Width != width) || (bitmap.Height != height))
             {
-                fi = GetArgbCopy(fi, width, height);
+                bitmap = GetArgbCopy(bitmap, width, height);
             }
 
-            return fi;
+            return bitmap;
         }
         /// <summary>   Creates an ARGB Format32bppArgb bitmap from an RGB bitmap</summary>
         /// <remarks>   Create a 32bpp ARGB image, no matter what the source is.
