@@ -88,8 +88,6 @@ namespace IXVONO.Black.Template_Engine
                     // everything inside it (frame, photo, text) scales together.
                     panel = Resize(panel, (int)(panel.Width * pt.Pages[pagenum].Panels[i].Scale), (int)(panel.Height * pt.Pages[pagenum].Panels[i].Scale), panel.PixelFormat);
 
-                    int origbmw = panel.Width;
-                    int origbmh = panel.Height;
                     // Free rotation can enlarge the bitmap to hold the rotated corners. Width and
                     // Height are read again after this step, so the centring below uses the
                     // rotated size.
@@ -369,9 +367,9 @@ namespace IXVONO.Black.Template_Engine
                 // The shadow is drawn before the text so the text lies over it.
                 if (pt.Pages[pagenum].Panels[panelnum].Text.DropShadow)
                 {
-                    g.DrawString(pt.Pages[pagenum].Panels[panelnum].Text.Text, valueFont, dropShadowBrush, new System.Drawing.PointF(((float)(panel.Width * 0.5f) + shadowOffset), ((float)(panel.Height * 0.5f) + shadowOffset)), sf);
+                    g.DrawString(pt.Pages[pagenum].Panels[panelnum].Text.Text, valueFont, dropShadowBrush, new System.Drawing.PointF(((panel.Width * 0.5f) + shadowOffset), ((panel.Height * 0.5f) + shadowOffset)), sf);
                 }
-                g.DrawString(pt.Pages[pagenum].Panels[panelnum].Text.Text, valueFont, brush, new System.Drawing.PointF((float)(panel.Width * 0.5f), (float)(panel.Height * 0.5f)), sf);
+                g.DrawString(pt.Pages[pagenum].Panels[panelnum].Text.Text, valueFont, brush, new System.Drawing.PointF((panel.Width * 0.5f), (panel.Height * 0.5f)), sf);
                 g.Dispose();
                 g = null;
                 sf.Dispose();
@@ -525,21 +523,18 @@ namespace IXVONO.Black.Template_Engine
                     }
                 }
             }
-            Bitmap bmp = null;
-            bmp = new Bitmap((int)w, (int)h, pf);
+            Bitmap bmp = new Bitmap((int)w, (int)h, pf);
 
             // The source resolution is copied so DrawImage with explicit rectangles is not
             // rescaled by differing dpi.
             bmp.SetResolution(b.HorizontalResolution, b.VerticalResolution);
             
             Graphics g = Graphics.FromImage(bmp);            
-            {
-                g.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
-                g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
-                g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
-                g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
-                g.DrawImage(b, new Rectangle(0, 0, (int)w, (int)h), new Rectangle(0, 0, b.Width, b.Height), GraphicsUnit.Pixel);                
-            }
+            g.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
+            g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
+            g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
+            g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
+            g.DrawImage(b, new Rectangle(0, 0, (int)w, (int)h), new Rectangle(0, 0, b.Width, b.Height), GraphicsUnit.Pixel);                
             g.Dispose();
             g = null;
 
@@ -898,11 +893,11 @@ namespace IXVONO.Black.Template_Engine
             // Apply boundary bounding for color component calculation.
             if (tmpResult > 255)
             {
-                calcResult = (Byte)255;
+                calcResult = 255;
             }
             else if (tmpResult < 0)
             {
-                calcResult = (Byte)0;
+                calcResult = 0;
             }
             else
             {
@@ -930,9 +925,7 @@ namespace IXVONO.Black.Template_Engine
             int height = bitmap.Height;
             if (imageDimensions.HasValue)
             {
-                var fakeSize = imageDimensions.Value;
-
-                width = fakeSize.Width;
+                width = imageDimensions.Value.Width;
                 height = imageDimensions.Value.Height;
             }
 
