@@ -215,11 +215,11 @@ namespace IXVONO.Black
 
             var printDPI = Globals.PreviewDPI;
 
-            var prod =
+            var panel =
                 Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Panels[Globals.CurrentItemContainer.panelid];
 
-            var dpiWidth = prod.Width * Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].OutputDPI;
-            var dpiHeight = prod.Height * Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].OutputDPI;
+            var dpiWidth = panel.Width * Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].OutputDPI;
+            var dpiHeight = panel.Height * Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].OutputDPI;
 
             // This is the crop frame's offset from the preview centre, in preview pixels. With
             // imgXpos 0.5 it is 0. With imgXpos 0.4 and a 500 px preview it is 50, which moves the
@@ -411,12 +411,12 @@ namespace IXVONO.Black
             {
                 var printDPI = Globals.PreviewDPI;
 
-                var prod =
+                var panel =
                     Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage]
                         .Panels[Globals.CurrentItemContainer.panelid];
 
-                var dpiWidth = prod.Width*Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].OutputDPI;
-                var dpiHeight = prod.Height*Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].OutputDPI;
+                var dpiWidth = panel.Width*Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].OutputDPI;
+                var dpiHeight = panel.Height*Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].OutputDPI;
 
                 var imgLeft = preview.Width*0.5 - imgXpos*preview.Width;
                 var imgTop = preview.Height*0.5 - imgYpos*preview.Height;
@@ -526,7 +526,7 @@ namespace IXVONO.Black
             {
                 // Get the current mouse location
                 var mouseLoc = e.GetPosition(cropMask);
-                var psc = panelScale;
+                var previousScale = panelScale;
 
                 if (fixedRatio)
                 {
@@ -560,7 +560,7 @@ namespace IXVONO.Black
                         // If the new size would push any border below cropBounds, the size from
                         // before this move is put back.
                         if (!CheckUpdateCropBox())
-                            panelScale = psc;
+                            panelScale = previousScale;
                     }
                 }
                 else
@@ -608,7 +608,7 @@ namespace IXVONO.Black
             {
                 // Get the current mouse location
                 var mouseLoc = e.GetPosition(cropMask);
-                var psc = panelScale;
+                var previousScale = panelScale;
 
                 if (fixedRatio)
                 {
@@ -635,7 +635,7 @@ namespace IXVONO.Black
                             panelScale = 0.1;
 
                         if (!CheckUpdateCropBox())
-                            panelScale = psc;
+                            panelScale = previousScale;
                     }
                 }
                 else
@@ -684,7 +684,7 @@ namespace IXVONO.Black
             {
                 // Get the current mouse location
                 var mouseLoc = e.GetPosition(cropMask);
-                var psc = panelScale;
+                var previousScale = panelScale;
 
                 if (fixedRatio)
                 {
@@ -708,7 +708,7 @@ namespace IXVONO.Black
                             panelScale = 0.1;
 
                         if (!CheckUpdateCropBox())
-                            panelScale = psc;
+                            panelScale = previousScale;
                     }
                 }
                 else
@@ -756,7 +756,7 @@ namespace IXVONO.Black
             {
                 // Get the current mouse location
                 var mouseLoc = e.GetPosition(cropMask);
-                var psc = panelScale;
+                var previousScale = panelScale;
 
                 if (fixedRatio)
                 {
@@ -782,7 +782,7 @@ namespace IXVONO.Black
                             panelScale = 0.1;
 
                         if (!CheckUpdateCropBox())
-                            panelScale = psc;
+                            panelScale = previousScale;
                     }
                 }
                 else
@@ -809,19 +809,19 @@ namespace IXVONO.Black
 
             if (item != null)
             {
-                var prod =
+                var panel =
                     Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Panels[Globals.CurrentItemContainer.panelid];
 
                 // SetupCrop always sets panelHasBorder to false, so here the inverse is written
                 // back. For example, panelScale 0.5 is saved as CropScale 2.
                 if (!panelHasBorder)
-                    prod.CropScale = 1/panelScale;
+                    panel.CropScale = 1/panelScale;
                 else
-                    prod.CropScale = panelScale;
+                    panel.CropScale = panelScale;
 
                 // This undoes the 1 - centre mapping done in SetupCrop.
-                prod.CropCenterX = 1 - imgXpos;
-                prod.CropCenterY = 1 - imgYpos;
+                panel.CropCenterX = 1 - imgXpos;
+                panel.CropCenterY = 1 - imgYpos;
             }
 
             // The control is detached before the workspace is rebuilt, so the rebuilt workspace
