@@ -13,7 +13,6 @@ namespace IXVONO.Black
 	public partial class ColorTool : UserControl
 	{
 		public EditImageControl eiParent;
-		private Point origSize = new Point();
 
 		public ColorTool()
 		{

@@ -213,8 +213,6 @@ namespace IXVONO.Black
             if (item == null)
                 return;
 
-            var printDPI = Globals.PreviewDPI;
-
             var panel =
                 Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Panels[Globals.CurrentItemContainer.panelid];
 
@@ -227,15 +225,13 @@ namespace IXVONO.Black
             var imgLeft = preview.Width*0.5 - imgXpos*preview.Width;
             var imgTop = preview.Height*0.5 - imgYpos*preview.Height;
 
-            var psc = panelScale;
-
             // Gets the size, in output pixels, that the photo must reach to cover the whole panel
             // at its aspect. For example, a 4000x3000 photo and a 1200x1200 panel give about
             // 1601x1200.
             var bounds = Resize(origSize.X, origSize.Y, dpiWidth, dpiHeight);
 
-            var imgScaleX = preview.Width*psc/bounds.X;
-            var imgScaleY = preview.Height*psc/bounds.Y;
+            var imgScaleX = preview.Width*panelScale/bounds.X;
+            var imgScaleY = preview.Height*panelScale/bounds.Y;
 
             dpiHeight *= imgScaleY;
             dpiWidth *= imgScaleX;
@@ -271,12 +267,9 @@ namespace IXVONO.Black
             double h;
             double w;
 
-            var owdth = origwidth;
-            var ohght = origheight;
-
-            if (owdth > ohght)
+            if (origwidth > origheight)
             {
-                aspect = ohght/owdth;
+                aspect = origheight/origwidth;
                 w = newwidth;
                 h = w*aspect;
 
@@ -304,7 +297,7 @@ namespace IXVONO.Black
             }
             else
             {
-                aspect = owdth/ohght;
+                aspect = origwidth/origheight;
                 h = newheight;
                 w = h*aspect;
 
@@ -409,8 +402,6 @@ namespace IXVONO.Black
 
             if (item != null)
             {
-                var printDPI = Globals.PreviewDPI;
-
                 var panel =
                     Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage]
                         .Panels[Globals.CurrentItemContainer.panelid];
@@ -421,12 +412,10 @@ namespace IXVONO.Black
                 var imgLeft = preview.Width*0.5 - imgXpos*preview.Width;
                 var imgTop = preview.Height*0.5 - imgYpos*preview.Height;
 
-                var psc = panelScale;
-
                 var bounds = Resize(origSize.X, origSize.Y, dpiWidth, dpiHeight);
 
-                var imgScaleX = preview.Width*psc/bounds.X;
-                var imgScaleY = preview.Height*psc/bounds.Y;
+                var imgScaleX = preview.Width*panelScale/bounds.X;
+                var imgScaleY = preview.Height*panelScale/bounds.Y;
 
                 dpiHeight *= imgScaleY;
                 dpiWidth *= imgScaleX;
