@@ -35,19 +35,19 @@ namespace IXVONO.Black
         /// </summary>
         private void color1_MouseUp(object sender, MouseButtonEventArgs e)
         {
-            Rectangle fontSender = sender as Rectangle;
+            Rectangle swatch = sender as Rectangle;
 
-            IXVONO.Black.Controls.EditItemContainer guiidentifier = IXVONO.Black.Configs.Globals.CurrentItemContainer;
+            IXVONO.Black.Controls.EditItemContainer container = IXVONO.Black.Configs.Globals.CurrentItemContainer;
             
 
             // Nothing is selected when no item container is current, and the click is ignored.
-            if (guiidentifier != null)
+            if (container != null)
             {
-                if (IXVONO.Black.Configs.Globals.CurrentTemplate.Pages[IXVONO.Black.Configs.Globals.CurrentTemplatePage].Panels[guiidentifier.panelid].Text != null)
+                if (IXVONO.Black.Configs.Globals.CurrentTemplate.Pages[IXVONO.Black.Configs.Globals.CurrentTemplatePage].Panels[container.panelid].Text != null)
                 {
-                    IXVONO.Black.Configs.ProductText text = IXVONO.Black.Configs.Globals.CurrentTemplate.Pages[IXVONO.Black.Configs.Globals.CurrentTemplatePage].Panels[guiidentifier.panelid].Text;
+                    IXVONO.Black.Configs.ProductText text = IXVONO.Black.Configs.Globals.CurrentTemplate.Pages[IXVONO.Black.Configs.Globals.CurrentTemplatePage].Panels[container.panelid].Text;
 
-                    SolidColorBrush newBrush = fontSender.Fill as SolidColorBrush;
+                    SolidColorBrush newBrush = swatch.Fill as SolidColorBrush;
                     // Only solid fills carry a single colour; any other brush leaves the text
                     // unchanged.
                     if (newBrush != null)
@@ -68,14 +68,14 @@ namespace IXVONO.Black
                         // The preview is expected as the first child of the container; if that
                         // child is not an Image, the model still changes but the view is not
                         // refreshed.
-                        System.Windows.Controls.Image image = guiidentifier.LayoutRoot.Children[0] as System.Windows.Controls.Image;
+                        System.Windows.Controls.Image image = container.LayoutRoot.Children[0] as System.Windows.Controls.Image;
 
                         if (image != null)
                         {
 
-                            System.Drawing.Bitmap BitmapImage = tEngine.BuildTemplatePart(IXVONO.Black.Configs.Globals.CurrentTemplate, IXVONO.Black.Configs.Globals.CurrentTemplatePage, guiidentifier.panelid, IXVONO.Black.Configs.Globals.PreviewDPI);
-                            image.Source = Utilities.ConvertToSource(BitmapImage);
-                            BitmapImage.Dispose();
+                            System.Drawing.Bitmap bitmap = tEngine.BuildTemplatePart(IXVONO.Black.Configs.Globals.CurrentTemplate, IXVONO.Black.Configs.Globals.CurrentTemplatePage, container.panelid, IXVONO.Black.Configs.Globals.PreviewDPI);
+                            image.Source = Utilities.ConvertToSource(bitmap);
+                            bitmap.Dispose();
                            
                         }
                     }

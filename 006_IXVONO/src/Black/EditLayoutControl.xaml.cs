@@ -351,7 +351,7 @@ namespace IXVONO.Black
         {
             double width = 0;
             double height = 0;
-            bool widthLarger = false;
+            bool heightAtLeastWidth = false;
             double ratio = 1;
 
             Globals.AddObject = false;
@@ -365,9 +365,9 @@ namespace IXVONO.Black
             // gives NaN, and the panel size that follows is not a number.
             MediaTools.GetImageSizeFromDisk(pnl.mi.Filename, ref width, ref height);
 
-            // The ratio is always short side over long side, so it is at most 1. widthLarger ends
-            // up true when the image is portrait or square, which is the opposite of what its name
-            // says. Example: a 4000×3000 image gives ratio 0.75 and widthLarger false.
+            // The ratio is always short side over long side, so it is at most 1. heightAtLeastWidth
+            // ends up true when the image is portrait or square. Example: a 4000×3000 image gives
+            // ratio 0.75 and heightAtLeastWidth false.
             if(width > height)
             {
                 ratio = height / width;
@@ -375,7 +375,7 @@ namespace IXVONO.Black
             else
             {
                 ratio = width / height;
-                widthLarger = true;
+                heightAtLeastWidth = true;
             }
 
             // The first photo on an empty page fills the whole page. Later photos are drawn at
@@ -393,7 +393,7 @@ namespace IXVONO.Black
 
                 // Landscape case: the width is kept and the height shrinks. On a page 8 wide, a
                 // 0.75 ratio gives height 6 before the 0.5 scale.
-                if (!widthLarger)
+                if (!heightAtLeastWidth)
                 {
                     pnl.Height = pnl.Width * ratio;
                 }
@@ -751,32 +751,32 @@ namespace IXVONO.Black
                 Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Panels[i].YPos = tmpx;
                 if (Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Panels[i].Border != null)
                 {
-                    string fs = Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Panels[i].Border.Fullsize;
-                    string vp = Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Panels[i].Border.Preview;
+                    string borderFullsize = Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Panels[i].Border.Fullsize;
+                    string borderPreview = Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Panels[i].Border.Preview;
 
                     // A border file whose name holds "_v_" or "_h_" is switched to its
                     // other-orientation counterpart. A border whose name has neither is dropped.
                     // The replaced path is lowercased as a whole.
-                    if (fs.ToLower().Contains("_v_"))
+                    if (borderFullsize.ToLower().Contains("_v_"))
                     {
-                        fs = fs.ToLower().Replace("_v_", "_h_");
+                        borderFullsize = borderFullsize.ToLower().Replace("_v_", "_h_");
                     }
-                    else if (fs.ToLower().Contains("_h_"))
+                    else if (borderFullsize.ToLower().Contains("_h_"))
                     {
-                        fs = fs.ToLower().Replace("_h_", "_v_");
+                        borderFullsize = borderFullsize.ToLower().Replace("_h_", "_v_");
                     }
                     else
                     {
                         Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Panels[i].Border = null;
                     }
 
-                    if (vp.ToLower().Contains("_v_"))
+                    if (borderPreview.ToLower().Contains("_v_"))
                     {
-                        vp = vp.ToLower().Replace("_v_", "_h_");
+                        borderPreview = borderPreview.ToLower().Replace("_v_", "_h_");
                     }
-                    else if (vp.ToLower().Contains("_h_"))
+                    else if (borderPreview.ToLower().Contains("_h_"))
                     {
-                        vp = vp.ToLower().Replace("_h_", "_v_");
+                        borderPreview = borderPreview.ToLower().Replace("_h_", "_v_");
                     }
                     else
                     {
@@ -786,10 +786,10 @@ namespace IXVONO.Black
                     // A new path is used only when both counterpart files exist. Otherwise the
                     // border keeps its old paths.
                     if ((Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Panels[i].Border != null) &&
-                        (File.Exists(fs) && File.Exists(vp)))
+                        (File.Exists(borderFullsize) && File.Exists(borderPreview)))
                     {
-                        Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Panels[i].Border.Fullsize = fs;
-                        Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Panels[i].Border.Preview = vp;
+                        Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Panels[i].Border.Fullsize = borderFullsize;
+                        Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Panels[i].Border.Preview = borderPreview;
                     }
                 }
             }
