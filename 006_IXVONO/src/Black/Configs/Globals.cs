@@ -281,9 +281,9 @@ namespace IXVONO.Black.Configs {
 		/// Looks up by category ID, not by list position. An unknown ID returns a new empty list
 		/// rather than null.
 		/// </summary>
-		internal static List<VHPProductInfo> GetProductListForCategory(int p) {
+		internal static List<VHPProductInfo> GetProductListForCategory(int categoryId) {
 			for( int x = 0; x < Globals.VHPProducts.Count; x++ ) {
-				if( Globals.VHPProducts[x].ID == p ) {
+				if( Globals.VHPProducts[x].ID == categoryId ) {
 					return Globals.VHPProducts[x].ProductList;
 				}
 			}
@@ -837,9 +837,9 @@ namespace IXVONO.Black.Configs {
 		/// <summary>
 		/// Returns the stored list itself, so changes made by the caller change the catalogue.
 		/// </summary>
-		internal static List<VHPObjectInfo> GetBorderListForCategory(int p) {
+		internal static List<VHPObjectInfo> GetBorderListForCategory(int categoryId) {
 			for( int x = 0; x < Globals.VHPBorders.Count; x++ ) {
-				if( Globals.VHPBorders[x].ID == p ) {
+				if( Globals.VHPBorders[x].ID == categoryId ) {
 					return Globals.VHPBorders[x].BorderList;
 				}
 			}
@@ -848,13 +848,13 @@ namespace IXVONO.Black.Configs {
 		}
 
 		/// <summary>
-		/// Returns a new list of the borders in category p whose size matches exactly. An unknown
+		/// Returns a new list of the borders in category categoryId whose size matches exactly. An unknown
 		/// category or no matches gives an empty list.
 		/// </summary>
-		internal static List<VHPObjectInfo> GetBorderListForCategoryBySize(int p, double width, double height) {
+		internal static List<VHPObjectInfo> GetBorderListForCategoryBySize(int categoryId, double width, double height) {
 			List<VHPObjectInfo> retVal = new List<VHPObjectInfo>();
 			for( int x = 0; x < Globals.VHPBorders.Count; x++ ) {
-				if( Globals.VHPBorders[x].ID == p ) {
+				if( Globals.VHPBorders[x].ID == categoryId ) {
 					for( int y = 0; y < Globals.VHPBorders[x].BorderList.Count; y++ ) {
 						BorderData bd = Globals.VHPBorders[x].BorderList[y].objectinfo as BorderData;
 						if( bd.Width == width && bd.Height == height ) {
@@ -916,10 +916,10 @@ namespace IXVONO.Black.Configs {
 		/// Copies the entries, so the caller may change the returned list without touching the
 		/// catalogue. An unknown ID gives an empty list.
 		/// </summary>
-		internal static List<VHPObjectInfo> GetBackgroundListForCategory(int p) {
+		internal static List<VHPObjectInfo> GetBackgroundListForCategory(int categoryId) {
 			List<VHPObjectInfo> retVal = new List<VHPObjectInfo>();
 			for( int x = 0; x < Globals.VHPTextures.Count; x++ ) {
-				if( Globals.VHPTextures[x].ID == p ) {
+				if( Globals.VHPTextures[x].ID == categoryId ) {
 					for( int y = 0; y < Globals.VHPTextures[x].TextureList.Count; y++ ) {
 						retVal.Add(Globals.VHPTextures[x].TextureList[y]);
 					}
@@ -934,10 +934,10 @@ namespace IXVONO.Black.Configs {
 		/// <summary>
 		/// Returns a copy, as GetBackgroundListForCategory does. An unknown ID gives an empty list.
 		/// </summary>
-		internal static List<VHPObjectInfo> GetThemeGroupListForCategory(int p) {
+		internal static List<VHPObjectInfo> GetThemeGroupListForCategory(int categoryId) {
 			List<VHPObjectInfo> retVal = new List<VHPObjectInfo>();
 			for( int x = 0; x < Globals.VHPThemes.Count; x++ ) {
-				if( Globals.VHPThemes[x].ID == p ) {
+				if( Globals.VHPThemes[x].ID == categoryId ) {
 					for( int y = 0; y < Globals.VHPThemes[x].TextureList.Count; y++ ) {
 						retVal.Add(Globals.VHPThemes[x].TextureList[y]);
 					}
@@ -948,13 +948,13 @@ namespace IXVONO.Black.Configs {
 		}
 
 		/// <summary>
-		/// pid is used as a position in Products, not as a product ID, and must be in range or an
+		/// productIndex is used as a position in Products, not as a product ID, and must be in range or an
 		/// ArgumentOutOfRangeException is thrown. The result is the first category in file order
 		/// that the product lists, or null if none matches.
 		/// </summary>
-		internal static ProductCategories GetCategoryForProduct( int pid ) {
+		internal static ProductCategories GetCategoryForProduct( int productIndex ) {
 			for (int x = 0; x < Globals.ProductCats.Count; x++) {
-				if( Globals.Products[pid].Cats.Contains( Globals.ProductCats[x].ID ) ) {
+				if( Globals.Products[productIndex].Cats.Contains( Globals.ProductCats[x].ID ) ) {
 					return Globals.ProductCats[x];
 				}
 			}
