@@ -30,12 +30,12 @@ namespace IXVONO.Black
         /// Replaces the dictionary at index 0, so that slot must hold the current language strings.
         /// RemoveAt throws if no merged dictionary exists yet.
         /// </summary>
-        private void ChangeLanguage(string str)
+        private void ChangeLanguage(string languageFile)
         {
             ResourceDictionary d = new ResourceDictionary();
             // The relative path resolves against the application base, so the language file must
             // sit in that folder structure.
-            d.Source = new Uri(str, UriKind.Relative);
+            d.Source = new Uri(languageFile, UriKind.Relative);
             Application.Current.Resources.MergedDictionaries.RemoveAt(0);
             // Inserting at index 0 again keeps later dictionaries able to override these strings,
             // and resources referenced dynamically refresh.

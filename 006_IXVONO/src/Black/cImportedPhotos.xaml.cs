@@ -31,8 +31,8 @@ namespace IXVONO.Black
         {
             // The ImagesSelected resource is a format string that takes the selected count as its
             // first argument.
-            string ss = this.FindResource("ImagesSelected") as string;
-            lblImagesSelected.Text = string.Format(ss, mediaPanel.GetTotalSelected());
+            string countFormat = this.FindResource("ImagesSelected") as string;
+            lblImagesSelected.Text = string.Format(countFormat, mediaPanel.GetTotalSelected());
         }
         void btnCancel_Click(object sender, RoutedEventArgs e)
         {
@@ -73,8 +73,8 @@ namespace IXVONO.Black
             pGrid.Children.Add(this);
             // The count label is set right after setup so it is correct before the first
             // selection.
-            string ss = this.FindResource("ImagesSelected") as string;
-            lblImagesSelected.Text = string.Format(ss, mediaPanel.GetTotalSelected());
+            string countFormat = this.FindResource("ImagesSelected") as string;
+            lblImagesSelected.Text = string.Format(countFormat, mediaPanel.GetTotalSelected());
         }
 
         void btnAddImages_Click(object sender, RoutedEventArgs e)
@@ -85,10 +85,10 @@ namespace IXVONO.Black
             // are discarded.
             if (Commands.SelectProductFirst)
             {
-                var tempList = mediaPanel.GetSelectedMediaList();
-                if (tempList != null)
+                var selectedMedia = mediaPanel.GetSelectedMediaList();
+                if (selectedMedia != null)
                 {
-                    if (tempList.Count > 0)
+                    if (selectedMedia.Count > 0)
                     {
                         int iCounter = 0;
                         for (int j = 0; j < Globals.CurrentTemplate.Pages.Count; j++)
@@ -103,12 +103,12 @@ namespace IXVONO.Black
                                 {
                                     // A slot gets null when the chosen photo's filename is not
                                     // found in the global media list.
-                                    Globals.CurrentTemplate.Pages[j].Panels[i].mi = FindInGlobalMediaList(tempList[iCounter]);
+                                    Globals.CurrentTemplate.Pages[j].Panels[i].mi = FindInGlobalMediaList(selectedMedia[iCounter]);
                                     iCounter++;
                                     // Photos are reused from the start once every chosen photo has
                                     // been placed, so with 3 photos and 7 empty slots the slots
                                     // get 1,2,3,1,2,3,1.
-                                    if (iCounter == tempList.Count)
+                                    if (iCounter == selectedMedia.Count)
                                     {
                                         iCounter = 0;
                                         bQuickDesign = false;
@@ -117,8 +117,8 @@ namespace IXVONO.Black
                             }
                         }
                     }
-                    tempList.Clear();
-                    tempList = null;
+                    selectedMedia.Clear();
+                    selectedMedia = null;
                 }
             }
             mediaPanel.SetMediaList(new List<VHPObjectInfo>());

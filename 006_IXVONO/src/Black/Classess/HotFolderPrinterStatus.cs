@@ -28,7 +28,7 @@ namespace IXVONO.Black.Classess
         private void ReadStatus()
         {
             var reader = (StreamReader)null;
-            var _printers = new List<printerdata>();
+            var readPrinters = new List<printerdata>();
             try
             {
                 var alllines = new List<string>();
@@ -43,7 +43,7 @@ namespace IXVONO.Black.Classess
                     reader.Dispose();
                     reader = null;
 
-                    printerdata tempdata = null;
+                    printerdata entry = null;
 
                     // The first two lines are skipped, and lines are expected one per token, each
                     // key and value on its own quoted line.
@@ -51,11 +51,11 @@ namespace IXVONO.Black.Classess
                     {
                         if (alllines[i].Trim() == "{")
                         {
-                            tempdata = new printerdata();
+                            entry = new printerdata();
                         }
                         else if (alllines[i].Trim().TrimEnd(',') == "}")
                         {
-                            _printers.Add(tempdata);
+                            readPrinters.Add(entry);
                         }
                         else if (alllines[i].StartsWith("\""))
                         {
@@ -68,17 +68,17 @@ namespace IXVONO.Black.Classess
                                 newdata = newdata.Substring(0, newdata.Length - 1);
                             }
                             newdata = newdata.Trim();
-                            var nds = newdata.Split(',');
+                            var keyAndValue = newdata.Split(',');
                             // A duplicate key, or a value line before any "{", throws and leaves
                             // the old list in place.
-                            tempdata.Elements.Add(nds[0], nds[1]);
+                            entry.Elements.Add(keyAndValue[0], keyAndValue[1]);
                         }
                         else if (alllines[i].Trim() == "]")
                         {
                             // The printer list is only replaced on the closing "]", so a file that
                             // is read in part leaves the previous list in place.
                             Printers.Clear();
-                            Printers = _printers;
+                            Printers = readPrinters;
                             break;
                         }
                     }

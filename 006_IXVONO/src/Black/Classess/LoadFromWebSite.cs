@@ -62,7 +62,7 @@ namespace IXVONO.Black.Classess
         void imagepanel_ipSelected(VHPObjectInfo obj)
         {
             imageItem image = obj.objectinfo as imageItem;
-            bool add = false;
+            bool alreadyListed = false;
             if (image != null)
             {
                 if (obj.Selected)
@@ -73,13 +73,13 @@ namespace IXVONO.Black.Classess
                         {
                             if (importimages[i].ID == ((imageItem)obj.objectinfo).ID)
                             {
-                                add = true;
+                                alreadyListed = true;
                             }
 
                         }
 
                     }
-                    if (add == false)
+                    if (alreadyListed == false)
                     {
                         importimages.Add(image);
                     }
@@ -242,7 +242,7 @@ namespace IXVONO.Black.Classess
             // extension, so "beach.jpg" gives "WPD\Import\beach_thumb.jpg". A name already taken
             // gets "(n)" on both, as a device import does: "beach(1).jpg", "beach_thumb(1).jpg".
             // An image whose download failed has no FullResImage and is left out.
-            string temp="";
+            string target="";
             for (int i = 0; i < importimages.Count; i++)
             {
                 if(!Directory.Exists("WPD\\Import"))
@@ -255,24 +255,24 @@ namespace IXVONO.Black.Classess
                 }
                 // LastIndexOf('.') returns -1 for a name without a dot, and Substring(0, -1) then
                 // throws.
-                temp="WPD\\Import\\"+ importimages[i].FullResImage.Name.Substring(0,importimages[i].FullResImage.Name.LastIndexOf('.'));
+                target="WPD\\Import\\"+ importimages[i].FullResImage.Name.Substring(0,importimages[i].FullResImage.Name.LastIndexOf('.'));
                 string suffix = "";
-                for (int n = 1; File.Exists(temp + suffix + importimages[i].FullResImage.Extension) || File.Exists(temp + "_thumb" + suffix + importimages[i].FullResImage.Extension); n++)
+                for (int n = 1; File.Exists(target + suffix + importimages[i].FullResImage.Extension) || File.Exists(target + "_thumb" + suffix + importimages[i].FullResImage.Extension); n++)
                 {
                     suffix = "(" + n + ")";
                 }
-                string full = temp + suffix + importimages[i].FullResImage.Extension;
+                string full = target + suffix + importimages[i].FullResImage.Extension;
                 File.Move(importimages[i].FullResImage.FullName, full);
-                temp+="_thumb"+suffix+importimages[i].FullResImage.Extension;
+                target+="_thumb"+suffix+importimages[i].FullResImage.Extension;
                
                 // A thumbnail that failed to download is made from the photo.
                 if (File.Exists(importimages[i].Thumbnail))
                 {
-                    File.Move(importimages[i].Thumbnail, temp);
+                    File.Move(importimages[i].Thumbnail, target);
                 }
                 else
                 {
-                    File.Copy(full, temp);
+                    File.Copy(full, target);
                 }
             }
 
@@ -475,10 +475,10 @@ namespace IXVONO.Black.Classess
             {
                 // album.Count is the expected number of images in the album. If it is zero, the
                 // progress bar and status text are left unchanged, which avoids dividing by zero.
-                int cimagecount = Convert.ToInt32(album.Count);
-                if (myimages.Count > 0 && cimagecount >0)
+                int albumImageCount = Convert.ToInt32(album.Count);
+                if (myimages.Count > 0 && albumImageCount >0)
                 {
-                    double percent = (double)myimages.Count / (double)cimagecount;
+                    double percent = (double)myimages.Count / (double)albumImageCount;
                     ul.imagepanel.timeLineProgress.Width = ul.imagepanel.timeLine.ActualWidth * percent;
                     // A full bar is drawn 5 pixels short of the track width. For 40 of 40 images
                     // on a 300-pixel track the bar is 295 wide, not 300.
@@ -488,7 +488,7 @@ namespace IXVONO.Black.Classess
                     }
 
                     string downloading = ul.FindResource("Downloading") as string;
-                    ul.imagepanel.timeLineStatus.Text = string.Format(downloading, myimages.Count, cimagecount);
+                    ul.imagepanel.timeLineStatus.Text = string.Format(downloading, myimages.Count, albumImageCount);
                 }
                 if (ul.lblrequestimages.Visibility == Visibility.Visible)
                     ul.lblrequestimages.Visibility = Visibility.Collapsed;

@@ -14,13 +14,13 @@ namespace IXVONO.Black.Classess
     /// </summary>
     class SaveTemplate
     {
-        long sname;
+        long saveTime;
         int newid;
         public SaveTemplate()
         {
             // One timestamp per instance, so every photo copied during one save lands in the same
             // UserData\Images folder.
-            sname = DateTime.Now.ToFileTime();
+            saveTime = DateTime.Now.ToFileTime();
         }
 
         public void Save(string templatename, int catid)
@@ -303,7 +303,7 @@ namespace IXVONO.Black.Classess
             // The name keeps its leading backslash, e.g. "\a.jpg", so path + image makes a full
             // path with no extra separator.
             string image = mediaItem.Filename.Substring(mediaItem.Filename.LastIndexOf('\\'));
-            path = @"UserData\Images\" + sname;
+            path = @"UserData\Images\" + saveTime;
 
             if (!Directory.Exists(path))
             {

@@ -90,7 +90,7 @@ namespace IXVONO.Black.Classess
 
         void bgw_DoWork(object sender, DoWorkEventArgs e)
         {
-            string strf = mwParent.FindResource("WorkingOnPageOfPage") as string;
+            string pageOfPagesFormat = mwParent.FindResource("WorkingOnPageOfPage") as string;
             if (Globals.CartItems.Count > 0)
             {
                 UpdateScreenDel del = null;
@@ -143,7 +143,7 @@ namespace IXVONO.Black.Classess
                         int page = p;
                         del2 = delegate()
                         {
-                            mb.txtWorkingOn.Text = string.Format(strf, page, Globals.CartItems[item].pt.Pages.Count);
+                            mb.txtWorkingOn.Text = string.Format(pageOfPagesFormat, page, Globals.CartItems[item].pt.Pages.Count);
                             mb.pbar.Value = page;
                         }; 
                         UpdateScreenDel ds2 = del2;
@@ -209,26 +209,26 @@ namespace IXVONO.Black.Classess
                 // Seconds since midnight are used in the file name, so two pages saved in the same
                 // second differ only in the other parts of the name.
                 int t = (int)DateTime.Now.TimeOfDay.TotalSeconds;
-                string folder;
-                string tmpfolder;
+                string fileName;
+                string tmpFileName;
                 try
                 {
-                    folder = "";
-                    tmpfolder = "";
+                    fileName = "";
+                    tmpFileName = "";
                     if (!Settings.RunLocal)
                     {
-                        folder = Settings.PrintServer + printsize + "\\print" + t + "_KID" + Settings.KiokID + "_P" + pagenum + "_PO" + totalpages + "_OID" + (Globals.OrderCount) + ".bmp";
-                        tmpfolder = Settings.PrintServer + printsize + "\\print" + t + "_KID" + Settings.KiokID + "_P" + pagenum + "_PO" + totalpages + "_OID" + (Globals.OrderCount) + ".bm_";
+                        fileName = Settings.PrintServer + printsize + "\\print" + t + "_KID" + Settings.KiokID + "_P" + pagenum + "_PO" + totalpages + "_OID" + (Globals.OrderCount) + ".bmp";
+                        tmpFileName = Settings.PrintServer + printsize + "\\print" + t + "_KID" + Settings.KiokID + "_P" + pagenum + "_PO" + totalpages + "_OID" + (Globals.OrderCount) + ".bm_";
                     }
                     else
                     {
-                        folder = @"C:\IXVONO\Hot Folder\Prints\" + printsize + "\\print" + t + "_KID" + Settings.KiokID + "_P" + pagenum + "_PO" + totalpages + "_OID" + (Globals.OrderCount) + ".bmp";
-                        tmpfolder = @"C:\IXVONO\Hot Folder\Prints\" + printsize + "\\print" + t + "_KID" + Settings.KiokID + "_P" + pagenum + "_PO" + totalpages + "_OID" + (Globals.OrderCount) + ".bm_";
+                        fileName = @"C:\IXVONO\Hot Folder\Prints\" + printsize + "\\print" + t + "_KID" + Settings.KiokID + "_P" + pagenum + "_PO" + totalpages + "_OID" + (Globals.OrderCount) + ".bmp";
+                        tmpFileName = @"C:\IXVONO\Hot Folder\Prints\" + printsize + "\\print" + t + "_KID" + Settings.KiokID + "_P" + pagenum + "_PO" + totalpages + "_OID" + (Globals.OrderCount) + ".bm_";
                     }
                     // The image is written under a .bm_ name and then renamed to .bmp, so a
                     // watcher looking for .bmp never sees a half-written file.
-                    bmp.Save(tmpfolder);
-                    File.Move(tmpfolder, folder);
+                    bmp.Save(tmpFileName);
+                    File.Move(tmpFileName, fileName);
                 }
                 catch (Exception e)
                 { throw; }
