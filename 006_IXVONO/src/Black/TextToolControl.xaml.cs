@@ -90,7 +90,7 @@ namespace IXVONO.Black
             p.Text.FontSize = 32;
             p.Text.DropShadow = btnDropShadow.IsChecked == true;
             // Determine mea size on screen
-            System.Drawing.Font myFont = new System.Drawing.Font((string)p.Text.FontFace as string, (float)p.Text.FontSize);
+            System.Drawing.Font myFont = new System.Drawing.Font(p.Text.FontFace, (float)p.Text.FontSize);
             // MeasureText returns pixels; dividing by PreviewDPI gives page units. For example 320
             // px at a PreviewDPI of 160 gives a width of 2.
             System.Drawing.Size mySize = System.Windows.Forms.TextRenderer.MeasureText(text, myFont);
@@ -197,7 +197,7 @@ namespace IXVONO.Black
                 Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Panels[cn.panelid].Text.Text = text;
               
                 // Determine mea size on screen
-                System.Drawing.Font myFont = new System.Drawing.Font((string)Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Panels[cn.panelid].Text.FontFace as string, (float)Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Panels[cn.panelid].Text.FontSize);
+                System.Drawing.Font myFont = new System.Drawing.Font(Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Panels[cn.panelid].Text.FontFace, (float)Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Panels[cn.panelid].Text.FontSize);
                 System.Drawing.Size mySize = System.Windows.Forms.TextRenderer.MeasureText(text, myFont);
                 myFont.Dispose();
                 myFont = null;

@@ -27,7 +27,7 @@ namespace IXVONO.Black.Classess
         }
         private void ReadStatus()
         {
-            var reader = (StreamReader)null;
+            StreamReader reader = null;
             var readPrinters = new List<printerdata>();
             try
             {

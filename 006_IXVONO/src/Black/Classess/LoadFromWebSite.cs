@@ -71,7 +71,7 @@ namespace IXVONO.Black.Classess
                     {
                         for (int i = 0; i < importimages.Count; i++)
                         {
-                            if (importimages[i].ID == ((imageItem)obj.objectinfo).ID)
+                            if (importimages[i].ID == image.ID)
                             {
                                 alreadyListed = true;
                             }
@@ -90,7 +90,7 @@ namespace IXVONO.Black.Classess
                     {
                         for (int i = 0; i < importimages.Count; i++)
                         {
-                            if (importimages[i].ID == ((imageItem)obj.objectinfo).ID)
+                            if (importimages[i].ID == image.ID)
                             {
                                 importimages.RemoveAt(i);
                                 break;

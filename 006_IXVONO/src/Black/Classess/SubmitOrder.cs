@@ -113,10 +113,9 @@ namespace IXVONO.Black.Classess
                         mb.pbar.Minimum = 0;
                         mb.pbar.Value = 0;
                     };
-                    UpdateScreenDel ds = del;
                     try
                     {
-                        mwParent.Dispatcher.BeginInvoke(DispatcherPriority.Render, ds);
+                        mwParent.Dispatcher.BeginInvoke(DispatcherPriority.Render, del);
                     }
                     catch (Exception ex)
                     { }
@@ -146,10 +145,9 @@ namespace IXVONO.Black.Classess
                             mb.txtWorkingOn.Text = string.Format(pageOfPagesFormat, page, Globals.CartItems[item].pt.Pages.Count);
                             mb.pbar.Value = page;
                         }; 
-                        UpdateScreenDel ds2 = del2;
                         try
                         {
-                            mwParent.Dispatcher.BeginInvoke(DispatcherPriority.Render, ds2);
+                            mwParent.Dispatcher.BeginInvoke(DispatcherPriority.Render, del2);
                         }
                         catch (Exception ex)
                         { }
@@ -165,7 +163,7 @@ namespace IXVONO.Black.Classess
                                 // The left half is copied into the new bitmap, saved, and then the
                                 // right half is drawn over the same bitmap and saved, so the two
                                 // saves must stay in this order.
-                                int newwidth = (int)((double)bmp.Width * 0.5);
+                                int newwidth = (int)(bmp.Width * 0.5);
                                 splitbmp = new Bitmap(newwidth, bmp.Height, bmp.PixelFormat);
                                 g = Graphics.FromImage(splitbmp);
                                 g.DrawImage(bmp, new System.Drawing.Rectangle(0, 0, splitbmp.Width, splitbmp.Height), new System.Drawing.Rectangle(0, 0, splitbmp.Width, splitbmp.Height), GraphicsUnit.Pixel);
