@@ -441,8 +441,8 @@ namespace IXVONO.Black
 
         private bool CheckLeftRight(double xdif)
         {
-            var sizeL = false;
-            var sizeR = false;
+            var leftPastBound = false;
+            var rightPastBound = false;
 
             // This is the move in preview pixels. After the move the left border would be b.Left -
             // px and the right border b.Right + px. If either would drop below its bound, the move
@@ -453,22 +453,22 @@ namespace IXVONO.Black
             {
                 var b = cropMask.BorderThickness;
                 if (b.Left - px < cropBounds.Left)
-                    sizeL = true;
+                    leftPastBound = true;
             }
 
             if (xdif != 0)
             {
                 if (cropMask.BorderThickness.Right + px < cropBounds.Right)
-                    sizeR = true;
+                    rightPastBound = true;
             }
 
-            return !sizeL && !sizeR;
+            return !leftPastBound && !rightPastBound;
         }
 
         private bool CheckTopBottom(double ydif)
         {
-            var sizeT = false;
-            var sizeB = false;
+            var topPastBound = false;
+            var bottomPastBound = false;
 
             var py = preview.Height*ydif;
 
@@ -476,16 +476,16 @@ namespace IXVONO.Black
             {
                 var b = cropMask.BorderThickness;
                 if (b.Top - py < cropBounds.Top)
-                    sizeT = true;
+                    topPastBound = true;
             }
 
             if (ydif != 0)
             {
                 if (cropMask.BorderThickness.Bottom + py < cropBounds.Bottom)
-                    sizeB = true;
+                    bottomPastBound = true;
             }
 
-            return !sizeT && !sizeB;
+            return !topPastBound && !bottomPastBound;
         }
 
         private void cropBottomRight_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)

@@ -21,13 +21,13 @@ namespace IXVONO.Black.Classess
         /// </summary>
         public List<System.Drawing.Bitmap> BuildPreview()
         {
-            List<System.Drawing.Bitmap> bList = new List<Bitmap>();
+            List<System.Drawing.Bitmap> pages = new List<Bitmap>();
             
             for (int i = 0; i < Globals.CurrentTemplate.Pages.Count; i++)
             {
-                bList.Add(tEngine.BuildTemplate(Globals.CurrentTemplate, i, 40));
+                pages.Add(tEngine.BuildTemplate(Globals.CurrentTemplate, i, 40));
             }
-            return bList;
+            return pages;
         }
 
         public void Close()

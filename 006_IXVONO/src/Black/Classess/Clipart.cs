@@ -51,9 +51,9 @@ namespace IXVONO.Black.Classess
             // workspace children match the page panels one for one.
             int newPanelItem = workspace.Children.Count;
 
-            // Despite the names, these are the page width and height in preview pixels.
-            double dpi = Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Width * Globals.PreviewDPI;
-            double doubledpi = Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Height * Globals.PreviewDPI;
+            // The page width and height in preview pixels.
+            double pageWidth = Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Width * Globals.PreviewDPI;
+            double pageHeight = Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Height * Globals.PreviewDPI;
 
             EditItemContainer editObject = new EditItemContainer();
             editObject.panelid = newPanelItem;
@@ -66,8 +66,8 @@ namespace IXVONO.Black.Classess
             double imageEditObjectHeight = Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Panels[newPanelItem].Height * Globals.PreviewDPI;
 
             //calc the x and y pos
-            double xPos = dpi * Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Panels[newPanelItem].XPos - (imageEditObjectWidth * 0.5);
-            double yPos = doubledpi * Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Panels[newPanelItem].YPos - (imageEditObjectHeight * 0.5);
+            double xPos = pageWidth * Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Panels[newPanelItem].XPos - (imageEditObjectWidth * 0.5);
+            double yPos = pageHeight * Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Panels[newPanelItem].YPos - (imageEditObjectHeight * 0.5);
 
             if (Globals.CurrentTemplate.Pages[Globals.CurrentTemplatePage].Panels[newPanelItem].mi != null)
             {
