@@ -400,11 +400,11 @@ namespace HotFolderPrint.Classes.ImageFilters
                     IncludesWrapper.I2E_FaceRect[] faces = new IncludesWrapper.I2E_FaceRect[I2E_Faces.NumberOfObjects];
                     // These are sentinels for a running bounding box: the minimum starts high and
                     // the maximum starts at 0. For faces at (10,20,30x40) and (50,5,10x10), the
-                    // result is x18=10, y18=5, x28=60, y28=60.
-                    int x18 = (int)999999;
-                    int y18 = (int)999999;
-                    int x28 = (int)0;
-                    int y28 = (int)0;
+                    // result is minX=10, minY=5, maxX=60, maxY=60.
+                    int minX = (int)999999;
+                    int minY = (int)999999;
+                    int maxX = (int)0;
+                    int maxY = (int)0;
                     // This is the byte size of one native face record, used as the step between
                     // consecutive entries of the native array.
                     int faceSize = Marshal.SizeOf(typeof(IncludesWrapper.I2E_FaceRect));
@@ -412,31 +412,31 @@ namespace HotFolderPrint.Classes.ImageFilters
                     {
                         // This computes the address of the i-th face record as the array start
                         // plus i times the record size.
-                        IntPtr ptrrr = IntPtr.Add(I2E_Faces.ObjectRects, faceSize * i);
-                        faces[i] = (IncludesWrapper.I2E_FaceRect)Marshal.PtrToStructure(ptrrr, typeof(IncludesWrapper.I2E_FaceRect));
+                        IntPtr facePtr = IntPtr.Add(I2E_Faces.ObjectRects, faceSize * i);
+                        faces[i] = (IncludesWrapper.I2E_FaceRect)Marshal.PtrToStructure(facePtr, typeof(IncludesWrapper.I2E_FaceRect));
 
-                        if (faces[i].X < x18)
+                        if (faces[i].X < minX)
                         {
-                            x18 = faces[i].X;
+                            minX = faces[i].X;
                         }
-                        if (faces[i].Y < y18)
+                        if (faces[i].Y < minY)
                         {
-                            y18 = faces[i].Y;
+                            minY = faces[i].Y;
                         }
-                        if ((faces[i].X + faces[i].Width) > x28)
+                        if ((faces[i].X + faces[i].Width) > maxX)
                         {
-                            x28 = faces[i].X + faces[i].Width;
+                            maxX = faces[i].X + faces[i].Width;
                         }
-                        if ((faces[i].Y + faces[i].Height) > y28)
+                        if ((faces[i].Y + faces[i].Height) > maxY)
                         {
-                            y28 = faces[i].Y + faces[i].Height;
+                            maxY = faces[i].Y + faces[i].Height;
                         }
                     }
                     // Only one rectangle is added, the union of all detected faces. With the
                     // example above it is (10,5,50,55). The list stays empty when the engine
                     // returns no face structure or no faces.
                     if (I2E_Faces.NumberOfObjects > 0)
-                        rectangles.Add(new Rectangle(x18, y18, x28 - x18, y28 - y18));
+                        rectangles.Add(new Rectangle(minX, minY, maxX - minX, maxY - minY));
                 }
 
                 // free the image
