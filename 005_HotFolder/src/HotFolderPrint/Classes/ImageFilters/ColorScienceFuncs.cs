@@ -211,8 +211,7 @@ namespace HotFolderPrint.Classes.ImageFilters
 
                     // check for the default setting
                     if (!ColorScienceParams.Instance.UseDefaults) {
-                        IncludesWrapper.I2E_Parameters pstParameters;
-                        pstParameters = new IncludesWrapper.I2E_Parameters();
+                        IncludesWrapper.I2E_Parameters pstParameters = new IncludesWrapper.I2E_Parameters();
                         // The current engine parameters are read first, so any field not assigned
                         // below keeps the engine's own value when written back.
                         IncludesWrapper.I2E_GetParameters(i2eObject, ref pstParameters);
@@ -393,18 +392,17 @@ namespace HotFolderPrint.Classes.ImageFilters
                 // returns an empty list.
                 if (ptr != IntPtr.Zero)
                 {
-                    IncludesWrapper.I2E_Objects I2E_Faces = new IncludesWrapper.I2E_Objects();
-                    I2E_Faces = (IncludesWrapper.I2E_Objects)Marshal.PtrToStructure(ptr, typeof(IncludesWrapper.I2E_Objects));
+                    IncludesWrapper.I2E_Objects I2E_Faces = (IncludesWrapper.I2E_Objects)Marshal.PtrToStructure(ptr, typeof(IncludesWrapper.I2E_Objects));
 
                     // convert from native to managed memory
                     IncludesWrapper.I2E_FaceRect[] faces = new IncludesWrapper.I2E_FaceRect[I2E_Faces.NumberOfObjects];
                     // These are sentinels for a running bounding box: the minimum starts high and
                     // the maximum starts at 0. For faces at (10,20,30x40) and (50,5,10x10), the
                     // result is minX=10, minY=5, maxX=60, maxY=60.
-                    int minX = (int)999999;
-                    int minY = (int)999999;
-                    int maxX = (int)0;
-                    int maxY = (int)0;
+                    int minX = 999999;
+                    int minY = 999999;
+                    int maxX = 0;
+                    int maxY = 0;
                     // This is the byte size of one native face record, used as the step between
                     // consecutive entries of the native array.
                     int faceSize = Marshal.SizeOf(typeof(IncludesWrapper.I2E_FaceRect));
