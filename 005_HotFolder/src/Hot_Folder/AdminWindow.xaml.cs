@@ -307,9 +307,9 @@ namespace Hot_Folder
 
                     Settings.Instance.Save();
                 }
-                catch (Exception exx)
+                catch (Exception ex)
                 {
-                    log.Error("Save() Failed: {0}", exx.Message);
+                    log.Error("Save() Failed: {0}", ex.Message);
                 }
             }
         }
@@ -1115,7 +1115,7 @@ namespace Hot_Folder
                             // The extension keeps its dot, for example ".jpeg". Every filter in
                             // the Find Image dialog only admits names that have one.
                             string ext = f.Substring(f.LastIndexOf('.'));
-                            string bc = "";
+                            string dest = "";
 
                             if (simulatefuji == true)
                             {
@@ -1124,22 +1124,22 @@ namespace Hot_Folder
                                 // ordernumber 2 and a second file "a.jpg", the name is the
                                 // lowercased hot folder string followed by
                                 // "Print45296_KID0001_P2_PO3_OID2.jpg".
-                                bc = hotfolder + "Print" + seconds + "_KID0001_P" + (i + 1) + "_PO" + wpFilenames.Children.Count + "_OID" + ordernumber + ext;
+                                dest = hotfolder + "Print" + seconds + "_KID0001_P" + (i + 1) + "_PO" + wpFilenames.Children.Count + "_OID" + ordernumber + ext;
                             }
                             else
                             {
                                 // The index counts from 0 and is padded to four digits. With
                                 // seconds 45296, the third image "c.png" becomes the hot folder
                                 // string followed by "Print_45296_0002.png".
-                                bc = hotfolder + "Print_" + seconds + "_" + i.ToString("D4") + ext;
+                                dest = hotfolder + "Print_" + seconds + "_" + i.ToString("D4") + ext;
                             }
 
                             // An existing file with the same name is kept, and that image is
                             // skipped without notice. In the plain layout this happens when two
                             // runs fall in the same second.
-                            if (!File.Exists(bc))
+                            if (!File.Exists(dest))
                             {
-                                File.Copy(f, bc);
+                                File.Copy(f, dest);
                             }
                         }
 
