@@ -27,11 +27,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
-using System.Windows.Markup;
 
 namespace Hot_Folder
 {
-    public partial class AdminWindow : Window, IComponentConnector, IStyleConnector
+    public partial class AdminWindow : Window
     {
         /// <summary>
         /// This counts print runs for the OID field while the window is open.
