@@ -29,7 +29,7 @@ namespace TorteNia.Classes.Printers
         // flags
         public bool duplexFront, duplexBack;
         public int duplexpage, duplexmaxpage;
-        public int cutfry;
+        public int cutterMode;
         public PrinterInfo Printer;
 
         //byte array pro zapis na PS ramku

@@ -193,7 +193,7 @@ namespace TorteNia.Classes.Printers
                     // takes the rear code of its front (2xx becomes 3xx).
                     int paper = (pj.mismatch == 0) ? pj.PaperType : pj.mismatch;
                     if (pj.duplexBack && paper >= 200 && paper < 300) paper += 100;
-                    uint cutter = (pj.cutfry > 0) ? (uint)pj.cutfry : CutterMode.CUTTER_MODE_STANDARD;
+                    uint cutter = (pj.cutterMode > 0) ? (uint)pj.cutterMode : CutterMode.CUTTER_MODE_STANDARD;
 
                     if (!port.Print(phandle, pj.Bmp, paper, pj.copies, pj.resolution, pj.overcoat, cutter, pj.duplexFront, pj.duplexBack))
                     {
