@@ -239,27 +239,27 @@ namespace TorteNia.Classes.OrderProcessing
 
         private void HandleDuplexJobs()
         {
-            int digitalJob = -1;
-            int otherJob = -1;
+            int workingJob = -1;
+            int readyJob = -1;
             if (DuplexJobs.Count > 0)
             {
                 for (int i = 0; i < DuplexJobs.Count; i++)
                 {
                     // Ready jobs already in progress take priority, so a started order finishes
                     // before another one begins. Otherwise the first ready job is used.
-                    if (DuplexJobs[i].ready && otherJob == -1) otherJob = i;
+                    if (DuplexJobs[i].ready && readyJob == -1) readyJob = i;
                     if (DuplexJobs[i].ready && DuplexJobs[i].working)
                     {
-                        digitalJob = i;
+                        workingJob = i;
                         break;
                     }
                 }
-                if (digitalJob != -1)
+                if (workingJob != -1)
                 {
-                    ProcessJob(digitalJob);
-                }else if (otherJob != -1)
+                    ProcessJob(workingJob);
+                }else if (readyJob != -1)
                 {
-                    ProcessJob(otherJob);
+                    ProcessJob(readyJob);
                 }
             }
         }
@@ -392,9 +392,9 @@ namespace TorteNia.Classes.OrderProcessing
         /// <summary>
         /// Returns True if a duplex job and handles duplex setup
         /// </summary>
-        /// <param name="pj"></param>
+        /// <param name="file"></param>
         /// <returns></returns>
-        private bool CheckForDuplex(FileInfo pj, InputItem input)
+        private bool CheckForDuplex(FileInfo file, InputItem input)
         {
             try
             {
@@ -409,29 +409,29 @@ namespace TorteNia.Classes.OrderProcessing
                     //AnnualOffering_60023931_P3_PO20_OID2_KID72.dp
                     // Each number ends at the next '_' or '.', so the tags may come in either
                     // order, as in the kiosk's print45296_KID72_P3_PO20_OID2.bmp.
-                    if (pj.Name.Contains("_KID") && pj.Name.Contains("_P") && pj.Name.Contains("_PO") && pj.Name.Contains("_OID"))
+                    if (file.Name.Contains("_KID") && file.Name.Contains("_P") && file.Name.Contains("_PO") && file.Name.Contains("_OID"))
                     {
                         int kioskid = 0;
                         int pagenum = 0;
                         int pagecount = 0;
                         int orderid = 0;
-                        int alindex = pj.Name.IndexOf("_KID");
-                        string altemp = pj.Name.Substring(alindex + 4);
+                        int alindex = file.Name.IndexOf("_KID");
+                        string altemp = file.Name.Substring(alindex + 4);
                         altemp = altemp.Substring(0, altemp.IndexOfAny(new[] { '_', '.' }));
                         kioskid = Convert.ToInt32(altemp);
                         // "_P" also matches "_PO", so the page number must appear before the _PO
                         // tag in the name, or this reads the wrong value.
-                        alindex = pj.Name.IndexOf("_P");
-                        altemp = pj.Name.Substring(alindex + 2);
+                        alindex = file.Name.IndexOf("_P");
+                        altemp = file.Name.Substring(alindex + 2);
                         altemp = altemp.Substring(0, altemp.IndexOfAny(new[] { '_', '.' }));
                         pagenum = Convert.ToInt32(altemp);
-                        alindex = pj.Name.IndexOf("_PO");
-                        altemp = pj.Name.Substring(alindex + 3);
+                        alindex = file.Name.IndexOf("_PO");
+                        altemp = file.Name.Substring(alindex + 3);
                         altemp = altemp.Substring(0, altemp.IndexOfAny(new[] { '_', '.' }));
                         pagecount = Convert.ToInt32(altemp);
 
-                        alindex = pj.Name.IndexOf("_OID");
-                        altemp = pj.Name.Substring(alindex + 4);
+                        alindex = file.Name.IndexOf("_OID");
+                        altemp = file.Name.Substring(alindex + 4);
                         altemp = altemp.Substring(0, altemp.IndexOfAny(new[] { '_', '.' }));
                         orderid = Convert.ToInt32(altemp);
 
@@ -447,24 +447,24 @@ namespace TorteNia.Classes.OrderProcessing
                                     // A page that is already held for this order is left untouched
                                     // in the folder. Returning true keeps it from being printed on
                                     // its own.
-                                    bool duo = false;
+                                    bool pageHeld = false;
                                     for (int fi = 0; fi < DuplexJobs[i].files.Count; fi++)
                                     {
                                         if (DuplexJobs[i].files[fi].page == pagenum)
                                         {
-                                            duo = true;
+                                            pageHeld = true;
                                             break;
                                         }
                                     }
-                                    if (duo) break;
+                                    if (pageHeld) break;
 
                                     DuplexFileData dpff = new DuplexFileData();
                                     dpff.page = pagenum;
-                                    dpff.file = pj.FullName + ".dp";
+                                    dpff.file = file.FullName + ".dp";
                                     dpff.input = input;
                                     // Renaming to .dp hides the page from GetDirectoryFiles until
                                     // the whole order has arrived.
-                                    File.Move(pj.FullName, dpff.file);
+                                    File.Move(file.FullName, dpff.file);
                                     DuplexJobs[i].files.Add(dpff);
                                     // The job is only ready once the number of files equals the
                                     // announced page count. An odd count gets a blank back so that
@@ -492,9 +492,9 @@ namespace TorteNia.Classes.OrderProcessing
                             dpr.maxpages = pagecount;
                             DuplexFileData dpff = new DuplexFileData();
                             dpff.page = pagenum;
-                            dpff.file = pj.FullName + ".dp";
+                            dpff.file = file.FullName + ".dp";
                             dpff.input = input;
-                            File.Move(pj.FullName, dpff.file);
+                            File.Move(file.FullName, dpff.file);
                             dpr.files.Add(dpff);
                             DuplexJobs.Add(dpr);
 
