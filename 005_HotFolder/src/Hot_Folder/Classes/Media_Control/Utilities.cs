@@ -177,13 +177,13 @@ namespace Hot_Folder.Classes.Media_Control {
             // green, red.
             for (int y = 0; y < bmp.Height; y++)
             for (int i = y * bitmapData.Stride; i < y * bitmapData.Stride + bmp.Width * 3; i += 3) {
-                byte red1 = bytes[i];
-                byte green1 = bytes[i + 1];
-                byte blue1 = bytes[i + 2];
+                byte blueByte = bytes[i];
+                byte greenByte = bytes[i + 1];
+                byte redByte = bytes[i + 2];
 
-                bytes[i] = blueGamma[red1];
-                bytes[i + 1] = greenGamma[green1];
-                bytes[i + 2] = redGamma[blue1];
+                bytes[i] = blueGamma[blueByte];
+                bytes[i + 1] = greenGamma[greenByte];
+                bytes[i + 2] = redGamma[redByte];
             }
 
             Marshal.Copy(bytes, 0, ptr, length);
@@ -516,9 +516,9 @@ namespace Hot_Folder.Classes.Media_Control {
                 for (int x = 2; x < width - 2; x++) {
                     for (int y = 2; y < height - 2; y++) {
 
-                        double blue = 0.0;
-                        double green = 0.0;
                         double red = 0.0;
+                        double green = 0.0;
+                        double blue = 0.0;
 
                         for (int filterX = 0; filterX < 5; filterX++) {
                             for (int filterY = 0; filterY < 5; filterY++) {
@@ -528,18 +528,18 @@ namespace Hot_Folder.Classes.Media_Control {
 
                                 int i = imageY * bmData.Stride + 3 * imageX;
 
-                                blue += p[i + 2] * filter[filterX, filterY];
+                                red += p[i + 2] * filter[filterX, filterY];
                                 green += p[i + 1] * filter[filterX, filterY];
-                                red += p[i] * filter[filterX, filterY];
+                                blue += p[i] * filter[filterX, filterY];
 
                             }
                             // The clamping keeps each channel in 0..255, because the negative
                             // kernel weights can push the sum out of range.
                             int o = y * bmData.Stride + 3 * x;
 
-                            int RED = Math.Min(Math.Max((int)(bias * blue + factor * p[o + 2]), 0), 255);
+                            int RED = Math.Min(Math.Max((int)(bias * red + factor * p[o + 2]), 0), 255);
                             int GREEN = Math.Min(Math.Max((int)(bias * green + factor * p[o + 1]), 0), 255);
-                            int BLUE = Math.Min(Math.Max((int)(bias * red + factor * p[o]), 0), 255);
+                            int BLUE = Math.Min(Math.Max((int)(bias * blue + factor * p[o]), 0), 255);
 
                             result[x, y] = System.Drawing.Color.FromArgb(RED, GREEN, BLUE);
                         }
