@@ -568,37 +568,37 @@ namespace Hot_Folder.Classes.Media_Control {
         /// adjust the size against the target.
         /// </summary>
         public static System.Drawing.Bitmap Resize(System.Drawing.Bitmap b, int newwidth, int newheight, System.Drawing.Imaging.PixelFormat pf, bool ForceFit = false) {
-            double ret = 1;
+            double ratio = 1;
             double width, height;
 
             int bwidth = b.Width;
             int bheight = b.Height;
 
             if (bwidth > bheight) {
-                ret = (double)bheight / (double)bwidth;
+                ratio = (double)bheight / (double)bwidth;
                 width = newwidth;
-                height = (int)(width * ret);
+                height = (int)(width * ratio);
                 if (ForceFit) {
                     while (height > newheight)
-                        height = (width--) * ret;
+                        height = (width--) * ratio;
                     while (width > newwidth)
-                        height = (width--) * ret;
+                        height = (width--) * ratio;
                 } else {
                     while (height < newheight)
-                        height = (width++) * ret;
+                        height = (width++) * ratio;
                 }
             } else {
-                ret = (double)bwidth / (double)bheight;
+                ratio = (double)bwidth / (double)bheight;
                 height = newheight;
-                width = (int)(height * ret);
+                width = (int)(height * ratio);
                 if (ForceFit) {
                     while (height > newheight)
-                        width = (height--) * ret;
+                        width = (height--) * ratio;
                     while (width > newwidth)
-                        width = (height--) * ret;
+                        width = (height--) * ratio;
                 } else {
                     while (width < newwidth)
-                        width = (height++) * ret;
+                        width = (height++) * ratio;
                 }
             }
 
