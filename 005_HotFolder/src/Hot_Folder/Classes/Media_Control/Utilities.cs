@@ -332,9 +332,9 @@ namespace Hot_Folder.Classes.Media_Control {
             const int len = 5;
             
             // Empty matrix for return
-            var mult = new float[5][];
-            for (int i = 0; i < 5; ++i)
-                mult[i] = new float[5];
+            var mult = new float[len][];
+            for (int i = 0; i < len; ++i)
+                mult[i] = new float[len];
 
             var column = new float[len];
             for (int x = 0; x < len; ++x) {
