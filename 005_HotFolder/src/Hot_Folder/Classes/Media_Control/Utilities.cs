@@ -602,9 +602,8 @@ namespace Hot_Folder.Classes.Media_Control {
                 }
             }
 
-            System.Drawing.Bitmap newimage = null;
             // The output takes the requested pixel format and the source's DPI.
-            newimage = new System.Drawing.Bitmap((int)width, (int)height, pf);
+            System.Drawing.Bitmap newimage = new System.Drawing.Bitmap((int)width, (int)height, pf);
             newimage.SetResolution(b.HorizontalResolution, b.VerticalResolution);
             System.Drawing.Graphics gi = System.Drawing.Graphics.FromImage(newimage);
             gi.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
@@ -626,8 +625,7 @@ namespace Hot_Folder.Classes.Media_Control {
         /// is disposed.
         /// </summary>
         public static System.Drawing.Bitmap Resize600(System.Drawing.Bitmap b) {
-            System.Drawing.Bitmap newimage = null;
-            newimage = new System.Drawing.Bitmap(b.Width, b.Height * 2, b.PixelFormat);
+            System.Drawing.Bitmap newimage = new System.Drawing.Bitmap(b.Width, b.Height * 2, b.PixelFormat);
             System.Drawing.Graphics gi = System.Drawing.Graphics.FromImage(newimage);
             gi.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
             gi.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
