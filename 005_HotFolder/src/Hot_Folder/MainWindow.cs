@@ -142,9 +142,8 @@ namespace Hot_Folder
             // The handler can fire during PopulatePrinters, which may run on another thread. It
             // shows the dialog on the UI thread and sets _unsupported so that polling for printers
             // does not start.
-            PrinterSpool.UnsupportedPrinterFound foundDelegate = null;
-            if (foundDelegate == null)
-                foundDelegate = () =>
+            PrinterSpool.UnsupportedPrinterFound foundDelegate =
+                () =>
                 {
                     UpdateScreenDel updater = () =>
                     {
@@ -161,8 +160,7 @@ namespace Hot_Folder
                         log.Error("UpdateScreenDel: {0}", e.Message);
                     }
                 };
-            PrinterSpool.UnsupportedPrinterFound upf = foundDelegate;
-            PrinterSpool.Instance.UnSupportedPrinterEvent += upf;
+            PrinterSpool.Instance.UnSupportedPrinterEvent += foundDelegate;
             if (PrinterSpool.Instance.PopulatePrinters())
             {
                 foreach (PrinterInfo pi in PrinterSpool.Instance.Printers)
@@ -207,7 +205,7 @@ namespace Hot_Folder
             }
             // The handler is only needed during the first population, so it is detached here.
             // Printers reported later by PollForPrinters do not raise the dialog.
-            PrinterSpool.Instance.UnSupportedPrinterEvent -= upf;
+            PrinterSpool.Instance.UnSupportedPrinterEvent -= foundDelegate;
             #endregion
             Closing += MainWindow_Closing;
             if (Settings.Instance.GetBool("StartMinimized"))
@@ -294,10 +292,9 @@ namespace Hot_Folder
                                 bStop.IsEnabled = false;
                             }
                         };
-                    UpdateScreenDel ud = updater;
                     try
                     {
-                        Dispatcher.Invoke(DispatcherPriority.Render, ud);
+                        Dispatcher.Invoke(DispatcherPriority.Render, updater);
                     }
                     catch (Exception e)
                     {
@@ -389,12 +386,11 @@ namespace Hot_Folder
                         {
                             BuildStatusFile();
                         };
-                    UpdateScreenDel cu = counterUpdater;
                     try
                     {
                         // BuildStatusFile reads the printer panels, so it has to run on the UI
                         // thread.
-                        Dispatcher.Invoke(DispatcherPriority.Render, cu);
+                        Dispatcher.Invoke(DispatcherPriority.Render, counterUpdater);
                     }
                     catch (Exception e)
                     {
@@ -544,10 +540,9 @@ namespace Hot_Folder
                             }
                         }
                     };
-                UpdateScreenDel su = screenUpdater;
                 try
                 {
-                    Dispatcher.Invoke(DispatcherPriority.Render, su);
+                    Dispatcher.Invoke(DispatcherPriority.Render, screenUpdater);
                 }
                 catch (Exception e)
                 {
