@@ -72,8 +72,8 @@ namespace Hot_Folder.Classes.Color_Settings
             Settings.Instance.SetDouble("GGreen", ggreen);
             Settings.Instance.SetDouble("GBlue", gblue);
 
-            Settings.Instance.SetFloat("Chroma", (float)saturation);
-            Settings.Instance.SetFloat("Sharpness", (float)sharpen);
+            Settings.Instance.SetFloat("Chroma", saturation);
+            Settings.Instance.SetFloat("Sharpness", sharpen);
 
             Settings.Instance.Save();
         }
