@@ -100,8 +100,7 @@ namespace MediaControl
 			if (optionalBounds.GetLength(0) > 0)
 				bounds = optionalBounds[0];
 
-			BitmapData data = null;
-			data =
+			BitmapData data =
 				image.LockBits(
 					bounds,
 					ImageLockMode.ReadOnly,

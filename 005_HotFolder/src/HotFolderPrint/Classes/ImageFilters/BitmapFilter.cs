@@ -79,7 +79,6 @@ namespace HotFolderPrint.Classes.ImageFilters
 
                 if(IsInitialized)
                 {
-                    int rc = 0;
                     // ColorScienceImage is only handed 24bpp RGB bitmaps. Any other pixel format
                     // is first redrawn into a new 24bpp bitmap.
                     if (b.PixelFormat != System.Drawing.Imaging.PixelFormat.Format24bppRgb)
@@ -91,7 +90,7 @@ namespace HotFolderPrint.Classes.ImageFilters
                         gTmp.Dispose();
                         b = tmp;
                     }
-                    rc = ColorScienceFuncs.ColorScienceImage(b,source);
+                    int rc = ColorScienceFuncs.ColorScienceImage(b,source);
                     // Only a return code of 0 counts as success. Any other code leaves bret null.
                     if (rc == 0)
                     {

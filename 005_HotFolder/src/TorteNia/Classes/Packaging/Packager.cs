@@ -224,11 +224,8 @@ namespace TorteNia.Classes.Packaging
             float offsetX = 0.0f;  //<-- user change this
             float offsetY = 0.0f;  //<-- user change this
 
-            float scaleX1 = 0.0f;
-            float scaleY1 = 0.0f;
-
-            scaleX1 = dest.Width / _mediaItem.OriginalWidth;
-            scaleY1 = dest.Height / _mediaItem.OriginalHeight;
+            float scaleX1 = dest.Width / _mediaItem.OriginalWidth;
+            float scaleY1 = dest.Height / _mediaItem.OriginalHeight;
 
             if (scaleY1 > scaleX1)
                 scaleFactor = scaleY1;

@@ -152,8 +152,7 @@ namespace TorteNia.Classes.Printers.Helpers
 
                 IntPtr[] profiles = new IntPtr[2];
 
-                tagPROFILE prof;
-                prof = new tagPROFILE();
+                tagPROFILE prof = new tagPROFILE();
 
                 //Open Input ICM First
                 prof.dwType = ICMAllocatedTypes.PROFILE_FILENAME;
