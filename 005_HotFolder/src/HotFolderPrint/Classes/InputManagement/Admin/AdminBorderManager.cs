@@ -51,35 +51,35 @@ namespace HotFolderPrint.Classes.InputManagement.Admin
 							// RootDir is relative to the working directory, while the image files use
 							// the XML file's own directory.
 							parent.RootDir = new DirectoryInfo("./Borders/" + BorderFile.Directory.Name + "/" + parent.name);
-							parent.enabled = System.Convert.ToBoolean((string)border.Element("enabled").Value);
+							parent.enabled = System.Convert.ToBoolean(border.Element("enabled").Value);
 
 							parent.Horizontal = new Border();
-							parent.Horizontal.File = new FileInfo(BorderFile.DirectoryName + "/" + parent.name + "/" + (string)border.Element("horizontal").Element("path").Value);
+							parent.Horizontal.File = new FileInfo(BorderFile.DirectoryName + "/" + parent.name + "/" + border.Element("horizontal").Element("path").Value);
 							// ToInt16 throws on values outside -32768 to 32767, even though the result
 							// is stored as int.
-							parent.Horizontal.width = System.Convert.ToInt16((string)border.Element("horizontal").Element("width").Value);
-							parent.Horizontal.height = System.Convert.ToInt16((string)border.Element("horizontal").Element("height").Value);
+							parent.Horizontal.width = System.Convert.ToInt16(border.Element("horizontal").Element("width").Value);
+							parent.Horizontal.height = System.Convert.ToInt16(border.Element("horizontal").Element("height").Value);
 							XElement size = border.Element("horizontal").Element("alpha");
-							int x = System.Convert.ToInt16((string)size.Attribute("x").Value);
-							int y = System.Convert.ToInt16((string)size.Attribute("y").Value);
-							int width = System.Convert.ToInt16((string)size.Attribute("width").Value);
-							int height = System.Convert.ToInt16((string)size.Attribute("height").Value);
+							int x = System.Convert.ToInt16(size.Attribute("x").Value);
+							int y = System.Convert.ToInt16(size.Attribute("y").Value);
+							int width = System.Convert.ToInt16(size.Attribute("width").Value);
+							int height = System.Convert.ToInt16(size.Attribute("height").Value);
 							// The alpha rectangle is read from attributes, not child elements. Save
 							// writes it the same way.
 							parent.Horizontal.Alpha = new Rectangle(x, y, width, height);
-							parent.Horizontal.Rotation = System.Convert.ToInt16((string)size.Attribute("rotation").Value);
+							parent.Horizontal.Rotation = System.Convert.ToInt16(size.Attribute("rotation").Value);
 
 							parent.Vertical = new Border();
-							parent.Vertical.File = new FileInfo(BorderFile.DirectoryName + "/" + parent.name + "/" + (string)border.Element("vertical").Element("path").Value);
-							parent.Vertical.width = System.Convert.ToInt16((string)border.Element("vertical").Element("width").Value);
-							parent.Vertical.height = System.Convert.ToInt16((string)border.Element("vertical").Element("height").Value);
+							parent.Vertical.File = new FileInfo(BorderFile.DirectoryName + "/" + parent.name + "/" + border.Element("vertical").Element("path").Value);
+							parent.Vertical.width = System.Convert.ToInt16(border.Element("vertical").Element("width").Value);
+							parent.Vertical.height = System.Convert.ToInt16(border.Element("vertical").Element("height").Value);
 							size = border.Element("vertical").Element("alpha");
-							x = System.Convert.ToInt16((string)size.Attribute("x").Value);
-							y = System.Convert.ToInt16((string)size.Attribute("y").Value);
-							width = System.Convert.ToInt16((string)size.Attribute("width").Value);
-							height = System.Convert.ToInt16((string)size.Attribute("height").Value);
+							x = System.Convert.ToInt16(size.Attribute("x").Value);
+							y = System.Convert.ToInt16(size.Attribute("y").Value);
+							width = System.Convert.ToInt16(size.Attribute("width").Value);
+							height = System.Convert.ToInt16(size.Attribute("height").Value);
 							parent.Vertical.Alpha = new Rectangle(x, y, width, height);
-							parent.Vertical.Rotation = System.Convert.ToInt16((string)size.Attribute("rotation").Value);
+							parent.Vertical.Rotation = System.Convert.ToInt16(size.Attribute("rotation").Value);
 
 							Add(parent);
 						}
