@@ -59,27 +59,27 @@ namespace HotFolderPrint.Classes.InputManagement.Admin
 							// is stored as int.
 							parent.Horizontal.width = System.Convert.ToInt16(border.Element("horizontal").Element("width").Value);
 							parent.Horizontal.height = System.Convert.ToInt16(border.Element("horizontal").Element("height").Value);
-							XElement size = border.Element("horizontal").Element("alpha");
-							int x = System.Convert.ToInt16(size.Attribute("x").Value);
-							int y = System.Convert.ToInt16(size.Attribute("y").Value);
-							int width = System.Convert.ToInt16(size.Attribute("width").Value);
-							int height = System.Convert.ToInt16(size.Attribute("height").Value);
+							XElement alpha = border.Element("horizontal").Element("alpha");
+							int x = System.Convert.ToInt16(alpha.Attribute("x").Value);
+							int y = System.Convert.ToInt16(alpha.Attribute("y").Value);
+							int width = System.Convert.ToInt16(alpha.Attribute("width").Value);
+							int height = System.Convert.ToInt16(alpha.Attribute("height").Value);
 							// The alpha rectangle is read from attributes, not child elements. Save
 							// writes it the same way.
 							parent.Horizontal.Alpha = new Rectangle(x, y, width, height);
-							parent.Horizontal.Rotation = System.Convert.ToInt16(size.Attribute("rotation").Value);
+							parent.Horizontal.Rotation = System.Convert.ToInt16(alpha.Attribute("rotation").Value);
 
 							parent.Vertical = new Border();
 							parent.Vertical.File = new FileInfo(BorderFile.DirectoryName + "/" + parent.name + "/" + border.Element("vertical").Element("path").Value);
 							parent.Vertical.width = System.Convert.ToInt16(border.Element("vertical").Element("width").Value);
 							parent.Vertical.height = System.Convert.ToInt16(border.Element("vertical").Element("height").Value);
-							size = border.Element("vertical").Element("alpha");
-							x = System.Convert.ToInt16(size.Attribute("x").Value);
-							y = System.Convert.ToInt16(size.Attribute("y").Value);
-							width = System.Convert.ToInt16(size.Attribute("width").Value);
-							height = System.Convert.ToInt16(size.Attribute("height").Value);
+							alpha = border.Element("vertical").Element("alpha");
+							x = System.Convert.ToInt16(alpha.Attribute("x").Value);
+							y = System.Convert.ToInt16(alpha.Attribute("y").Value);
+							width = System.Convert.ToInt16(alpha.Attribute("width").Value);
+							height = System.Convert.ToInt16(alpha.Attribute("height").Value);
 							parent.Vertical.Alpha = new Rectangle(x, y, width, height);
-							parent.Vertical.Rotation = System.Convert.ToInt16(size.Attribute("rotation").Value);
+							parent.Vertical.Rotation = System.Convert.ToInt16(alpha.Attribute("rotation").Value);
 
 							Add(parent);
 						}
