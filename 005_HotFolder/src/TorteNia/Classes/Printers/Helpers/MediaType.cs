@@ -41,12 +41,12 @@ namespace TorteNia.Classes.Printers.Helpers
             {
                 // Convert.ToInt16 throws on a missing attribute or a value above 32767, and that
                 // exception reaches the caller uncaught.
-                int full_size = Convert.ToInt16(print_size.Current.GetAttribute("id", "").ToString());
+                int paperType = Convert.ToInt16(print_size.Current.GetAttribute("id", "").ToString());
                 int mismatch = Convert.ToInt16(print_size.Current.GetAttribute("mismatch", "").ToString());
 
-                if (p.IsPaperSupported(full_size))
+                if (p.IsPaperSupported(paperType))
                 {
-                    pj.PaperType = full_size;
+                    pj.PaperType = paperType;
                     // A mismatch of 0 means the paper type is printed as it is. Any other value is
                     // the paper type whose buffer and orientation are used in its place.
                     pj.mismatch = mismatch;
@@ -71,12 +71,12 @@ namespace TorteNia.Classes.Printers.Helpers
             var print_size = nav.Select(String.Format("//PrintSizeMapping/size[@id='{0}']/paper", printsize));
             while (print_size.MoveNext())
             {
-                int full_size = Convert.ToInt16(print_size.Current.GetAttribute("id", "").ToString());
+                int paperType = Convert.ToInt16(print_size.Current.GetAttribute("id", "").ToString());
                 int mismatch = Convert.ToInt16(print_size.Current.GetAttribute("mismatch", "").ToString());
 
-                if (p.IsPaperSupported(full_size))
+                if (p.IsPaperSupported(paperType))
                 {
-                    return full_size;
+                    return paperType;
                 }
             }
 
@@ -96,11 +96,11 @@ namespace TorteNia.Classes.Printers.Helpers
             var print_size = nav.Select(String.Format("//PrintSizeMapping/size[@id='{0}']/paper", printsize));
             while (print_size.MoveNext())
             {
-                int full_size = Convert.ToInt16(print_size.Current.GetAttribute("id", "").ToString());
+                int paperType = Convert.ToInt16(print_size.Current.GetAttribute("id", "").ToString());
                 int mismatch = Convert.ToInt16(print_size.Current.GetAttribute("mismatch", "").ToString());
                 // The mismatch attribute is still parsed here, so a bad value throws even though
                 // it is not used.
-                return full_size;
+                return paperType;
             }
 
             log.Warn("Unable to locate Paper Type for: {0}", printsize);
