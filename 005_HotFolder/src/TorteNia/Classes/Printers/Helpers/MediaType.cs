@@ -36,13 +36,13 @@ namespace TorteNia.Classes.Printers.Helpers
             XPathDocument doc = new XPathDocument("./Res/" + "PrintSizeMapping" + ".xml");
             XPathNavigator nav = doc.CreateNavigator();
 
-            var print_size = nav.Select(String.Format("//PrintSizeMapping/size[@id='{0}']/paper", (int)pj.PrintSize));
-            while (print_size.MoveNext())
+            var papers = nav.Select(String.Format("//PrintSizeMapping/size[@id='{0}']/paper", (int)pj.PrintSize));
+            while (papers.MoveNext())
             {
                 // Convert.ToInt16 throws on a missing attribute or a value above 32767, and that
                 // exception reaches the caller uncaught.
-                int paperType = Convert.ToInt16(print_size.Current.GetAttribute("id", "").ToString());
-                int mismatch = Convert.ToInt16(print_size.Current.GetAttribute("mismatch", "").ToString());
+                int paperType = Convert.ToInt16(papers.Current.GetAttribute("id", "").ToString());
+                int mismatch = Convert.ToInt16(papers.Current.GetAttribute("mismatch", "").ToString());
 
                 if (p.IsPaperSupported(paperType))
                 {
@@ -68,11 +68,11 @@ namespace TorteNia.Classes.Printers.Helpers
             XPathDocument doc = new XPathDocument("./Res/" + "PrintSizeMapping" + ".xml");
             XPathNavigator nav = doc.CreateNavigator();
 
-            var print_size = nav.Select(String.Format("//PrintSizeMapping/size[@id='{0}']/paper", printsize));
-            while (print_size.MoveNext())
+            var papers = nav.Select(String.Format("//PrintSizeMapping/size[@id='{0}']/paper", printsize));
+            while (papers.MoveNext())
             {
-                int paperType = Convert.ToInt16(print_size.Current.GetAttribute("id", "").ToString());
-                int mismatch = Convert.ToInt16(print_size.Current.GetAttribute("mismatch", "").ToString());
+                int paperType = Convert.ToInt16(papers.Current.GetAttribute("id", "").ToString());
+                int mismatch = Convert.ToInt16(papers.Current.GetAttribute("mismatch", "").ToString());
 
                 if (p.IsPaperSupported(paperType))
                 {
@@ -93,11 +93,11 @@ namespace TorteNia.Classes.Printers.Helpers
             XPathDocument doc = new XPathDocument("./Res/" + "PrintSizeMapping" + ".xml");
             XPathNavigator nav = doc.CreateNavigator();
 
-            var print_size = nav.Select(String.Format("//PrintSizeMapping/size[@id='{0}']/paper", printsize));
-            while (print_size.MoveNext())
+            var papers = nav.Select(String.Format("//PrintSizeMapping/size[@id='{0}']/paper", printsize));
+            while (papers.MoveNext())
             {
-                int paperType = Convert.ToInt16(print_size.Current.GetAttribute("id", "").ToString());
-                int mismatch = Convert.ToInt16(print_size.Current.GetAttribute("mismatch", "").ToString());
+                int paperType = Convert.ToInt16(papers.Current.GetAttribute("id", "").ToString());
+                int mismatch = Convert.ToInt16(papers.Current.GetAttribute("mismatch", "").ToString());
                 // The mismatch attribute is still parsed here, so a bad value throws even though
                 // it is not used.
                 return paperType;
@@ -116,11 +116,11 @@ namespace TorteNia.Classes.Printers.Helpers
             XPathDocument doc = new XPathDocument("./Res/buffer.xml");
             XPathNavigator nav = doc.CreateNavigator();
 
-            var print_size = nav.Select(String.Format("//buffers/buffer[@paper_type='{0}']", result));
-            while (print_size.MoveNext())
+            var buffers = nav.Select(String.Format("//buffers/buffer[@paper_type='{0}']", result));
+            while (buffers.MoveNext())
             {
-                int width = Convert.ToInt16(print_size.Current.GetAttribute("width", "").ToString());
-                int height = Convert.ToInt16(print_size.Current.GetAttribute("height", "").ToString());
+                int width = Convert.ToInt16(buffers.Current.GetAttribute("width", "").ToString());
+                int height = Convert.ToInt16(buffers.Current.GetAttribute("height", "").ToString());
                 return new System.Drawing.Size(width, height);
             }
 
@@ -136,11 +136,11 @@ namespace TorteNia.Classes.Printers.Helpers
             XPathDocument doc = new XPathDocument("./Res/buffer.xml");
             XPathNavigator nav = doc.CreateNavigator();
 
-            var print_size = nav.Select(String.Format("//buffers/buffer[@paper_type='{0}']", result));
-            while (print_size.MoveNext())
+            var buffers = nav.Select(String.Format("//buffers/buffer[@paper_type='{0}']", result));
+            while (buffers.MoveNext())
             {
-                int width = Convert.ToInt16(print_size.Current.GetAttribute("width", "").ToString());
-                int height = Convert.ToInt16(print_size.Current.GetAttribute("height", "").ToString());
+                int width = Convert.ToInt16(buffers.Current.GetAttribute("width", "").ToString());
+                int height = Convert.ToInt16(buffers.Current.GetAttribute("height", "").ToString());
                 return new System.Drawing.Size(width, height);
             }
 
