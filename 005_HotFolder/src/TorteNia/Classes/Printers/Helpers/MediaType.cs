@@ -41,8 +41,8 @@ namespace TorteNia.Classes.Printers.Helpers
             {
                 // Convert.ToInt16 throws on a missing attribute or a value above 32767, and that
                 // exception reaches the caller uncaught.
-                int paperType = Convert.ToInt16(papers.Current.GetAttribute("id", "").ToString());
-                int mismatch = Convert.ToInt16(papers.Current.GetAttribute("mismatch", "").ToString());
+                int paperType = Convert.ToInt16(papers.Current.GetAttribute("id", ""));
+                int mismatch = Convert.ToInt16(papers.Current.GetAttribute("mismatch", ""));
 
                 if (p.IsPaperSupported(paperType))
                 {
@@ -71,8 +71,8 @@ namespace TorteNia.Classes.Printers.Helpers
             var papers = nav.Select(String.Format("//PrintSizeMapping/size[@id='{0}']/paper", printsize));
             while (papers.MoveNext())
             {
-                int paperType = Convert.ToInt16(papers.Current.GetAttribute("id", "").ToString());
-                int mismatch = Convert.ToInt16(papers.Current.GetAttribute("mismatch", "").ToString());
+                int paperType = Convert.ToInt16(papers.Current.GetAttribute("id", ""));
+                int mismatch = Convert.ToInt16(papers.Current.GetAttribute("mismatch", ""));
 
                 if (p.IsPaperSupported(paperType))
                 {
@@ -96,8 +96,8 @@ namespace TorteNia.Classes.Printers.Helpers
             var papers = nav.Select(String.Format("//PrintSizeMapping/size[@id='{0}']/paper", printsize));
             while (papers.MoveNext())
             {
-                int paperType = Convert.ToInt16(papers.Current.GetAttribute("id", "").ToString());
-                int mismatch = Convert.ToInt16(papers.Current.GetAttribute("mismatch", "").ToString());
+                int paperType = Convert.ToInt16(papers.Current.GetAttribute("id", ""));
+                int mismatch = Convert.ToInt16(papers.Current.GetAttribute("mismatch", ""));
                 // The mismatch attribute is still parsed here, so a bad value throws even though
                 // it is not used.
                 return paperType;
@@ -119,8 +119,8 @@ namespace TorteNia.Classes.Printers.Helpers
             var buffers = nav.Select(String.Format("//buffers/buffer[@paper_type='{0}']", result));
             while (buffers.MoveNext())
             {
-                int width = Convert.ToInt16(buffers.Current.GetAttribute("width", "").ToString());
-                int height = Convert.ToInt16(buffers.Current.GetAttribute("height", "").ToString());
+                int width = Convert.ToInt16(buffers.Current.GetAttribute("width", ""));
+                int height = Convert.ToInt16(buffers.Current.GetAttribute("height", ""));
                 return new System.Drawing.Size(width, height);
             }
 
@@ -139,8 +139,8 @@ namespace TorteNia.Classes.Printers.Helpers
             var buffers = nav.Select(String.Format("//buffers/buffer[@paper_type='{0}']", result));
             while (buffers.MoveNext())
             {
-                int width = Convert.ToInt16(buffers.Current.GetAttribute("width", "").ToString());
-                int height = Convert.ToInt16(buffers.Current.GetAttribute("height", "").ToString());
+                int width = Convert.ToInt16(buffers.Current.GetAttribute("width", ""));
+                int height = Convert.ToInt16(buffers.Current.GetAttribute("height", ""));
                 return new System.Drawing.Size(width, height);
             }
 
