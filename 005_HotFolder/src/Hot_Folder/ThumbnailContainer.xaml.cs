@@ -57,7 +57,7 @@ namespace Hot_Folder
                     // This index is read before the removal, so dragging forward lands the thumb
                     // one slot past the target, while dragging backward lands it exactly on the
                     // target.
-                    int index2 = parent.Children.IndexOf((ThumbnailContainer)this);
+                    int index2 = parent.Children.IndexOf(this);
 
                     //move the dragged image to the target position
                     parent.Children.Remove(thumb);
