@@ -44,9 +44,9 @@ namespace TorteNia.Classes.Printers.Helpers
         /// </summary>
         public void ApplyICM(PrintJob pj)
         {
-            FileInfo inputICM = new FileInfo("./DLL/ICM/" + "default" + "/" + ICM_INPUT_FILE);
-            FileInfo defaultICM = new FileInfo("./DLL/ICM/" + "default" + "/" + DefaultIcmFileName(pj.Printer.PrinterType));
-            FileInfo outputICM = new FileInfo("./DLL/ICM/" + "custom" + "/" + pj.Printer.SerialNumber + ".icm");
+            FileInfo inputICM = new FileInfo(ICM_PATH + "default" + "/" + ICM_INPUT_FILE);
+            FileInfo defaultICM = new FileInfo(ICM_PATH + "default" + "/" + DefaultIcmFileName(pj.Printer.PrinterType));
+            FileInfo outputICM = new FileInfo(ICM_PATH + "custom" + "/" + pj.Printer.SerialNumber + ".icm");
 
             if (inputICM.Exists)
             {
@@ -76,9 +76,9 @@ namespace TorteNia.Classes.Printers.Helpers
         /// </summary>
         public static String GetICM(PrinterInfo p)
         {
-            FileInfo inputICM = new FileInfo("./DLL/ICM/" + "default" + "/" + ICM_INPUT_FILE);
-            FileInfo defaultICM = new FileInfo("./DLL/ICM/" + "default" + "/" + DefaultIcmFileName(p.PrinterType));
-            FileInfo outputICM = new FileInfo("./DLL/ICM/" + "custom" + "/" + p.SerialNumber + ".icm");
+            FileInfo inputICM = new FileInfo(ICM_PATH + "default" + "/" + ICM_INPUT_FILE);
+            FileInfo defaultICM = new FileInfo(ICM_PATH + "default" + "/" + DefaultIcmFileName(p.PrinterType));
+            FileInfo outputICM = new FileInfo(ICM_PATH + "custom" + "/" + p.SerialNumber + ".icm");
 
             if (inputICM.Exists)
             {
