@@ -200,11 +200,11 @@ namespace MediaControl
 			else
 			{
 				image.UnlockBits(data);
-				return -1; ;
+				return -1;
 			}
 
 			image.UnlockBits(data);
-			return -1; ;
+			return -1;
 		}
 	}
 }
