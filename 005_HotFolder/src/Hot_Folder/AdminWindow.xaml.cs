@@ -84,7 +84,7 @@ namespace Hot_Folder
             PopulateFinishTypes();
             PopulateResolutions();
             PopulatePrintSizes();
-            PopulateBorderManagment();
+            PopulateBorderManagement();
             PopulateICMData();
             PopulateLoggingData();
 
@@ -114,7 +114,7 @@ namespace Hot_Folder
             sliderSharpen.Value = (int)(colorMods.sharpen * 100);
             sliderChroma.Value = (int)(colorMods.saturation * 100);
             // This must follow Load. Selecting RGB here copies the loaded values into the sliders.
-            PupulateColorOptions();
+            PopulateColorOptions();
 
             // The path is relative to the working directory.
             ColorTestBitmap = new Bitmap(@"Res\Images\colortest.jpg");
@@ -230,7 +230,7 @@ namespace Hot_Folder
 
         private void PopulatePrintSizes()
         {
-            // This always initializes the input list. PopulateBorderManagment, which runs later,
+            // This always initializes the input list. PopulateBorderManagement, which runs later,
             // initializes only when the list is empty.
             InputManager.Instance.Initialize();
 
@@ -252,7 +252,7 @@ namespace Hot_Folder
             }
         }
 
-        private void PupulateColorOptions()
+        private void PopulateColorOptions()
         {            
             cbColorOption.Items.Add(UIConverter.Instance.GetString("ADJUSTCOLOR", "Gamma", SupportedLangs.Instance.SelectedLang.CultureInfo));
             cbColorOption.Items.Add(UIConverter.Instance.GetString("ADJUSTCOLOR", "Brightness", SupportedLangs.Instance.SelectedLang.CultureInfo));
@@ -373,7 +373,7 @@ namespace Hot_Folder
         private void cbColorOption_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             int selectedIndex = (sender as ComboBox).SelectedIndex;
-            // The cases follow the order in PupulateColorOptions: 0 Gamma, 1 Brightness, 2
+            // The cases follow the order in PopulateColorOptions: 0 Gamma, 1 Brightness, 2
             // Contrast, 3 RGB. Each option keeps its own fields in colorMods; only what the
             // sliders show is swapped.
             switch (selectedIndex)
@@ -623,7 +623,7 @@ namespace Hot_Folder
             b = null;
         }
 
-        private void PopulateBorderManagment()
+        private void PopulateBorderManagement()
         {
             if (InputManager.Instance.Count == 0)
             {
