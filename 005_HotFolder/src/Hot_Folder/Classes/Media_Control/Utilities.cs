@@ -430,43 +430,43 @@ namespace Hot_Folder.Classes.Media_Control {
                                     // alpha (24), red (16), green (8) and blue (0) from each
                                     // packed int. First it blends along x with u, then along y
                                     // with v.
-                                    double Fx1 = (1 - u) * ((i11 >> 24) & 255) + u * ((i12 >> 24) & 255);
-                                    double Fy1 = (1 - u) * ((i11 >> 16) & 255) + u * ((i12 >> 16) & 255);
-                                    double Fz1 = (1 - u) * ((i11 >> 8) & 255) + u * ((i12 >> 8) & 255);
-                                    double Fu1 = (1 - u) * ((i11 >> 0) & 255) + u * ((i12 >> 0) & 255);
-                                    double Fx2 = (1 - u) * ((i21 >> 24) & 255) + u * ((i22 >> 24) & 255);
-                                    double Fy2 = (1 - u) * ((i21 >> 16) & 255) + u * ((i22 >> 16) & 255);
-                                    double Fz2 = (1 - u) * ((i21 >> 8) & 255) + u * ((i22 >> 8) & 255);
-                                    double Fu2 = (1 - u) * ((i21 >> 0) & 255) + u * ((i22 >> 0) & 255);
-                                    var X1 = (int)Math.Round((1 - v) * Fy1 + v * Fy2);
-                                    var X2 = (int)Math.Round((1 - v) * Fz1 + v * Fz2);
-                                    var X3 = (int)Math.Round((1 - v) * Fu1 + v * Fu2);
-                                    var X4 = (int)Math.Round((1 - v) * Fx1 + v * Fx2);
-                                    if (X1 < 0)
-                                        X1 = 0;
-                                    if (X1 > 255)
-                                        X1 = 255;
-                                    if (X2 < 0)
-                                        X2 = 0;
-                                    if (X2 > 255)
-                                        X2 = 255;
-                                    if (X3 < 0)
-                                        X3 = 0;
-                                    if (X3 > 255)
-                                        X3 = 255;
-                                    if (X4 < 0)
-                                        X4 = 0;
-                                    if (X4 > 255)
-                                        X4 = 255;
+                                    double Fa1 = (1 - u) * ((i11 >> 24) & 255) + u * ((i12 >> 24) & 255);
+                                    double Fr1 = (1 - u) * ((i11 >> 16) & 255) + u * ((i12 >> 16) & 255);
+                                    double Fg1 = (1 - u) * ((i11 >> 8) & 255) + u * ((i12 >> 8) & 255);
+                                    double Fb1 = (1 - u) * ((i11 >> 0) & 255) + u * ((i12 >> 0) & 255);
+                                    double Fa2 = (1 - u) * ((i21 >> 24) & 255) + u * ((i22 >> 24) & 255);
+                                    double Fr2 = (1 - u) * ((i21 >> 16) & 255) + u * ((i22 >> 16) & 255);
+                                    double Fg2 = (1 - u) * ((i21 >> 8) & 255) + u * ((i22 >> 8) & 255);
+                                    double Fb2 = (1 - u) * ((i21 >> 0) & 255) + u * ((i22 >> 0) & 255);
+                                    var R = (int)Math.Round((1 - v) * Fr1 + v * Fr2);
+                                    var G = (int)Math.Round((1 - v) * Fg1 + v * Fg2);
+                                    var B = (int)Math.Round((1 - v) * Fb1 + v * Fb2);
+                                    var A = (int)Math.Round((1 - v) * Fa1 + v * Fa2);
+                                    if (R < 0)
+                                        R = 0;
+                                    if (R > 255)
+                                        R = 255;
+                                    if (G < 0)
+                                        G = 0;
+                                    if (G > 255)
+                                        G = 255;
+                                    if (B < 0)
+                                        B = 0;
+                                    if (B > 255)
+                                        B = 255;
+                                    if (A < 0)
+                                        A = 0;
+                                    if (A > 255)
+                                        A = 255;
                                     // Premultiplies the colour by alpha using (c * (A + 1)) >> 8,
                                     // which gives 0 when A = 0 and c when A = 255. Example: R =
                                     // 200 with A = 128 gives 200 * 129 = 25800, shifted right by 8
                                     // = 100.
-                                    int a4 = X4 + 1;
-                                    newData[y * width + x] = (X4 << 24) | //A
-                                                             (((byte)((X1 * a4) >> 8) << 16)) | //R
-                                                             (((byte)((X2 * a4) >> 8) << 8)) | //G
-                                                             ((byte)((X3 * a4) >> 8)); //B
+                                    int a4 = A + 1;
+                                    newData[y * width + x] = (A << 24) | //A
+                                                             (((byte)((R * a4) >> 8) << 16)) | //R
+                                                             (((byte)((G * a4) >> 8) << 8)) | //G
+                                                             ((byte)((B * a4) >> 8)); //B
                                 }
                             }
                         }
