@@ -212,10 +212,10 @@ namespace HotFolderPrints.Commons
         /// </summary>
         public bool GetBool(string key)
         {
-            string val = GetString(key);
-            if (val == null) return false;
-            if (val.Equals("true", StringComparison.InvariantCultureIgnoreCase)) return true;
-            if (val.Equals("1", StringComparison.InvariantCultureIgnoreCase)) return true;
+            string value = GetString(key);
+            if (value == null) return false;
+            if (value.Equals("true", StringComparison.InvariantCultureIgnoreCase)) return true;
+            if (value.Equals("1", StringComparison.InvariantCultureIgnoreCase)) return true;
 
             return false;
         }
@@ -223,10 +223,10 @@ namespace HotFolderPrints.Commons
         {
             // A missing key falls back to dValue.ToString(), which is "True" or "False" and
             // matches case-insensitively.
-            string val = GetString(key, dValue.ToString());
-            if (val == null) return false;
-            if (val.Equals("true", StringComparison.InvariantCultureIgnoreCase)) return true;
-            if (val.Equals("1", StringComparison.InvariantCultureIgnoreCase)) return true;
+            string value = GetString(key, dValue.ToString());
+            if (value == null) return false;
+            if (value.Equals("true", StringComparison.InvariantCultureIgnoreCase)) return true;
+            if (value.Equals("1", StringComparison.InvariantCultureIgnoreCase)) return true;
             return false;
         }
 
