@@ -848,7 +848,7 @@ namespace IXVONO.Black.Configs {
 		}
 
 		/// <summary>
-		/// Returns a new list of the borders in category categoryId whose size matches exactly. An unknown
+		/// Returns a new list of the borders in the category whose size matches exactly. An unknown
 		/// category or no matches gives an empty list.
 		/// </summary>
 		internal static List<VHPObjectInfo> GetBorderListForCategoryBySize(int categoryId, double width, double height) {
@@ -948,7 +948,7 @@ namespace IXVONO.Black.Configs {
 		}
 
 		/// <summary>
-		/// productIndex is used as a position in Products, not as a product ID, and must be in range or an
+		/// productIndex is a position in Products, not a product ID, and must be in range or an
 		/// ArgumentOutOfRangeException is thrown. The result is the first category in file order
 		/// that the product lists, or null if none matches.
 		/// </summary>
