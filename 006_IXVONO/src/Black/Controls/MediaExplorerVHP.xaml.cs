@@ -126,7 +126,7 @@ namespace IXVONO.Black.Controls
                                 // Drawing must happen on the UI thread. BeginInvoke returns at
                                 // once, so a slow frame can let posts pile up; any error from
                                 // posting is ignored.
-                                base.Dispatcher.BeginInvoke(DispatcherPriority.Render, updatescreendel, new object[0]);
+                                base.Dispatcher.BeginInvoke(DispatcherPriority.Render, updatescreendel);
                             }
                             catch (Exception)
                             {
@@ -187,7 +187,7 @@ namespace IXVONO.Black.Controls
             };
             try
             {
-                base.Dispatcher.BeginInvoke(DispatcherPriority.Send, update_screen_del, new object[0]);
+                base.Dispatcher.BeginInvoke(DispatcherPriority.Send, update_screen_del);
             }
             catch (Exception)
             {
@@ -213,7 +213,7 @@ namespace IXVONO.Black.Controls
             };
             try
             {
-                base.Dispatcher.BeginInvoke(DispatcherPriority.Send, update_screen_del, new object[0]);
+                base.Dispatcher.BeginInvoke(DispatcherPriority.Send, update_screen_del);
             }
             catch (Exception)
             {
